@@ -1,0 +1,6 @@
+namespace StatusWebConfig
+{
+    public partial class Application : System.Windows.Application
+    {
+    }
+}

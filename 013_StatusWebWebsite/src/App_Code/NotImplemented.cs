@@ -1,0 +1,12 @@
+namespace StatusWebWebsite.App_Code
+{
+    using System;
+
+    [AttributeUsage(System.AttributeTargets.All)]
+    public class NotImplemented : System.Attribute
+    {
+        public NotImplemented()
+        {
+        }
+    }
+}
