@@ -8,12 +8,12 @@ using System.Runtime.InteropServices;
 
 namespace LandaRia
 {
-    public class MELRADEXLog: IDisposable
+    public class SPILog: IDisposable
     // Standard logging routines for many programs based on PC_BaseLib, may get installed in the GAC
     {
         private static string s_DefaultLogFolder;               // The default log folder that can be passed in as a null string to a log method
 
-        private readonly MELRADEXBase m_cMELRADEX;                        // reference to a CSPI object
+        private readonly SPIBase m_cSPI;                        // reference to a CSPI object
         private string m_LogFileNamePrefix;                     // Prefix of the log file name.  Actual file name will have a date time after the prefix
         private string m_LogFileNameExtension;                  //
         private string m_LogFolder = "";                        // where the log file is put.  Name is automatically set at time of logging
@@ -93,13 +93,14 @@ namespace LandaRia
             set
             {
                 value = (value ?? "").Trim(' ');
+                if (Path.DirectorySeparatorChar == '/') value = value.Replace('\\', '/');    // Unix: rooted path with '/' separators
                 // A value is accepted only as a drive path, with ':' as its second character, or
                 // as a UNC path starting with two backslashes. Anything shorter or relative is
                 // silently ignored, and the previous folder is kept.
                 if (value.Length >= 2)
-                    if (value.Substring(1, 1) == ":" || value.StartsWith(@"\\"))
+                    if (value.Substring(1, 1) == ":" || value.StartsWith(@"\\") || value.StartsWith("/"))
                     {   // trailing "" at end
-                        value = m_cMELRADEX.MELRADEX_BackslashAtEnd(value);
+                        value = m_cSPI.SPI_BackslashAtEnd(value);
 
                         // When running as SYSTEM, UNC paths are rejected. The existing folder
                         // stays in place.
@@ -137,7 +138,7 @@ namespace LandaRia
         public string LogFileNamePrefix
         {
             get { return m_LogFileNamePrefix; }
-            set { m_LogFileNamePrefix = m_cMELRADEX.ForceValidFileName(value); }
+            set { m_LogFileNamePrefix = m_cSPI.ForceValidFileName(value); }
         }                   // end LogFileNamePrefix
 
         public string LogFileNameExtension
@@ -145,7 +146,7 @@ namespace LandaRia
             get { return m_LogFileNameExtension; }
             set
             {
-                m_LogFileNameExtension = m_cMELRADEX.ForceValidFileName(value);
+                m_LogFileNameExtension = m_cSPI.ForceValidFileName(value);
                 if (!m_LogFileNameExtension.StartsWith("."))
                     m_LogFileNameExtension = "." + m_LogFileNameExtension;
             }
@@ -211,7 +212,7 @@ namespace LandaRia
             }           // end try to start log
             catch (Exception ex)
             {
-                m_cMELRADEX.MELRADEX_LogEvent("MELRADEXLog.LogStart error: " + Environment.NewLine + ex.ToString(), false);
+                m_cSPI.SPI_LogEvent("SPILog.LogStart error: " + Environment.NewLine + ex.ToString(), false);
                 // A failed start leaves neither a file nor a wrap buffer active.
                 LogStop();
             }           // end catch
@@ -236,22 +237,22 @@ namespace LandaRia
                 // Check if folder is valid
                 if (string.IsNullOrWhiteSpace(LogFolder))
                 {
-                    if (m_cMELRADEX.NoUserInterface)
-                        LogFolder = m_cMELRADEX.SharedDataFolderForProductVersion + @"Traces\";  // PC Software initializes shared data folder *after* log is opened
+                    if (m_cSPI.NoUserInterface)
+                        LogFolder = m_cSPI.SharedDataFolderForProductVersion + @"Traces\";  // PC Software initializes shared data folder *after* log is opened
                     else
                     {
                         // A version such as "3.1.2" yields 3, so the folder gets a "3" suffix. An
                         // unparsable or zero major version leaves ProdVerMajor at 0, and then no
                         // suffix is added.
-                        int.TryParse(m_cMELRADEX.ProductVersion.Split('.')[0], out int ProdVerMajor);
+                        int.TryParse(m_cSPI.ProductVersion.Split('.')[0], out int ProdVerMajor);
                         string SpecialFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
                         if (string.IsNullOrWhiteSpace(SpecialFolder))
                             SpecialFolder = @"c:\Traces";
 
                         if (ProdVerMajor == 0)
-                            LogFolder = SpecialFolder + m_cMELRADEX.BaseFolderForProduct + @"\Traces\";
+                            LogFolder = SpecialFolder + m_cSPI.BaseFolderForProduct + @"\Traces\";
                         else
-                            LogFolder = SpecialFolder + m_cMELRADEX.BaseFolderForProduct + ProdVerMajor.ToString() + @"\Traces\";
+                            LogFolder = SpecialFolder + m_cSPI.BaseFolderForProduct + ProdVerMajor.ToString() + @"\Traces\";
                     }
                 }        // end if LogFolder is empty
 
@@ -267,7 +268,7 @@ namespace LandaRia
                         if (string.IsNullOrWhiteSpace(SpecialFolder))
                             SpecialFolder = @"c:\Traces";
 
-                        LogFolder = SpecialFolder + m_cMELRADEX.BaseFolderForProduct + @"\Traces\";
+                        LogFolder = SpecialFolder + m_cSPI.BaseFolderForProduct + @"\Traces\";
                         if (!Directory.Exists(LogFolder))
                             Directory.CreateDirectory(LogFolder);
                     }           // end catch
@@ -317,16 +318,16 @@ namespace LandaRia
                 if (m_GenerateInfoLines)
                 {   // Identify who, where, when and what
                     m_LogWriter.WriteLine(Environment.NewLine + string.Format("TraceLog for {0}, {1}, Product={2} {3}",
-                                                m_cMELRADEX.ProductName, m_cMELRADEX.MELRADEX_ProgramName, m_cMELRADEX.MELRADEX_ProductNameFromId(m_cMELRADEX.MELRADEX_ProductId), m_cMELRADEX.ProductVersion) +
-                                            ", AssemblyVersion=" + m_cMELRADEX.AssemblyVersion + Environment.NewLine + "Interactive=" +
+                                                m_cSPI.ProductName, m_cSPI.SPI_ProgramName, m_cSPI.SPI_ProductNameFromId(m_cSPI.SPI_ProductId), m_cSPI.ProductVersion) +
+                                            ", AssemblyVersion=" + m_cSPI.AssemblyVersion + Environment.NewLine + "Interactive=" +
                                             Environment.UserInteractive.ToString() + ", Process ID=" + Process.GetCurrentProcess().Id.ToString() +
-                                            ", UserId=" + Environment.UserDomainName + @"\" + m_cMELRADEX.MELRADEX_GetLogonId() + ", " +
+                                            ", UserId=" + Environment.UserDomainName + @"\" + m_cSPI.SPI_GetLogonId() + ", " +
                                             @"Machine=" + Environment.MachineName +
-                                            ", Cluster=" + MELRADEXBase.LocalMachineClusterName + ", DebugMode=" + m_cMELRADEX.DebugMode.ToString() + Environment.NewLine +
+                                            ", Cluster=" + SPIBase.LocalMachineClusterName + ", DebugMode=" + m_cSPI.DebugMode.ToString() + Environment.NewLine +
                                             "TraceFile='" + m_LogFullPath + "'" + Environment.NewLine +
-                                            "OS Version=" + Environment.OSVersion.VersionString + ", " + m_cMELRADEX.GetOperatingSystemName(0, 0, false) +
+                                            "OS Version=" + Environment.OSVersion.VersionString + ", " + m_cSPI.GetOperatingSystemName(0, 0, false) +
                                             ", Processor Count=" + Environment.ProcessorCount.ToString() +
-                                            ", x64 mode=" + m_cMELRADEX.Is_x64Mode.ToString() +
+                                            ", x64 mode=" + m_cSPI.Is_x64Mode.ToString() +
                                             ", .Net Ver=" + Environment.Version.ToString() + Environment.NewLine +
                                             "PlatForm=" + Environment.OSVersion.Platform.ToString() + ", OSDescription=" + RuntimeInformation.OSDescription +
                                             ", FrameworkDescription=" + RuntimeInformation.FrameworkDescription +
@@ -345,11 +346,11 @@ namespace LandaRia
                     // The LogStart stack is left out when the file is reopened by a size split, so
                     // only real starts record their caller.
                     if (!m_SplittingTrace)
-                        m_LogWriter.WriteLine(Environment.NewLine + "LogStart from: " + Environment.NewLine + MELRADEXBase.StackTrace(true, 2));
+                        m_LogWriter.WriteLine(Environment.NewLine + "LogStart from: " + Environment.NewLine + SPIBase.StackTrace(true, 2));
                 }           // end if generate info lines
                 // Resetting the last date to DBDateZero makes the next written line emit a
                 // date/thread header in the new file.
-                m_LastDateDisplayed = MELRADEXBase.DBDateZero;     // Initialize last date displayed
+                m_LastDateDisplayed = SPIBase.DBDateZero;     // Initialize last date displayed
 
 
             }               // end try
@@ -360,7 +361,7 @@ namespace LandaRia
                 m_WrapTraceNext = -1;           // Write fails, stop wrap trace and go to unbuffered
                 m_LogFileSize = 0;              // Fool the other guys who look at this into writing without a log
                 CloseLogFile();
-                m_cMELRADEX.MELRADEX_LogEvent("MELRADEXLog.OpenLogFile error: " + Environment.NewLine + ex.ToString(), false);
+                m_cSPI.SPI_LogEvent("SPILog.OpenLogFile error: " + Environment.NewLine + ex.ToString(), false);
             }               // end catch
             finally
             {
@@ -388,7 +389,7 @@ namespace LandaRia
             }               // end try to close write
             catch (Exception ex)
             {
-                m_cMELRADEX.MELRADEX_LogEvent("MELRADEXLog.CloseLogFile error: " + Environment.NewLine + ex.ToString(), false);
+                m_cSPI.SPI_LogEvent("SPILog.CloseLogFile error: " + Environment.NewLine + ex.ToString(), false);
             }               // end catch
             finally
             {
@@ -436,13 +437,13 @@ namespace LandaRia
                 // The closing stack trace is skipped during a split, which matches the skipped
                 // "LogStart from" on reopen.
                 if (m_GenerateInfoLines && !m_SplittingTrace)
-                    m_LogWriter.WriteLine(Environment.NewLine + "LogStop from: " + Environment.NewLine + MELRADEXBase.StackTrace(true, 2));
+                    m_LogWriter.WriteLine(Environment.NewLine + "LogStop from: " + Environment.NewLine + SPIBase.StackTrace(true, 2));
 
                 CloseLogFile();        // stops logging but allows restart
             }               // end try
             catch (Exception ex)
             {
-                m_cMELRADEX.MELRADEX_LogEvent("MELRADEXLog.LogStop error: " + Environment.NewLine + ex.ToString(), false);
+                m_cSPI.SPI_LogEvent("SPILog.LogStop error: " + Environment.NewLine + ex.ToString(), false);
                 CloseLogFile();
                 m_WrapTrace = new string[0];
                 m_WrapTraceStart = 0;
@@ -483,11 +484,11 @@ namespace LandaRia
                 ThreadOptions MyOptions = null;
                 // Each thread gets its options entry on its first message. The entry holds the
                 // stopwatch that measures time between that thread's lines.
-                if (!m_ThreadOptionList.TryGetValue(MELRADEXBase.MELRADEXThreadId, out MyOptions))
+                if (!m_ThreadOptionList.TryGetValue(SPIBase.SPIThreadId, out MyOptions))
                 {   // Id not in thread hash, so add now
                     MyOptions = new ThreadOptions();
                     MyOptions.ManagedThreadId = Environment.CurrentManagedThreadId;
-                    m_ThreadOptionList.Add(MELRADEXBase.MELRADEXThreadId, MyOptions);
+                    m_ThreadOptionList.Add(SPIBase.SPIThreadId, MyOptions);
                 }           // end if thread not already known
 
                 // Splitting is skipped while buffers are being flushed, because the flush itself
@@ -503,7 +504,7 @@ namespace LandaRia
                     m_LogWriter.WriteLine(string.Format("{0:HH:mm:ss.fff} {0:yyyy-MM-dd} === Splitting log due to large size ===",
                                     DateTime.Now));
                     LogStop();
-                    m_LastDateDisplayed = MELRADEXBase.DBDateZero;  // Initialize last date displayed
+                    m_LastDateDisplayed = SPIBase.DBDateZero;  // Initialize last date displayed
 
                     // Close the old log and start the new one with same info lines option as before
                     bool SaveInfoLines = m_GenerateInfoLines;
@@ -572,7 +573,7 @@ namespace LandaRia
                 // line up under the first line's text.
                 int SpaceBeforeType = 0;                // TimeStamp with duration has 21, timestamp without has 8
                 if (AutoIndent)                      // Automatically indent message by stack depth
-                    SpaceBeforeMsg = (m_cMELRADEX.MELRADEX_StackEntries * 4) + 2;
+                    SpaceBeforeMsg = (m_cSPI.SPI_StackEntries * 4) + 2;
 
                 if (m_IncludeTimeStamp)
                 {
@@ -638,10 +639,10 @@ namespace LandaRia
                 string WriteString = InsertMsg_OutputLine.ToString();
                 bool AllowWriteInWrap = AllowWrap;
                 ThreadOptions writeMyOptions = MyOptions;
-                int ThreadId = MELRADEXBase.MELRADEXThreadId;
+                int ThreadId = SPIBase.SPIThreadId;
                 int ManagedThreadId = Environment.CurrentManagedThreadId;
-                string TaskId = m_cMELRADEX.LogTaskId;
-                string SessionId = m_cMELRADEX.ThreadSessionId;
+                string TaskId = m_cSPI.LogTaskId;
+                string SessionId = m_cSPI.ThreadSessionId;
 
                 // May be buffering lines for each thread to decrease time to format and write the log
                 WriteLineToOutput(WriteString, AllowWriteInWrap, writeMyOptions, ThreadId, ManagedThreadId, TaskId, SessionId);
@@ -658,7 +659,7 @@ namespace LandaRia
             }               // end catch - html form causing troubles
             catch (Exception ex)
             {
-                m_cMELRADEX.MELRADEX_LogEvent("MELRADEXLog.InsertMsg error: " + Environment.NewLine + ex.ToString(), false);
+                m_cSPI.SPI_LogEvent("SPILog.InsertMsg error: " + Environment.NewLine + ex.ToString(), false);
                 LogStop();
             }
             finally
@@ -720,7 +721,7 @@ namespace LandaRia
                     if (m_ThreadLogging == null)
                         return LogOn;   // OK, no threads with logging off
 
-                    if (m_ThreadLogging.TryGetValue(MELRADEXBase.MELRADEXThreadId, out bool CurValue))
+                    if (m_ThreadLogging.TryGetValue(SPIBase.SPIThreadId, out bool CurValue))
                         LogOn = CurValue;
                 }       // end lock
                 return LogOn;
@@ -737,7 +738,7 @@ namespace LandaRia
 
                     if (m_ThreadLogging != null)
                     {
-                        int ThreadId = MELRADEXBase.MELRADEXThreadId;
+                        int ThreadId = SPIBase.SPIThreadId;
                         if (m_ThreadLogging.ContainsKey(ThreadId))   // Remove it to keeo list at minimum
                             m_ThreadLogging.Remove(ThreadId);
 
@@ -771,7 +772,7 @@ namespace LandaRia
                 {
                     m_LogLock.WaitOne();
                     ThreadOptions MyOptions = null;
-                    if (m_ThreadOptionList.TryGetValue(MELRADEXBase.MELRADEXThreadId, out MyOptions))
+                    if (m_ThreadOptionList.TryGetValue(SPIBase.SPIThreadId, out MyOptions))
                         BufferLines = MyOptions.ThreadBufferedLinesMax;
                 }       // end trye
                 catch (Exception) { throw; }
@@ -795,7 +796,7 @@ namespace LandaRia
                         value = 0;            // no buffering allowed
 
                     ThreadOptions MyOptions = null;
-                    if (m_ThreadOptionList.TryGetValue(MELRADEXBase.MELRADEXThreadId, out MyOptions))
+                    if (m_ThreadOptionList.TryGetValue(SPIBase.SPIThreadId, out MyOptions))
                     {   // Already exists
                         if (MyOptions.ThreadBufferedLines == null)
                             MyOptions.ThreadBufferedLines = new Queue<SavedLine>(value);
@@ -812,7 +813,7 @@ namespace LandaRia
                         MyOptions.ManagedThreadId = Environment.CurrentManagedThreadId;
                         MyOptions.ThreadBufferedLines = new Queue<SavedLine>(value);
                         MyOptions.ThreadBufferedLinesMax = value;
-                        m_ThreadOptionList.Add(MELRADEXBase.MELRADEXThreadId, MyOptions);   //Pre-initialize this thead's queue
+                        m_ThreadOptionList.Add(SPIBase.SPIThreadId, MyOptions);   //Pre-initialize this thead's queue
                     }       // end if Thread not already there
                 }       // end try
                 catch (Exception) { throw; }
@@ -883,7 +884,7 @@ namespace LandaRia
             }                   // end try
             catch (Exception ex)
             {
-                m_cMELRADEX.MELRADEX_LogEvent("MELRADEXLog.FlushBufferedLinceSince error: " + Environment.NewLine + ex.ToString(), false);
+                m_cSPI.SPI_LogEvent("SPILog.FlushBufferedLinceSince error: " + Environment.NewLine + ex.ToString(), false);
                 CloseLogFile();
             }                   // end catch
             finally
@@ -896,7 +897,7 @@ namespace LandaRia
         /// <summary>FlushBufferedLines writes out all queued lines for the calling thread only.</summary>
         public void FlushBufferedLines()
         {
-            FlushBufferedLines(MELRADEXBase.MELRADEXThreadId);
+            FlushBufferedLines(SPIBase.SPIThreadId);
         }           // end FlushBufferedLines
 
         /// <summary>Private version with ThreadId parameter, allows flush other lines for debug</summary>
@@ -928,7 +929,7 @@ namespace LandaRia
             }               // end try
             catch (Exception ex)
             {
-                m_cMELRADEX.MELRADEX_LogEvent("MELRADEXLog.FlushBufferedLines error: " + Environment.NewLine + ex.ToString(), false);
+                m_cSPI.SPI_LogEvent("SPILog.FlushBufferedLines error: " + Environment.NewLine + ex.ToString(), false);
                 CloseLogFile();
             }               // end catch
             finally
@@ -946,7 +947,7 @@ namespace LandaRia
                 // Zero means the caller did not supply an id, so the current thread's ids are
                 // used.
                 if (ThreadId == 0)
-                    ThreadId = MELRADEXBase.MELRADEXThreadId;
+                    ThreadId = SPIBase.SPIThreadId;
                 if (ManagedThreadId == 0)
                     ManagedThreadId = Environment.CurrentManagedThreadId;
 
@@ -1076,7 +1077,7 @@ namespace LandaRia
             }               // end try
             catch (Exception ex)
             {
-                m_cMELRADEX.MELRADEX_LogEvent("MELRADEXLog.WriteLineToOutput error: " + Environment.NewLine + ex.ToString(), false);
+                m_cSPI.SPI_LogEvent("SPILog.WriteLineToOutput error: " + Environment.NewLine + ex.ToString(), false);
                 LogStop();
             }               // end catch
         }   // end WriteLineToWriter
@@ -1090,10 +1091,10 @@ namespace LandaRia
                 ThreadOptions MyOptions = null;
                 // Flushing happens before removal, so the thread's pending lines are written
                 // before its options, and its queue, are discarded.
-                if (m_ThreadOptionList.TryGetValue(MELRADEXBase.MELRADEXThreadId, out MyOptions))
+                if (m_ThreadOptionList.TryGetValue(SPIBase.SPIThreadId, out MyOptions))
                 {   // thread is known, write out its lines and drop it
                     FlushBufferedLines();
-                    m_ThreadOptionList.Remove(MELRADEXBase.MELRADEXThreadId);
+                    m_ThreadOptionList.Remove(SPIBase.SPIThreadId);
                 }       // end if thread known
             }           // end try
             catch (Exception)
@@ -1169,7 +1170,7 @@ namespace LandaRia
                 if (m_GenerateInfoLines && !ContinueTrace)
                 {
                     m_LogWriter.WriteLine("--Wrap trace of saved events--");
-                    m_LogWriter.WriteLine("DumpWrapTrace celled from: " + MELRADEXBase.StackTrace(true, 1));
+                    m_LogWriter.WriteLine("DumpWrapTrace celled from: " + SPIBase.StackTrace(true, 1));
                 }      // end if lots of header and trailer stuff                
 
                 int LocalCurrentStart = m_WrapTraceStart;
@@ -1196,7 +1197,7 @@ namespace LandaRia
             }       // end try
             catch (Exception ex)
             {
-                m_cMELRADEX.MELRADEX_LogEvent("MELRADEXLog.DumpWrapTrace error: " + Environment.NewLine + ex.ToString(), false);
+                m_cSPI.SPI_LogEvent("SPILog.DumpWrapTrace error: " + Environment.NewLine + ex.ToString(), false);
                 CloseLogFile();
                 m_WrapTraceNext = -1;
                 m_LogFileSize = 0;
@@ -1273,7 +1274,7 @@ namespace LandaRia
             }               // end try
             catch (Exception ex)
             {
-                m_cMELRADEX.MELRADEX_LogEvent("MELRADEXLog.Dispose error: " + Environment.NewLine + ex.ToString(), false);
+                m_cSPI.SPI_LogEvent("SPILog.Dispose error: " + Environment.NewLine + ex.ToString(), false);
             }               // end catch
         }                   // end Dispose protected virtual
 
@@ -1281,9 +1282,9 @@ namespace LandaRia
         /// Assigning LogFolder runs the setter's validation. An empty Folder takes the static
         /// default, which may itself be empty, and the folder is then derived when the file opens.
         /// </summary>
-        public MELRADEXLog(MELRADEXBase cMELRADEX, string Folder = "", string FileNamePrefix = "AppLog", string FileNameExtension = ".MELRADEX_Log")
+        public SPILog(SPIBase cSPI, string Folder = "", string FileNamePrefix = "AppLog", string FileNameExtension = ".SPI_Log")
         {
-            m_cMELRADEX = cMELRADEX;
+            m_cSPI = cSPI;
             if (string.IsNullOrWhiteSpace(Folder))
                 LogFolder = s_DefaultLogFolder;     // if provided leave it as empty to use all other default settings
             else
@@ -1293,13 +1294,13 @@ namespace LandaRia
             LogFileNameExtension = FileNameExtension;
         }       // end constructor 1
 
-        public MELRADEXLog(MELRADEXBase cMELRADEX, string Folder, string FileNamePrefix, string FileNameExtension, bool StartFileNameWithDate)
+        public SPILog(SPIBase cSPI, string Folder, string FileNamePrefix, string FileNameExtension, bool StartFileNameWithDate)
         {
-            m_cMELRADEX = cMELRADEX;
+            m_cSPI = cSPI;
             LogFolder = Folder;
             LogFileNamePrefix = FileNamePrefix;
             LogFileNameExtension = FileNameExtension;
             this.StartFileNameWithDate = StartFileNameWithDate;
         }       // end constructor 2
-    }           // end class MELRADEXLog
+    }           // end class SPILog
 }               // end namespace LandaRia

@@ -79,7 +79,7 @@ namespace StatusWebWebsite.Controllers
                     if (LastBackslashPos == 0)
                     {
                         // Only a name starting with @ is permitted to be local.
-                        LogonUserName = model.LoginName; DomainName = ".";
+                        LogonUserName = model.LoginName.Substring(1); DomainName = ".";
                     }
                     else
                     {
