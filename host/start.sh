@@ -20,7 +20,7 @@ echo $! > "$run/fastcgi.pid"
 nginx -c "$run/nginx.conf" -p "$run"
 # Wait until the site answers its home page (the first request compiles and starts it).
 for i in $(seq 1 120); do
-  if curl -s -o /dev/null -m 60 "http://127.0.0.1:$port/"; then break; fi
-  sleep 1
+  code=$(curl -s -o /dev/null -w '%{http_code}' -m 120 "http://127.0.0.1:$port/" || true)
+  case "$code" in 000|502|504) sleep 1 ;; *) break ;; esac
 done
 echo "Status Web: http://127.0.0.1:$port/"

@@ -70,7 +70,7 @@
                     <ItemTemplate>
                         
                         <asp:CheckBox ID="chkRetry" runat="server" ToolTip="Check to schedule a retry of this file." Text="" AutoPostBack="False"
-                            Checked="<%# Item.RetryEvent %>" Visible="<%# Item.AllowRetry %>" />
+                            Checked='<%# Eval("RetryEvent") %>' Visible='<%# Eval("AllowRetry") %>' />
                     </ItemTemplate>
                     <ItemStyle HorizontalAlign="Center" />
                     <HeaderStyle Width="60px" />
@@ -78,7 +78,7 @@
                 <telerik:GridTemplateColumn HeaderText="Resolved" AllowFiltering="False" Groupable="False" ShowFilterIcon="False">
                     <ItemTemplate>
                         <asp:CheckBox ID="chkResolved" runat="server" Text="" AutoPostBack="False"
-                            Checked="<%# Item.IsResolved %>" Enabled="<%# !Item.IsResolvedOriginal %>" ToolTip="<%# Item.IsResolvedTooltip %>" />
+                            Checked='<%# Eval("IsResolved") %>' Enabled='<%# !(bool)Eval("IsResolvedOriginal") %>' ToolTip='<%# Eval("IsResolvedTooltip") %>' />
                     </ItemTemplate>
                     <ItemStyle HorizontalAlign="Center" />
                     <HeaderStyle Width="60px" />

@@ -556,7 +556,7 @@ namespace ASP {
             // ResolveClientUrl turns the app-relative "~" path into a URL relative to the current
             // request. This keeps the script path correct when the site runs under a virtual
             // directory or when the page sits in a subfolder.
-            __w.Write(this.ResolveClientUrl("~/Scripts/MELRADEX_Common.min.js"));
+            __w.Write(this.ResolveClientUrl("~/Scripts/SPI_Common.min.js"));
             __w.Write("\' \r\n            type=\"text/javascript\"></script>\r\n    ");
         }
         

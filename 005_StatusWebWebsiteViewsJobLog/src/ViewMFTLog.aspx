@@ -1,4 +1,4 @@
-<%@ Page Title="Status Web - MFT Job Logs" Language="C#" MasterPageFile="~/Site.Master" AutoEventWireup="true" ViewStateMode="Enabled" CodeBehind="ViewMFTLog.aspx.cs" Inherits="StatusWebWebsite.Views.JobLog.ViewMFTLog" %>
+<%@ Page Title="Status Web - MFT Job Logs" Language="C#" MasterPageFile="~/Site.Master" AutoEventWireup="true" CodeBehind="ViewMFTLog.aspx.cs" Inherits="StatusWebWebsite.Views.JobLog.ViewMFTLog" %>
 <%@ Register Assembly="Telerik.Web.UI" Namespace="Telerik.Web.UI" TagPrefix="telerik" %>
 <%@ Register Src="~/Controls/WebErrorMessage.ascx" TagPrefix="uc1" TagName="WebErrorMessage" %>
 <asp:Content ID="Content1" ContentPlaceHolderID="head" runat="server">
@@ -120,7 +120,7 @@
             </NoRecordsTemplate>
             <NestedViewTemplate>                
                 <div class="SoftHighlightPanel">
-                    <%#: Item.EventTimeFormatted %>
+                    <%# HttpUtility.HtmlEncode(Eval("EventTimeFormatted")) %>
                     <br />
                     <table>
                         <tr>
@@ -128,7 +128,7 @@
                                 Message:
                             </td>
                             <td>
-                                <%# Item.EventDesc %>
+                                <%# Eval("EventDesc") %>
                             </td>
                         </tr>
                         <tr>
@@ -136,7 +136,7 @@
                                 File Name:
                             </td>
                             <td>
-                                <%#: Item.FileName %>
+                                <%# HttpUtility.HtmlEncode(Eval("FileName")) %>
                             </td>
                         </tr>
                         <tr>
@@ -144,7 +144,7 @@
                                 Destination Folder:
                             </td>
                             <td>
-                                <%#: Item.DestFolder %>
+                                <%# HttpUtility.HtmlEncode(Eval("DestFolder")) %>
                             </td>
                         </tr>
                         <tr>
@@ -152,7 +152,7 @@
                                 Source Folder:
                             </td>
                             <td>
-                                <%#: Item.SourceFolder %>
+                                <%# HttpUtility.HtmlEncode(Eval("SourceFolder")) %>
                             </td>
                         </tr>
                         <tr>
@@ -160,7 +160,7 @@
                                 Bytes Copied:
                             </td>
                             <td>
-                                <%#: Item.BytesCopied %>
+                                <%# HttpUtility.HtmlEncode(Eval("BytesCopied")) %>
                             </td>
                         </tr>
                         <tr>
@@ -168,7 +168,7 @@
                                 Bytes Transmitted:
                             </td>
                             <td>
-                                <%#: Item.BytesTransmittedFormatted %>
+                                <%# HttpUtility.HtmlEncode(Eval("BytesTransmittedFormatted")) %>
                             </td>
                         </tr>
                         <tr>
@@ -176,7 +176,7 @@
                                 Duration:
                             </td>
                             <td>
-                                <%#: Item.DurationDisplay %>
+                                <%# HttpUtility.HtmlEncode(Eval("DurationDisplay")) %>
                             </td>
                         </tr>
                     </table>
@@ -186,7 +186,7 @@
                 <telerik:GridTemplateColumn HeaderText="" AllowFiltering="false" Groupable="false"
                     SortExpression="EventIconPath" UniqueName="EventIconPath" ShowFilterIcon="false">
                     <ItemTemplate>
-                        <asp:Image runat="server" CssClass="StatusIcon" ImageUrl='<%# Item.EventIconPath %>' />
+                        <asp:Image runat="server" CssClass="StatusIcon" ImageUrl='<%# Eval("EventIconPath") %>' />
                     </ItemTemplate>
                     <ItemStyle HorizontalAlign="Center" />
                     <HeaderStyle Width="30px" />

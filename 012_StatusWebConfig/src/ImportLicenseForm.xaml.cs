@@ -80,7 +80,7 @@ namespace StatusWebConfig
             try
             {
                 OpenFileDialog d = new OpenFileDialog();
-                d.Title = MELRADEXBaseSource.MELRADEX_Msg(4161);
+                d.Title = SPIBaseSource.SPI_Msg(4161);
 
                 // If a path/file is already in the text box (e.g. from a previous selection), pre-povulate so the user doesn't have to retype.
                 txtPath.Text = txtPath.Text.Trim(' ');
@@ -88,8 +88,8 @@ namespace StatusWebConfig
                 {
                     // Starting the browse dialog in the folder of the typed path lets a retry pick
                     // a nearby file.
-                    d.InitialDirectory = MELRADEXBaseSource.cMELRADEX.MELRADEX_GetDirFromPath(txtPath.Text, true);
-                    d.FileName = MELRADEXBaseSource.cMELRADEX.MELRADEX_GetFileFromPath(txtPath.Text);
+                    d.InitialDirectory = SPIBaseSource.cSPI.SPI_GetDirFromPath(txtPath.Text, true);
+                    d.FileName = SPIBaseSource.cSPI.SPI_GetFileFromPath(txtPath.Text);
                 }
 
                 d.DefaultExt = ".lic";
@@ -113,17 +113,17 @@ namespace StatusWebConfig
         private void ImportLicense_Click(object sender, RoutedEventArgs e)
         {
             // EnterLevel starts at 0 so the finally block has a value to pass even if
-            // MELRADEXEnter throws.
+            // SPIEnter throws.
             int EnterLevel = 0;
 
             try
             {
-                EnterLevel = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter(ModuleName + ".ImportLicense_Click");
+                EnterLevel = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".ImportLicense_Click");
 
                 txtPath.Text = txtPath.Text.Trim(' ');
                 if (txtPath.Text.Length == 0)
                 {
-                    ConfigGlobals.g_WPFThemes.DisplayAlert(MELRADEXBaseSource.MELRADEX_Msg(4162), this);
+                    ConfigGlobals.g_WPFThemes.DisplayAlert(SPIBaseSource.SPI_Msg(4162), this);
                     txtPath.Focus();
                     return;
                 }
@@ -131,7 +131,7 @@ namespace StatusWebConfig
                 // Make sure the path/file specified exists.
                 if (!File.Exists(txtPath.Text))
                 {
-                    ConfigGlobals.g_WPFThemes.DisplayAlert(MELRADEXBaseSource.MELRADEX_Msg(4163), this);
+                    ConfigGlobals.g_WPFThemes.DisplayAlert(SPIBaseSource.SPI_Msg(4163), this);
                     txtPath.SelectAll();
                     txtPath.Focus();
                     return;
@@ -153,7 +153,7 @@ namespace StatusWebConfig
             finally
             {
                 BusyIndicator.IsBusy = false;
-                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterLevel);
+                SPIBaseSource.cSPI.SPIExit(EnterLevel);
             }
         }
 
@@ -165,7 +165,7 @@ namespace StatusWebConfig
             bRetVal = false;
             try
             {
-                EnterLevel = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter(ModuleName + ".ImportLicenseFile");
+                EnterLevel = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".ImportLicenseFile");
 
                 m_LicMsgs = "";
 
@@ -183,7 +183,7 @@ namespace StatusWebConfig
                 if (!StrFromFile.StartsWith("<?"))
                 {
                     // This is not an XML file.
-                    ConfigGlobals.g_WPFThemes.DisplayAlert(MELRADEXBaseSource.MELRADEX_Msg(4171), this);
+                    ConfigGlobals.g_WPFThemes.DisplayAlert(SPIBaseSource.SPI_Msg(4171), this);
                     // bRetVal is never set to true, so this method returns false on every path,
                     // including a successful save.
                     return bRetVal;
@@ -191,25 +191,25 @@ namespace StatusWebConfig
 
                 try
                 {
-                    MELRADEXLicenseLib.MELRADEXLicense License = new MELRADEXLicenseLib.MELRADEXLicense(MELRADEXBaseSource.cMELRADEX);
+                    SPILicenseLib.SPILicense License = new SPILicenseLib.SPILicense(SPIBaseSource.cSPI);
                     License.LoadLicenseString(StrFromFile);
                     // A license with no server count for this product is treated as invalid even
                     // if it parses, and the messages built below block the save.
-                    if (License.LicenseSummary(MELRADEXBaseSource.cMELRADEX.MELRADEX_ProductId).Servers == 0)
+                    if (License.LicenseSummary(SPIBaseSource.cSPI.SPI_ProductId).Servers == 0)
                     {
-                        m_LicMsgs = String.Format(MELRADEXBaseSource.MELRADEX_Msg(6441), MELRADEXBaseSource.cMELRADEX.MELRADEX_ProductNameAndVersionFromId(MELRADEXBaseSource.cMELRADEX.MELRADEX_ProductId));
-                        if (License.PrimaryProductId != LandaRia.MELRADEXBase.ProductIds.zNone)
+                        m_LicMsgs = String.Format(SPIBaseSource.SPI_Msg(6441), SPIBaseSource.cSPI.SPI_ProductNameAndVersionFromId(SPIBaseSource.cSPI.SPI_ProductId));
+                        if (License.PrimaryProductId != LandaRia.SPIBase.ProductIds.zNone)
                         {
-                            m_LicMsgs += String.Format(MELRADEXBaseSource.MELRADEX_Msg(6442), MELRADEXBaseSource.cMELRADEX.MELRADEX_ProductNameAndVersionFromId(License.PrimaryProductId));
+                            m_LicMsgs += String.Format(SPIBaseSource.SPI_Msg(6442), SPIBaseSource.cSPI.SPI_ProductNameAndVersionFromId(License.PrimaryProductId));
                         }
-                        m_LicMsgs += $"\r\n\r\n{MELRADEXBaseSource.MELRADEX_Msg(6729)}";
+                        m_LicMsgs += $"\r\n\r\n{SPIBaseSource.SPI_Msg(6729)}";
                     }
                 }
                 catch (Exception E)
                 {
                     // A load or parse failure becomes a license message too, so it is shown and
                     // returned to the caller rather than passed to DebugNotify.
-                    m_LicMsgs = MELRADEXBaseSource.MELRADEX_Msg(6444) + "\r\n" + LandaRia.MELRADEXException.MELRADEX_ExceptionMessage(E);
+                    m_LicMsgs = SPIBaseSource.SPI_Msg(6444) + "\r\n" + LandaRia.SPIException.SPI_ExceptionMessage(E);
                 }
 
                 // If there is a license message, display it and return.
@@ -222,7 +222,7 @@ namespace StatusWebConfig
                 // Save the file.
                 {
                     string LicFileNameOnly = "SureSyncWebLicense.lic";
-                    string LicFolder = MELRADEXBaseSource.cMELRADEX.SharedDataFolderForProductVersion;
+                    string LicFolder = SPIBaseSource.cSPI.SharedDataFolderForProductVersion;
                     // LicFolder is joined without a separator, so
                     // SharedDataFolderForProductVersion must end with one.
                     if (File.Exists(LicFolder + LicFileNameOnly))
@@ -235,7 +235,7 @@ namespace StatusWebConfig
                         {
                             File.Delete(LicFolder + LicFileBak);
                         }
-                        MELRADEXBaseSource.cMELRADEX.MoveFileWithRetry(LicFolder + LicFileNameOnly, LicFolder + LicFileBak);
+                        SPIBaseSource.cSPI.MoveFileWithRetry(LicFolder + LicFileNameOnly, LicFolder + LicFileBak);
                     }
 
                     // The text is saved as UTF-8 with a byte-order mark whatever encoding it was
@@ -244,7 +244,7 @@ namespace StatusWebConfig
                     System.IO.File.WriteAllText(LicFolder + LicFileNameOnly, StrFromFile, new UTF8Encoding(true, true));
                 }
 
-                ConfigGlobals.g_WPFThemes.DisplayAlert(MELRADEXBaseSource.MELRADEX_Msg(4164), this);
+                ConfigGlobals.g_WPFThemes.DisplayAlert(SPIBaseSource.SPI_Msg(4164), this);
             }
             catch (Exception e2)
             {
@@ -252,7 +252,7 @@ namespace StatusWebConfig
             }
             finally
             {
-                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterLevel);
+                SPIBaseSource.cSPI.SPIExit(EnterLevel);
             }
 
             return bRetVal;

@@ -1,7 +1,7 @@
 using Microsoft.AspNet.SignalR.Hubs;
 using LandaRia;
 using StatusWebWebsite.Models;
-using StatusWebWebsite.Models.AgentAccess;
+using static StatusWebWebsite.Models.AgentAccess;
 using System;
 using System.Runtime.CompilerServices;
 using System.Web;

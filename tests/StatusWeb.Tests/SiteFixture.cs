@@ -55,6 +55,24 @@ namespace StatusWeb.Tests
             return new HttpClient(handler) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(5) };
         }
 
+        // Signs in through the login form, as a browser does: the form's anti-forgery token and
+        // cookie, then the POST. Returns the POST's response (a redirect on success).
+        public async Task<HttpResponseMessage> LoginAsync(HttpClient client, string loginName, string password, string returnUrl = null)
+        {
+            var form = await client.GetStringAsync("/Account/Login");
+            var token = Regex.Match(form, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value;
+            var fields = new FormUrlEncodedContent(new[]
+            {
+                new System.Collections.Generic.KeyValuePair<string, string>("__RequestVerificationToken", token),
+                new System.Collections.Generic.KeyValuePair<string, string>("LoginName", loginName),
+                new System.Collections.Generic.KeyValuePair<string, string>("Password", password),
+            });
+            return await client.PostAsync("/Account/Login" + (returnUrl == null ? "" : "?ReturnUrl=" + Uri.EscapeDataString(returnUrl)), fields);
+        }
+
+        public const string Operator = "swoperator", OperatorPassword = "Operate-2026";
+        public const string Viewer = "swviewer", ViewerPassword = "View-2026";
+
         public void Dispose()
         {
             var psi = new ProcessStartInfo("bash", "host/stop.sh") { WorkingDirectory = Root, UseShellExecute = false };

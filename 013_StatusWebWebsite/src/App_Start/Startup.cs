@@ -3,7 +3,7 @@ using System.Net;
 
 using Microsoft.Owin;
 using Owin;
-using SPIBaseSource;
+using static SPIBaseSource;
 using StatusWebWebsite.Models;
 
 namespace StatusWebWebsite.App_Start

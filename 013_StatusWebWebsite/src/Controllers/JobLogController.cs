@@ -107,7 +107,6 @@ namespace StatusWebWebsite.Controllers
             catch (Exception e)
             {
                 SPI_AssertErrAttach(e);
-                throw e;
             }
             finally
             {
@@ -125,7 +124,7 @@ namespace StatusWebWebsite.Controllers
             {
                 lDebugToken = cSPI.SPIEnter(ModuleName + ".SendAsyncCommand", SPIBase.EnterExitTraceLevels.Debug);
                 StatusServer.StatusSendCommand(Command);
-                String ExData = Command.ExData; 
+                String ExData = Command.ExData?.Message; 
                 return;
             }
             catch (Exception e)

@@ -52,7 +52,7 @@ namespace StatusWebWebsite.Controllers
 
 
         // Data properly gets to the browser if we call Json here
-        public ActionResult JobData(string GroupId, [DataSourceRequest]DataSourceRequest request)
+        public ActionResult JobData([Bind(Prefix = "id")] string GroupId, [DataSourceRequest]DataSourceRequest request)
         {
             int lDebugToken = 0;
             ActionResult lActionResult = null;

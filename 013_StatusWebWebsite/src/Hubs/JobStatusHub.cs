@@ -8,12 +8,10 @@ using System.Text;
 using Microsoft.AspNet.SignalR.Hubs;
 using Microsoft.AspNet.SignalR;
 
-using StatusWebWebsite.Common;
 using StatusWebWebsite.Models;
-using StatusWebWebsite.Models.RequirePermission;
 
 using LandaRia;
-using SPIStdEnumLib.SPIEnums;
+using static SPIStdEnumLib.SPIEnums;
 using SPIStatusMonLib;
 
 using static SPIBaseSource;

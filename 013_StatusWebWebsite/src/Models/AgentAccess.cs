@@ -549,11 +549,11 @@ namespace StatusWebWebsite.Models
                         CurStatusReqResponse.TotalResolvedAlerts = FileStatusPkg.TotalResolvedAlerts;
                     }
 
-                    // Only the final page of a one-off request completes it. When the hub marks no
+                    // Only the final page of a one-off request completes it. When the hub marks
                     // more items and it is not a subscription, the request is re-sent with
                     // fetchMoreItems set and the accumulated response stays in the table for the
                     // next page.
-                    if(!(FileStatusPkg.Flags.HasFlag(MFTFileStatusPkg.MFTFileStatus_Flags.hftpkg_HasMoreItems) || FileStatusPkg.Flags.HasFlag(MFTFileStatusPkg.MFTFileStatus_Flags.dftpkg_ForSubscription)))
+                    if(FileStatusPkg.Flags.HasFlag(MFTFileStatusPkg.MFTFileStatus_Flags.hftpkg_HasMoreItems) && !FileStatusPkg.Flags.HasFlag(MFTFileStatusPkg.MFTFileStatus_Flags.dftpkg_ForSubscription))
                     {
                         CurStatusReqResponse.StatusReq.Flags |= MFTFileStatusRequest.MFTFileStatusRequest_Flags.mftstatus_fetchMoreItems;
                         // The follow-up request runs on another task so the hub callback returns
@@ -640,12 +640,8 @@ namespace StatusWebWebsite.Models
                     }
                 }
 
-                // Pause-all and resume-all requests only wake the waiting RequestStatus caller.
-                // Other requests never set WaitEvent here, so their callers wait until the
-                // five-minute timeout.
-                if(CurStatusReqResponse.StatusReq != null &&
-                    (CurStatusReqResponse.StatusReq.CommandType == MFTFileStatusRequest.CommandTypes.PauseAllMFTJobs || 
-                        CurStatusReqResponse.StatusReq.CommandType == MFTFileStatusRequest.CommandTypes.ResumeAllMFTJobs))
+                // A request-driven response is complete here: wake the waiting RequestStatus caller.
+                if(CurStatusReqResponse.StatusReq != null)
                 {
                     CurStatusReqResponse.WaitEvent.Set();
                 }

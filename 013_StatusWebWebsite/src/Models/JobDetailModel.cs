@@ -1,7 +1,7 @@
 using System.Web;
 using Kendo.Mvc.UI;
 using SPIFileIOShared;
-using SPIBaseSource;
+using static SPIBaseSource;
 using SPIStdEnumLib;
 
 namespace StatusWebWebsite.Models

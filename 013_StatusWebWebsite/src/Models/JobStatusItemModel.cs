@@ -5,7 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Web;
 using MFTConnectorLib;
-using SPIBaseSource;
+using static SPIBaseSource;
 using SPIComConfigLib;
 using SPIStdEnumLib;
 using StatusWebWebsite.Hubs;

@@ -7,12 +7,12 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 
-using MELRADEXBaseSource;
-using MELRADEXFileIOShared;
-using MELRADEXComServiceSetLib;
+using static SPIBaseSource;
+using SPIFileIOShared;
+using SPIComServiceSetLib;
 using LandaRia;
-using MELRADEXStdEnumLib;
-using MELRADEXStdBaseWLib;
+using SPIStdEnumLib;
+using SPIStdBaseWLib;
 
 using StatusWebWebsite.Hubs;
 using StatusWebWebsite.Models;
@@ -72,9 +72,9 @@ namespace StatusWebWebsite.Views.Commands
 
             try
             {
-                // The token from MELRADEXEnter is released in finally, so every entry has a
+                // The token from SPIEnter is released in finally, so every entry has a
                 // matching exit, including on early returns.
-                TraceIn = cMELRADEX.MELRADEXEnter(ModuleName + ".Page_Load", MELRADEXBase.EnterExitTraceLevels.Routines);
+                TraceIn = cSPI.SPIEnter(ModuleName + ".Page_Load", SPIBase.EnterExitTraceLevels.Routines);
 
                 if (!IsPostBack)
                 {
@@ -96,7 +96,7 @@ namespace StatusWebWebsite.Views.Commands
 
                     if (DBGuidValue == Guid.Empty)
                     {
-                        ParamStr = cMELRADEX.MELRADEX_StringFromObj(Page.RouteData.Values["DBGuid"]);
+                        ParamStr = cSPI.SPI_StringFromObj(Page.RouteData.Values["DBGuid"]);
                         Guid.TryParse(ParamStr, out DBGuidValue);
                     }
 
@@ -108,7 +108,7 @@ namespace StatusWebWebsite.Views.Commands
 
                     if (RuleSetIdValue == Guid.Empty)
                     {
-                        ParamStr = cMELRADEX.MELRADEX_StringFromObj(Page.RouteData.Values["Id"]);
+                        ParamStr = cSPI.SPI_StringFromObj(Page.RouteData.Values["Id"]);
                         Guid.TryParse(ParamStr, out RuleSetIdValue);
 
                         // When Id is not a Guid it is read as an integer schedule id. If both
@@ -128,26 +128,26 @@ namespace StatusWebWebsite.Views.Commands
 
                     if (String.IsNullOrEmpty(CommandName))
                     {
-                        CommandName = cMELRADEX.MELRADEX_StringFromObj(Page.RouteData.Values["CommandName"]);
+                        CommandName = cSPI.SPI_StringFromObj(Page.RouteData.Values["CommandName"]);
                     }
 
                     // Only the route value "1" marks a group. Any other value, or no value, means
                     // a single job.
                     IsGroup = false;
-                    String IsGroupStr = cMELRADEX.MELRADEX_StringFromObj(Page.RouteData.Values["O"]);
+                    String IsGroupStr = cSPI.SPI_StringFromObj(Page.RouteData.Values["O"]);
 
                     if (IsGroupStr == "1")
                         IsGroup = true;
 
-                    if (cMELRADEX.cMELRADEXLog.LogIsActive)
+                    if (cSPI.cSPILog.LogIsActive)
                     {
                         if (IsGroup)
                         { 
-                            cMELRADEX.cMELRADEXLog.InsertMsg(String.Format("CommandName={0}, GroupId={1:n0}, GroupIdGuid={2}, DBGuid={3}", CommandName, ScheduleId, RuleSetIdValue, DBGuidValue), true, true);
+                            cSPI.cSPILog.InsertMsg(String.Format("CommandName={0}, GroupId={1:n0}, GroupIdGuid={2}, DBGuid={3}", CommandName, ScheduleId, RuleSetIdValue, DBGuidValue), true, true);
                         }
                         else
                         {
-                            cMELRADEX.cMELRADEXLog.InsertMsg(String.Format("CommandName={0}, ScheduleId={1:n0}, RuleSetId={2}, DBGuid={3}", CommandName, ScheduleId, RuleSetIdValue, DBGuidValue), true, true);
+                            cSPI.cSPILog.InsertMsg(String.Format("CommandName={0}, ScheduleId={1:n0}, RuleSetId={2}, DBGuid={3}", CommandName, ScheduleId, RuleSetIdValue, DBGuidValue), true, true);
                         }
                     }
 
@@ -282,7 +282,7 @@ namespace StatusWebWebsite.Views.Commands
                                     Text = "Start the Schedule Now", Value = "Start", 
                                     ToolTip = "Force starting the schedule now that is associated with this Job. " });
                             }
-                            else if (CurrModel.JobType == MELRADEXEnums.SyncObjectTypes.Monitor)
+                            else if (CurrModel.JobType == SPIEnums.SyncObjectTypes.Monitor)
                             {
                                 radioList.Items.Add(new Telerik.Web.UI.ButtonListItem() {
                                     Text = "Start the Monitor Now", Value = "Start", ToolTip = "" });
@@ -338,7 +338,7 @@ namespace StatusWebWebsite.Views.Commands
                                     Value = "StopStep", 
                                     ToolTip = "The current schedule will be interrupted. The remaining jobs in the Schedule will continue to execute. " });
                             }
-                            else if (CurrModel.JobType == MELRADEXEnums.SyncObjectTypes.Monitor)
+                            else if (CurrModel.JobType == SPIEnums.SyncObjectTypes.Monitor)
                             {
                                 radioList.Items.Add(new Telerik.Web.UI.ButtonListItem() {
                                     Text = "Stop and Hold the Monitor", Value = "Stop", ToolTip = "" });
@@ -383,12 +383,12 @@ namespace StatusWebWebsite.Views.Commands
             }
             catch (Exception XC)
             {
-                cMELRADEX.MELRADEX_AssertErrAttach(XC);
-                WebErrorMessage.Text = "An unexpected error occurred. " + MELRADEXException.MELRADEX_ExceptionMessage(XC);
+                cSPI.SPI_AssertErrAttach(XC);
+                WebErrorMessage.Text = "An unexpected error occurred. " + SPIException.SPI_ExceptionMessage(XC);
             }
             finally
             {
-                cMELRADEX.MELRADEXExit(TraceIn);
+                cSPI.SPIExit(TraceIn);
             }
         }
 
@@ -398,7 +398,7 @@ namespace StatusWebWebsite.Views.Commands
 
             try
             {
-                TraceIn = cMELRADEX.MELRADEXEnter(ModuleName + ".btnCancel_Click", MELRADEXBase.EnterExitTraceLevels.Routines);
+                TraceIn = cSPI.SPIEnter(ModuleName + ".btnCancel_Click", SPIBase.EnterExitTraceLevels.Routines);
 
                 string sScript = "<script language=javascript>CancelAndClose();</script>";
 
@@ -407,12 +407,12 @@ namespace StatusWebWebsite.Views.Commands
             }
             catch (Exception XC)
             {
-                cMELRADEX.MELRADEX_AssertErrAttach(XC);
-                WebErrorMessage.Text = "An unexpected error occurred. " + MELRADEXException.MELRADEX_ExceptionMessage(XC);
+                cSPI.SPI_AssertErrAttach(XC);
+                WebErrorMessage.Text = "An unexpected error occurred. " + SPIException.SPI_ExceptionMessage(XC);
             }
             finally
             {
-                cMELRADEX.MELRADEXExit(TraceIn);
+                cSPI.SPIExit(TraceIn);
             }
         }
 
@@ -422,7 +422,7 @@ namespace StatusWebWebsite.Views.Commands
 
             try
             {
-                TraceIn = cMELRADEX.MELRADEXEnter(ModuleName + ".btnExecute_Click", MELRADEXBase.EnterExitTraceLevels.Routines);
+                TraceIn = cSPI.SPIEnter(ModuleName + ".btnExecute_Click", SPIBase.EnterExitTraceLevels.Routines);
 
                 // The model is looked up again on postback rather than kept in ViewState. Checks
                 // such as the already-enabled test therefore use the current status, not the
@@ -503,7 +503,7 @@ namespace StatusWebWebsite.Views.Commands
 
                 // Permissions are left for the receiving service to evaluate. The requestor's
                 // groups are sent as one comma-separated string for that check.
-                CurrReq.PermissionsGranted = MELRADEXEnums.PermissionGrantedFlags.NotYetChecked;
+                CurrReq.PermissionsGranted = SPIEnums.PermissionGrantedFlags.NotYetChecked;
 
                 // A negative ScheduleId carries a relation id rather than a schedule id, so it is
                 // sent as RelationId with its sign flipped and ScheduleId zero. For example,
@@ -520,7 +520,7 @@ namespace StatusWebWebsite.Views.Commands
                     CurrReq.RelationId = 0;
                 }
 
-                MELRADEXEnums.SQL_BackupTypes BcTypeToPass = MELRADEXEnums.SQL_BackupTypes.Full;
+                SPIEnums.SQL_BackupTypes BcTypeToPass = SPIEnums.SQL_BackupTypes.Full;
 
                 switch (radioList.SelectedValue)
                 {
@@ -533,7 +533,7 @@ namespace StatusWebWebsite.Views.Commands
 
                         // A held item counts as not enabled, so Enable is still allowed for an
                         // item that is enabled but held.
-                        if (CurrModel.IsEnabled == true && CurrModel.JobStatus != MELRADEXEnums.JobObjectStatus.Held)
+                        if (CurrModel.IsEnabled == true && CurrModel.JobStatus != SPIEnums.JobObjectStatus.Held)
                         {
                             if (IsGroup == true)
                                 WebErrorMessage.Text = "The Group is already enabled. ";
@@ -598,7 +598,7 @@ namespace StatusWebWebsite.Views.Commands
                             return;
                         }
 
-                        BcTypeToPass = MELRADEXEnums.SQL_BackupTypes.Full;
+                        BcTypeToPass = SPIEnums.SQL_BackupTypes.Full;
                         CurrReq.CommandType = CommandRequest.CommandTypes.StartJob;
                         break;
 
@@ -609,7 +609,7 @@ namespace StatusWebWebsite.Views.Commands
                             return;
                         }
 
-                        BcTypeToPass = MELRADEXEnums.SQL_BackupTypes.Diff;
+                        BcTypeToPass = SPIEnums.SQL_BackupTypes.Diff;
                         CurrReq.CommandType = CommandRequest.CommandTypes.StartJob;
                         break;
 
@@ -620,7 +620,7 @@ namespace StatusWebWebsite.Views.Commands
                             return;
                         }
 
-                        BcTypeToPass = MELRADEXEnums.SQL_BackupTypes.Log;
+                        BcTypeToPass = SPIEnums.SQL_BackupTypes.Log;
                         CurrReq.CommandType = CommandRequest.CommandTypes.StartJob;
                         break;
 
@@ -727,11 +727,11 @@ namespace StatusWebWebsite.Views.Commands
                         StartArgStr.AppendFormat(" /N\"{0}\" ", CurrReq.CommandText.Replace("\"", "\"\""));
                     }
 
-                    if (CurrModel.JobType == MELRADEXEnums.SyncObjectTypes.Monitor)
+                    if (CurrModel.JobType == SPIEnums.SyncObjectTypes.Monitor)
                     {
                         StartArgStr.AppendFormat(" /M\"{0}\" ", CurrModel.ScheduleName.Replace("\"", "\"\""));
                     }
-                    else if (CurrModel.JobType == MELRADEXEnums.SyncObjectTypes.ScheduledSchedule)
+                    else if (CurrModel.JobType == SPIEnums.SyncObjectTypes.ScheduledSchedule)
                     {
                         String SchedStr = CurrModel.ScheduleName.Replace("\"", "\"\"");
 
@@ -777,7 +777,7 @@ namespace StatusWebWebsite.Views.Commands
                 // StatusSendCommand reports failure through ExData on the request rather than by
                 // throwing. Only Error severity or higher blocks the close, so lower severities
                 // still close the dialog.
-                if (CurrReq.ExData != null && CurrReq.ExData.EventSeverity >= MELRADEXEnums.MelradexSeverityLevels.Error)
+                if (CurrReq.ExData != null && CurrReq.ExData.EventSeverity >= SPIEnums.SPISeverityLevels.Error)
                 {
                     WebErrorMessage.Text = "Request failed. " + Environment.NewLine + CurrReq.ExData.Message;
                     return;
@@ -792,12 +792,12 @@ namespace StatusWebWebsite.Views.Commands
             }
             catch (Exception XC)
             {
-                cMELRADEX.MELRADEX_AssertErrAttach(XC);
-                WebErrorMessage.Text = "An unexpected error occurred. " + MELRADEXException.MELRADEX_ExceptionMessage(XC);
+                cSPI.SPI_AssertErrAttach(XC);
+                WebErrorMessage.Text = "An unexpected error occurred. " + SPIException.SPI_ExceptionMessage(XC);
             }
             finally
             {
-                cMELRADEX.MELRADEXExit(TraceIn);
+                cSPI.SPIExit(TraceIn);
             }
         }
     }

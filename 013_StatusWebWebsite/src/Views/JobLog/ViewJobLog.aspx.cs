@@ -5,8 +5,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
-using SPIBaseSource = StatusWebWebsite.Models.SPIBaseSource;
-using SPITracerBaseSource = StatusWebWebsite.Models.SPITracerBaseSource;
+using SPITracerBaseSource = global::SPIBaseSource;
 using LandaRia;
 using SPIStdEnumLib;
 using SPIStdBaseWLib;

@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 
 using static SPIBaseSource;
 using SPIComConfigLib;
-using StatusWebWebsite.Code;
 using MFTConnectorLib;
 using StatusWebWebsite.Models;
 

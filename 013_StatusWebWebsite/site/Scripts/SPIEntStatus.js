@@ -1,0 +1,210 @@
+// SPIEntStatus.js: the client side of the status dashboard (Views/Status/EntStatus.cshtml).
+// The view sets TraceJS, RootFolder, ImagesFolder and StatusErrorMessages before this script, and
+// its grids, set up at document ready, use what this script defines: "hub" and "hubStart" (the
+// hub proxy and the start promise of the group grid's SignalR data source) and the handlers below.
+
+var hub = $.connection.JobStatusHub;
+
+// The cells of a job's open detail panel (detail-template) and the field each one shows.
+var DetFields = {
+    DetItemsScanned: "ItemsScannedFormatted", DetItemsAdded: "ItemsAddedFormatted",
+    DetNumEx: "NumExceptionsFormatted", DetBytesCopied: "BytesCopiedFormatted",
+    DetFoldersScanned: "FoldersScannedFormatted", DetItemsReplaced: "ItemsReplacedFormatted",
+    DetNumErrors: "NumErrorsFormatted", DetBytesTrans: "BytesTransmittedFormatted",
+    DetItemsDeleted: "ItemsDeletedFormatted", DetNumAlerts: "NumAlertsFormatted",
+    DetTotalJrnl: "TotalJournalEventsFormatted", DetItemsAltered: "ItemsAlteredFormatted",
+    DetAllAlerts: "TotalAlertsFormatted", DetDuration: "DurationFormatted", DetDurationH: "DurationHeader",
+    DetActiveTasks: "NumActiveTasksFormatted", DetActiveScans: "NumActiveScansFormatted",
+    DetActiveScansH: "ActiveScansHeader", DetQueuedRetries: "QueuedRetriesFormatted",
+    DetQueuedActions: "QueuedActionsFormatted", DetQueuedFolderScans: "QueuedFolderScansFormatted",
+    DetQueuedFolderScansH: "FolderScansHeader", DetJobStartStopH: "JobStartStopTimeHeader",
+    DetJobStartStop: "JobStartStopTime", DetBytesQueued: "BytesQueuedFormatted",
+    DetQueuedStateScans: "QueuedStateScansFormatted", DetQueuedStateScansH: "StateScansHeader",
+    DetNextExecutionH: "NextExecutionHeader", DetNextExecution: "NextExecution"
+};
+
+// Ids of the rows each grid had open before it was drawn again (by grid element id).
+var ExpandedRows = {};
+
+// The hub's calls to this page. They are set before start() so that the connection subscribes to
+// the hub. create and destroy are handled by the group grid's data source, which adds its own
+// handlers when the grid is set up; these run first and keep the open rows for its redraw.
+hub.client.updateGroup = updateGroup;
+hub.client.updateJob = updateJob;
+hub.client.ReloadJobsForGroup = ReloadJobsForGroup;
+hub.client.updateOfflineMsgs = updateOfflineMsgs;
+hub.client.create = function () { keepGroupsExpanded(); };
+hub.client.destroy = function () { keepGroupsExpanded(); };
+
+if (TraceJS == "True") {
+    $.connection.hub.logging = true;
+}
+
+var hubStart = $.connection.hub.start();
+
+// A lost connection is started again after a pause, and the groups are read again.
+$.connection.hub.disconnected(function () {
+    setTimeout(function () {
+        hubStart = $.connection.hub.start().done(function () {
+            var grid = $("#groupsgrid").data("kendoGrid");
+            if (grid) {
+                keepExpanded(grid);
+                grid.dataSource.read();
+            }
+        });
+    }, 5000);
+});
+
+$(function () {
+    // The view writes the messages HTML-encoded; the hub sends them as plain text.
+    updateOfflineMsgs($("<div/>").html(StatusErrorMessages).text());
+});
+
+function updateOfflineMsgs(msg) {
+    $("#panelOfflineMsgs").text(msg || "").toggle(!!msg);
+}
+
+function updateGroup(m) {
+    var grid = $("#groupsgrid").data("kendoGrid");
+    if (grid && !updateRow(grid, m, false)) {
+        keepExpanded(grid);
+        grid.dataSource.pushCreate(m);
+    }
+}
+
+function updateJob(m) {
+    var grid = $(document.getElementById("jobsgrid_" + m.GroupId)).data("kendoGrid");
+    if (grid) {
+        updateRow(grid, m, true);
+    }
+}
+
+function ReloadJobsForGroup(groupId) {
+    var grid = $(document.getElementById("jobsgrid_" + groupId)).data("kendoGrid");
+    if (grid) {
+        keepExpanded(grid);
+        grid.dataSource.read();
+    }
+}
+
+// Puts the model's fields into the row's data item without a change event (which would draw the
+// whole grid again and close its open rows), then writes the row's cells, its status icon, its
+// command button and, for a job, its open detail panel. False when the grid has no such row.
+function updateRow(grid, m, withDetail) {
+    var item = grid.dataSource.get(m.Id);
+    if (!item) {
+        return false;
+    }
+    $.each(m, function (field, value) { item[field] = value; });
+
+    var row = grid.tbody.children("tr[data-uid='" + item.uid + "']");
+    var cells = row.children("td:not(.k-hierarchy-cell)");
+    $.each(grid.columns, function (i, col) {
+        if (col.field && !col.template) {
+            var text = col.format ? kendo.format(col.format, item[col.field]) : (item[col.field] == null ? "" : item[col.field]);
+            cells.eq(i).html(col.encoded === false ? text : kendo.htmlEncode(text));
+        }
+    });
+    row.find("img.StatusIcon").attr("src", ImagesFolder + item.StatusIconName);
+    setCommand(row, item);
+
+    var detail = row.next(".k-detail-row");
+    if (withDetail && detail.length) {
+        $.each(DetFields, function (cls, field) { detail.find("." + cls).text(item[field] == null ? "" : item[field]); });
+        detail.find(".DetStatusDisplay").html(item.JobStatusDisplay);
+    }
+    return true;
+}
+
+// The command button shows the row's command and is hidden when the row has none, or when the
+// user may not use it (Stop and Disable need the stop right, Start and Enable the start right).
+function setCommand(row, item) {
+    var name = item.CommandButtonName || "";
+    var allowed = (name == "Stop" || name == "Disable") ? item.CanStop : item.CanStart;
+    row.children(".SPICmd").toggleClass("SPIHidden", !(item.CommandPath && allowed))
+        .find(".k-grid-Cmd").html("<span class='k-button-text'>" + kendo.htmlEncode(name) + "</span>");
+}
+
+function keepExpanded(grid) {
+    ExpandedRows[grid.element.attr("id")] = grid.tbody.children("tr.k-master-row").filter(function () {
+        return $(this).next(".k-detail-row").is(":visible");
+    }).map(function () { return grid.dataItem(this).Id; }).get();
+}
+
+function keepGroupsExpanded() {
+    var grid = $("#groupsgrid").data("kendoGrid");
+    if (grid) {
+        keepExpanded(grid);
+    }
+}
+
+// Sets each row's command button and opens again the rows that were open before the redraw.
+function rowsBound(grid) {
+    grid.tbody.children("tr[data-uid]").each(function () { setCommand($(this), grid.dataItem(this)); });
+    var id = grid.element.attr("id");
+    $.each(ExpandedRows[id] || [], function (i, rowId) {
+        var item = grid.dataSource.get(rowId);
+        if (item) {
+            grid.expandRow(grid.tbody.children("tr[data-uid='" + item.uid + "']"));
+        }
+    });
+    delete ExpandedRows[id];
+}
+
+// The hub sends create for every group the connection may view when it connects, so a group can
+// arrive twice (after the grid has read its groups): the later copy is dropped.
+function onDataBound(e) {
+    var grid = e.sender, seen = {}, dup = null;
+    $.each(grid.dataSource.data(), function (i, item) {
+        if (seen[item.Id]) {
+            dup = dup || item;
+        }
+        seen[item.Id] = true;
+    });
+    if (dup) {
+        grid.dataSource.remove(dup);
+        return;
+    }
+    rowsBound(grid);
+}
+
+function onJobDataBound(e) {
+    rowsBound(e.sender);
+}
+
+// Sorting draws the rows again: the open ones are opened again once bound.
+function onSort(e) {
+    keepExpanded(e.sender);
+}
+
+function onJobSort(e) {
+    keepExpanded(e.sender);
+}
+
+function error_handler(e) {
+    var message = "";
+    if (e.errors) {
+        $.each(e.errors, function (key, value) {
+            if ("errors" in value) {
+                $.each(value.errors, function () { message += this + "\n"; });
+            }
+        });
+    } else {
+        message = e.errorThrown || (e.xhr && e.xhr.message) || e.status;
+    }
+    alert("Errors:\n" + message);
+}
+
+// Opens the row's command page (CommandPath is relative to the site) in the command window.
+function cmdJobOnClick(e) {
+    e.preventDefault();
+    var item = this.dataItem($(e.currentTarget).closest("tr"));
+    if (!item.CommandPath) {
+        return;
+    }
+    var win = $("#winCommand").data("kendoWindow");
+    $("#iframeDialog").attr("src", RootFolder + item.CommandPath);
+    // ScheduleName comes HTML-encoded from the server.
+    win.title({ text: kendo.htmlEncode(item.CommandButtonName) + " - " + item.ScheduleName, encoded: false });
+    win.center().open();
+}
