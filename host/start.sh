@@ -14,6 +14,7 @@ sed -e "s|@ROOT@|$root|g" -e "s|@SITE@|$site|g" -e "s|@PORT@|$port|g" -e "s|@FCG
 export MONO_IOMAP=all
 export LD_LIBRARY_PATH="$site/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 export SPI_SIGNIN_ACCOUNTS=${SPI_SIGNIN_ACCOUNTS:-$root/stubs/SignIn/accounts.txt}
+export AGENTS_DATA_FILE=${AGENTS_DATA_FILE:-$root/stubs/Agents/agents.sample.json}
 nohup fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$fcgi /printlog=true \
   > "$run/fastcgi.log" 2>&1 &
 echo $! > "$run/fastcgi.pid"

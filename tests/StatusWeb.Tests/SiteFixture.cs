@@ -41,6 +41,7 @@ namespace StatusWeb.Tests
             psi.EnvironmentVariables["FCGI_PORT"] = (int.Parse(port) + 1000).ToString();
             psi.EnvironmentVariables["SITE_DIR"] = Path.Combine(Root, "out", "test-site");
             psi.EnvironmentVariables["RUN_DIR"] = Path.Combine(Root, "out", "test-run");
+            psi.EnvironmentVariables["AGENTS_DATA_FILE"] = Path.Combine(Root, "tests", "StatusWeb.Tests", "agents.test.json");
             using (var p = Process.Start(psi))
             {
                 p.WaitForExit();

@@ -26,15 +26,15 @@ var DetFields = {
 // Ids of the rows each grid had open before it was drawn again (by grid element id).
 var ExpandedRows = {};
 
-// The hub's calls to this page. They are set before start() so that the connection subscribes to
-// the hub. create and destroy are handled by the group grid's data source, which adds its own
+// The hub's calls to this page. They are added before start() so that the connection subscribes
+// to the hub. create and destroy are handled by the group grid's data source, which adds its own
 // handlers when the grid is set up; these run first and keep the open rows for its redraw.
-hub.client.updateGroup = updateGroup;
-hub.client.updateJob = updateJob;
-hub.client.ReloadJobsForGroup = ReloadJobsForGroup;
-hub.client.updateOfflineMsgs = updateOfflineMsgs;
-hub.client.create = function () { keepGroupsExpanded(); };
-hub.client.destroy = function () { keepGroupsExpanded(); };
+hub.on("updateGroup", updateGroup);
+hub.on("updateJob", updateJob);
+hub.on("ReloadJobsForGroup", ReloadJobsForGroup);
+hub.on("updateOfflineMsgs", updateOfflineMsgs);
+hub.on("create", keepGroupsExpanded);
+hub.on("destroy", keepGroupsExpanded);
 
 if (TraceJS == "True") {
     $.connection.hub.logging = true;
@@ -152,14 +152,16 @@ function rowsBound(grid) {
 }
 
 // The hub sends create for every group the connection may view when it connects, so a group can
-// arrive twice (after the grid has read its groups): the later copy is dropped.
+// arrive twice (after the grid has read its groups): the first row takes the later copy's fields
+// and the later copy is dropped.
 function onDataBound(e) {
     var grid = e.sender, seen = {}, dup = null;
     $.each(grid.dataSource.data(), function (i, item) {
-        if (seen[item.Id]) {
-            dup = dup || item;
+        if (seen[item.Id] && !dup) {
+            dup = item;
+            $.each(item.toJSON(), function (field, value) { seen[item.Id][field] = value; });
         }
-        seen[item.Id] = true;
+        seen[item.Id] = seen[item.Id] || item;
     });
     if (dup) {
         grid.dataSource.remove(dup);
