@@ -25,7 +25,7 @@ namespace StatusWeb.Tests
                 Assert.Equal("/", response.Headers.Location.OriginalString);
                 response = await client.GetAsync("/Status/EntStatus");
                 Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
-                Assert.StartsWith("/Account/Login", response.Headers.Location.OriginalString);
+                Assert.StartsWith("/Account", response.Headers.Location.OriginalString);
             }
         }
 

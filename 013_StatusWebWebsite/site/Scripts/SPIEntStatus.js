@@ -91,7 +91,7 @@ function ReloadJobsForGroup(groupId) {
 // whole grid again and close its open rows), then writes the row's cells, its status icon, its
 // command button and, for a job, its open detail panel. False when the grid has no such row.
 function updateRow(grid, m, withDetail) {
-    var item = grid.dataSource.get(m.Id);
+    var item = findItem(grid, m.Id);
     if (!item) {
         return false;
     }
@@ -125,6 +125,11 @@ function setCommand(row, item) {
         .find(".k-grid-Cmd").html("<span class='k-button-text'>" + kendo.htmlEncode(name) + "</span>");
 }
 
+// The job grids' data source names no model id, so rows are found by their Id field.
+function findItem(grid, id) {
+    return $.grep(grid.dataSource.data(), function (item) { return item.Id == id; })[0];
+}
+
 function keepExpanded(grid) {
     ExpandedRows[grid.element.attr("id")] = grid.tbody.children("tr.k-master-row").filter(function () {
         return $(this).next(".k-detail-row").is(":visible");
@@ -143,7 +148,7 @@ function rowsBound(grid) {
     grid.tbody.children("tr[data-uid]").each(function () { setCommand($(this), grid.dataItem(this)); });
     var id = grid.element.attr("id");
     $.each(ExpandedRows[id] || [], function (i, rowId) {
-        var item = grid.dataSource.get(rowId);
+        var item = findItem(grid, rowId);
         if (item) {
             grid.expandRow(grid.tbody.children("tr[data-uid='" + item.uid + "']"));
         }
