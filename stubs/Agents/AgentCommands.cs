@@ -74,6 +74,7 @@ internal static partial class Agent
                 c.StatusAlerts = j.Alerts.Where(a => a.EventTime >= q.LowEventTime && a.EventTime <= q.HighEventTime
                     && (q.Flags.HasFlag(StatusAlertQuery.StatusAlertQuery_Flags.IncludeResolved) || !a.IsResolved)
                     && (!q.Flags.HasFlag(StatusAlertQuery.StatusAlertQuery_Flags.OnlyLastExecutionId) || a.ExecId == Last)).Select(a => a.Copy()).ToList();
+                if (c.StatusAlerts.Count == 0) c.StatusAlerts = null;   // no match: no list
             }
             else if (c.CommandType == Cmd.GetJobLogRecords)   // every record of the run (ExecId 0: of all runs)
                 c.LogRecords = j.Log.Where(x => c.ExecId == 0 || x.ExecId == c.ExecId).Select(x => x.Copy()).ToList();

@@ -28,13 +28,18 @@ var ExpandedRows = {};
 
 // The hub's calls to this page. They are added before start() so that the connection subscribes
 // to the hub. create and destroy are handled by the group grid's data source, which adds its own
-// handlers when the grid is set up; these run first and keep the open rows for its redraw.
+// handlers when the grid is set up; these run first and keep the open rows, as the data source
+// then draws the grid again.
 hub.on("updateGroup", updateGroup);
 hub.on("updateJob", updateJob);
 hub.on("ReloadJobsForGroup", ReloadJobsForGroup);
 hub.on("updateOfflineMsgs", updateOfflineMsgs);
-hub.on("create", keepGroupsExpanded);
-hub.on("destroy", keepGroupsExpanded);
+hub.on("create", function () { keepExpanded(groupsGrid()); });
+hub.on("destroy", function (m) {
+    if (m && findItem(groupsGrid(), m.Id)) {
+        keepExpanded(groupsGrid());
+    }
+});
 
 if (TraceJS == "True") {
     $.connection.hub.logging = true;
@@ -46,11 +51,8 @@ var hubStart = $.connection.hub.start();
 $.connection.hub.disconnected(function () {
     setTimeout(function () {
         hubStart = $.connection.hub.start().done(function () {
-            var grid = $("#groupsgrid").data("kendoGrid");
-            if (grid) {
-                keepExpanded(grid);
-                grid.dataSource.read();
-            }
+            keepExpanded(groupsGrid());
+            groupsGrid().dataSource.read();
         });
     }, 5000);
 });
@@ -64,8 +66,12 @@ function updateOfflineMsgs(msg) {
     $("#panelOfflineMsgs").text(msg || "").toggle(!!msg);
 }
 
+function groupsGrid() {
+    return $("#groupsgrid").data("kendoGrid");
+}
+
 function updateGroup(m) {
-    var grid = $("#groupsgrid").data("kendoGrid");
+    var grid = groupsGrid();
     if (grid && !updateRow(grid, m, false)) {
         keepExpanded(grid);
         grid.dataSource.pushCreate(m);
@@ -130,17 +136,21 @@ function findItem(grid, id) {
     return $.grep(grid.dataSource.data(), function (item) { return item.Id == id; })[0];
 }
 
+// Called just before a grid is drawn again: adds the ids of its open rows to those still to be
+// opened again, and ends the job grids inside them (left alone, a job grid whose read is still
+// under way fails when the answer comes).
 function keepExpanded(grid) {
-    ExpandedRows[grid.element.attr("id")] = grid.tbody.children("tr.k-master-row").filter(function () {
-        return $(this).next(".k-detail-row").is(":visible");
-    }).map(function () { return grid.dataItem(this).Id; }).get();
-}
-
-function keepGroupsExpanded() {
-    var grid = $("#groupsgrid").data("kendoGrid");
-    if (grid) {
-        keepExpanded(grid);
+    if (!grid) {
+        return;
     }
+    var ids = ExpandedRows[grid.element.attr("id")] = ExpandedRows[grid.element.attr("id")] || [];
+    grid.tbody.children("tr.k-master-row").each(function () {
+        var id = grid.dataItem(this).Id;
+        if ($(this).next(".k-detail-row").is(":visible") && $.inArray(id, ids) < 0) {
+            ids.push(id);
+        }
+    });
+    kendo.destroy(grid.tbody.children(".k-detail-row"));
 }
 
 // Sets each row's command button and opens again the rows that were open before the redraw.
@@ -158,7 +168,7 @@ function rowsBound(grid) {
 
 // The hub sends create for every group the connection may view when it connects, so a group can
 // arrive twice (after the grid has read its groups): the first row takes the later copy's fields
-// and the later copy is dropped.
+// and the later copy is removed once the data source has finished adding it.
 function onDataBound(e) {
     var grid = e.sender, seen = {}, dup = null;
     $.each(grid.dataSource.data(), function (i, item) {
@@ -169,10 +179,10 @@ function onDataBound(e) {
         seen[item.Id] = seen[item.Id] || item;
     });
     if (dup) {
-        grid.dataSource.remove(dup);
-        return;
+        setTimeout(function () { grid.dataSource.remove(dup); }, 0);
+    } else {
+        rowsBound(grid);
     }
-    rowsBound(grid);
 }
 
 function onJobDataBound(e) {

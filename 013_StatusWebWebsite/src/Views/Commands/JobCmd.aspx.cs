@@ -131,10 +131,10 @@ namespace StatusWebWebsite.Views.Commands
                         CommandName = cSPI.SPI_StringFromObj(Page.RouteData.Values["CommandName"]);
                     }
 
-                    // Only the route value "1" marks a group. Any other value, or no value, means
-                    // a single job.
+                    // Only the query string value O=1 marks a group. Any other value, or no value,
+                    // means a single job.
                     IsGroup = false;
-                    String IsGroupStr = cSPI.SPI_StringFromObj(Page.RouteData.Values["O"]);
+                    String IsGroupStr = cSPI.SPI_StringFromObj(Request.QueryString["O"]);
 
                     if (IsGroupStr == "1")
                         IsGroup = true;
@@ -298,7 +298,7 @@ namespace StatusWebWebsite.Views.Commands
                         case "Stop":
                             if (CurrModel.PromptForStopComment == true)
                             {
-                                String PromptText = CurrModel.PromptForStartMessage;
+                                String PromptText = CurrModel.PromptForStopMessage;
 
                                 if (PromptText.Contains("no value is entered") == false &&
                                     PromptText.Contains("value is required") == false &&
