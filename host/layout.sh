@@ -37,6 +37,8 @@ cp "$nm/signalr/jquery.signalR.min.js" "$site/Scripts/jquery.signalr-2.4.3.min.j
 cp "$nm/@progress/kendo-ui/umd/kendo.all.min.js" "$nm/@progress/kendo-ui/umd/kendo.aspnetmvc.min.js" "$site/Scripts/kendo/2023.1.117/"
 cp -r "$nm/@progress/kendo-ui/css/web/kendo.common.min.css" "$nm/@progress/kendo-ui/css/web/kendo.default.min.css" \
   "$nm/@progress/kendo-ui/css/web/Default" "$site/Content/kendo/2023.1.117/"
+mkdir -p "$site/Content/kendo/2023.1.117/fonts"
+cp -r "$nm/@progress/kendo-ui/css/web/fonts/glyphs" "$site/Content/kendo/2023.1.117/fonts/"
 
 # Missing art is a blank placeholder image.
 for name in $(cat "$root/host/images.txt"; sed "s/$/.png/" "$root/stubs/Agents/icons.txt"); do

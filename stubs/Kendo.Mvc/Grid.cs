@@ -107,7 +107,8 @@ namespace Kendo.Mvc.UI
 
         public GridColumnBuilder(Dictionary<string, object> column) { Column = column; }
 
-        public GridColumnBuilder Title(string title) { return Set("title", title); }
+        // An empty title is written as a space: kendo shows the field name for an empty one.
+        public GridColumnBuilder Title(string title) { return Set("title", title == "" ? " " : title); }
 
         public GridColumnBuilder Encoded(bool encoded) { return Set("encoded", encoded); }
 

@@ -23,23 +23,18 @@ var DetFields = {
     DetNextExecutionH: "NextExecutionHeader", DetNextExecution: "NextExecution"
 };
 
-// Ids of the rows each grid had open before it was drawn again (by grid element id).
+// Ids of the open rows of each grid (by element id) to open again once it is drawn again.
 var ExpandedRows = {};
 
-// The hub's calls to this page. They are added before start() so that the connection subscribes
-// to the hub. create and destroy are handled by the group grid's data source, which adds its own
-// handlers when the grid is set up; these run first and keep the open rows, as the data source
-// then draws the grid again.
+// The hub's calls to this page, added before start() so that the connection subscribes to the
+// hub. create and destroy are handled by the group grid's data source, which adds its own handlers
+// when the grid is set up.
 hub.on("updateGroup", updateGroup);
 hub.on("updateJob", updateJob);
 hub.on("ReloadJobsForGroup", ReloadJobsForGroup);
 hub.on("updateOfflineMsgs", updateOfflineMsgs);
-hub.on("create", function () { keepExpanded(groupsGrid()); });
-hub.on("destroy", function (m) {
-    if (m && findItem(groupsGrid(), m.Id)) {
-        keepExpanded(groupsGrid());
-    }
-});
+hub.on("create", function () { });
+hub.on("destroy", function () { });
 
 if (TraceJS == "True") {
     $.connection.hub.logging = true;
@@ -51,7 +46,6 @@ var hubStart = $.connection.hub.start();
 $.connection.hub.disconnected(function () {
     setTimeout(function () {
         hubStart = $.connection.hub.start().done(function () {
-            keepExpanded(groupsGrid());
             groupsGrid().dataSource.read();
         });
     }, 5000);
@@ -73,7 +67,6 @@ function groupsGrid() {
 function updateGroup(m) {
     var grid = groupsGrid();
     if (grid && !updateRow(grid, m, false)) {
-        keepExpanded(grid);
         grid.dataSource.pushCreate(m);
     }
 }
@@ -88,9 +81,13 @@ function updateJob(m) {
 function ReloadJobsForGroup(groupId) {
     var grid = $(document.getElementById("jobsgrid_" + groupId)).data("kendoGrid");
     if (grid) {
-        keepExpanded(grid);
         grid.dataSource.read();
     }
+}
+
+// The job grids' data source names no model id, so rows are found by their Id field.
+function findItem(grid, id) {
+    return $.grep(grid.dataSource.data(), function (item) { return item.Id == id; })[0];
 }
 
 // Puts the model's fields into the row's data item without a change event (which would draw the
@@ -131,18 +128,10 @@ function setCommand(row, item) {
         .find(".k-grid-Cmd").html("<span class='k-button-text'>" + kendo.htmlEncode(name) + "</span>");
 }
 
-// The job grids' data source names no model id, so rows are found by their Id field.
-function findItem(grid, id) {
-    return $.grep(grid.dataSource.data(), function (item) { return item.Id == id; })[0];
-}
-
-// Called just before a grid is drawn again: adds the ids of its open rows to those still to be
-// opened again, and ends the job grids inside them (left alone, a job grid whose read is still
-// under way fails when the answer comes).
+// Just before a grid is drawn again (a read, a sort, a row added or removed): notes its open rows
+// and ends the job grids inside them (a job grid whose read is still under way would otherwise
+// fail when the answer comes). Rows noted and not yet opened again are kept.
 function keepExpanded(grid) {
-    if (!grid) {
-        return;
-    }
     var ids = ExpandedRows[grid.element.attr("id")] = ExpandedRows[grid.element.attr("id")] || [];
     grid.tbody.children("tr.k-master-row").each(function () {
         var id = grid.dataItem(this).Id;
@@ -153,8 +142,12 @@ function keepExpanded(grid) {
     kendo.destroy(grid.tbody.children(".k-detail-row"));
 }
 
-// Sets each row's command button and opens again the rows that were open before the redraw.
+// Once a grid is bound: sets each row's command button and opens again the rows that were open.
 function rowsBound(grid) {
+    if (!grid.keepsExpanded) {
+        grid.keepsExpanded = true;
+        grid.bind("dataBinding", function () { keepExpanded(grid); });
+    }
     grid.tbody.children("tr[data-uid]").each(function () { setCommand($(this), grid.dataItem(this)); });
     var id = grid.element.attr("id");
     $.each(ExpandedRows[id] || [], function (i, rowId) {
@@ -189,13 +182,11 @@ function onJobDataBound(e) {
     rowsBound(e.sender);
 }
 
-// Sorting draws the rows again: the open ones are opened again once bound.
+// Sorting draws the grid again; its open rows are kept by keepExpanded.
 function onSort(e) {
-    keepExpanded(e.sender);
 }
 
 function onJobSort(e) {
-    keepExpanded(e.sender);
 }
 
 function error_handler(e) {
