@@ -7,6 +7,9 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
 
+// The site and the trace log tests share this machine's two cores; one at a time keeps their timing.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace StatusWeb.Tests
 {
     // Lays the site out and starts it the way the README's start command does (host/layout.sh,
