@@ -33,7 +33,6 @@ namespace ASP {
 
     using System.Web;
     using System.Web.Mvc;
-    using System.Web.Mvc.Html;
 
     public class _Page_Views_Home_Index_cshtml : System.Web.Mvc.WebViewPage<dynamic> {
         public _Page_Views_Home_Index_cshtml() {
