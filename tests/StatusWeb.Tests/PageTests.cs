@@ -166,6 +166,27 @@ namespace StatusWeb.Tests
         }
 
         [Fact]
+        public async Task JobLogSplitsALongLogIntoSegments()
+        {
+            MakeFolder("/tmp/statusweb-tests/bulk/src", 600);
+            MakeFolder("/tmp/statusweb-tests/bulk/dst", 0);
+            using (var s = await Operator())
+            {
+                var url = Link(await RunAsync(s, "Office", "Bulk Mirror"), "Log");
+                var form = (await WebForm.GetAsync(s.Client, url)).Set("chkShowDetails", "on");
+                form = new WebForm(await (await form.PostAsync(s.Client, url, "btnRefresh")).Content.ReadAsStringAsync());
+                Assert.Matches("There are [0-9,]+ records in this log.", form.Html);
+                Func<string, string[]> files = h => Regex.Matches(h, "f[0-9]+\\.txt").Cast<Match>().Select(m => m.Value).Distinct().ToArray();
+                var first = files(form.Html);
+                form.Set("comboSegments", form.Option("comboSegments", "2 of 2"));
+                var second = files(await (await form.PostAsync(s.Client, url, "btnRefresh")).Content.ReadAsStringAsync());
+                Assert.NotEmpty(first);
+                Assert.NotEmpty(second);
+                Assert.Empty(first.Intersect(second));
+            }
+        }
+
+        [Fact]
         public async Task MFTLogShowsTheCompletedActionsAsSoonAsTheHubAnswers()
         {
             MakeFolder("/tmp/statusweb-tests/transfer/src", 3);
