@@ -30,8 +30,9 @@ while read -r path type; do
     "$path" "$type" > "$site/bin/$name.compiled"
 done < "$root/host/pages.txt"
 
-# Browser side from npm (npm install at the root).
+# Browser side from npm (installed at the root when missing).
 nm=$root/node_modules
+[ -d "$nm/@progress/kendo-ui" ] || (cd "$root" && npm ci --no-audit --no-fund)
 cp "$nm/jquery/dist/jquery.js" "$site/Scripts/jquery-3.6.1.js"
 cp "$nm/signalr/jquery.signalR.min.js" "$site/Scripts/jquery.signalr-2.4.3.min.js"
 cp "$nm/@progress/kendo-ui/umd/kendo.all.min.js" "$nm/@progress/kendo-ui/umd/kendo.aspnetmvc.min.js" "$site/Scripts/kendo/2023.1.117/"
