@@ -52,6 +52,25 @@ namespace StatusWeb.Tests
             return (JObject)(await JobDataAsync((string)group["Id"])).First(j => (string)j["ScheduleName"] == jobName);
         }
 
+        // Starts the job through the hub and waits for its run to end; returns its last update.
+        public async Task<JObject> RunAsync(string group, string name)
+        {
+            var job = await FindJobAsync(group, name);
+            await Hub.Invoke("StartJob", name, (string)job["SchedulerName"], (string)job["Id"], "");
+            Assert.NotNull(WaitForJob((string)job["Id"], m => (bool)m["IsBusy"]));
+            var done = WaitForJob((string)job["Id"], m => !(bool)m["IsBusy"]);
+            Assert.NotNull(done);
+            return done;
+        }
+
+        // Empties the folder and writes that many files f0.txt, f1.txt, ... of that size into it.
+        public static void MakeFolder(string path, int files, int bytes = 100)
+        {
+            if (Directory.Exists(path)) Directory.Delete(path, true);
+            Directory.CreateDirectory(path);
+            for (int i = 0; i < files; i++) File.WriteAllBytes(Path.Combine(path, "f" + i + ".txt"), new byte[bytes]);
+        }
+
         // Waits for the job's updates until one satisfies the condition.
         public JObject WaitForJob(string id, Func<JObject, bool> condition, int seconds = 60)
         {
@@ -77,13 +96,6 @@ namespace StatusWeb.Tests
         private readonly SiteFixture _site;
         public HubTests(SiteFixture site) { _site = site; }
 
-        private static void MakeFolder(string path, int files, int bytes)
-        {
-            if (Directory.Exists(path)) Directory.Delete(path, true);
-            Directory.CreateDirectory(path);
-            for (int i = 0; i < files; i++) File.WriteAllBytes(Path.Combine(path, "f" + i + ".dat"), new byte[bytes]);
-        }
-
         [Fact]
         public async Task ReadGroupsReturnsOnlyTheGroupsTheUserMayView()
         {
@@ -100,16 +112,11 @@ namespace StatusWeb.Tests
         [Fact]
         public async Task StartJobRunsItToCompletionWithTheFolderCounts()
         {
-            MakeFolder("/tmp/statusweb-tests/quick/src", 3, 1000);
-            MakeFolder("/tmp/statusweb-tests/quick/dst", 1, 10);
-            File.WriteAllBytes("/tmp/statusweb-tests/quick/dst/f0.dat", new byte[10]);
+            HubSession.MakeFolder("/tmp/statusweb-tests/quick/src", 3, 1000);
+            HubSession.MakeFolder("/tmp/statusweb-tests/quick/dst", 1, 10);
             using (var s = await HubSession.StartAsync(_site, SiteFixture.Viewer, SiteFixture.ViewerPassword))
             {
-                var job = await s.FindJobAsync("Office", "Quick Mirror");
-                await s.Hub.Invoke("StartJob", "Quick Mirror", (string)job["SchedulerName"], (string)job["Id"], "");
-                Assert.NotNull(s.WaitForJob((string)job["Id"], m => (bool)m["IsBusy"]));
-                var done = s.WaitForJob((string)job["Id"], m => !(bool)m["IsBusy"]);
-                Assert.NotNull(done);
+                var done = await s.RunAsync("Office", "Quick Mirror");
                 Assert.Equal("2", (string)done["ItemsAddedFormatted"]);
                 Assert.Equal("1", (string)done["ItemsReplacedFormatted"]);
                 Assert.Equal(3, Directory.GetFiles("/tmp/statusweb-tests/quick/dst").Length);
@@ -119,8 +126,8 @@ namespace StatusWeb.Tests
         [Fact]
         public async Task StopJobStopsARunningJob()
         {
-            MakeFolder("/tmp/statusweb-tests/slow/src", 20, 100);
-            MakeFolder("/tmp/statusweb-tests/slow/dst", 0, 0);
+            HubSession.MakeFolder("/tmp/statusweb-tests/slow/src", 20);
+            HubSession.MakeFolder("/tmp/statusweb-tests/slow/dst", 0);
             using (var s = await HubSession.StartAsync(_site, SiteFixture.Operator, SiteFixture.OperatorPassword))
             {
                 var job = await s.FindJobAsync("Office", "Slow Mirror");
@@ -135,7 +142,7 @@ namespace StatusWeb.Tests
         [Fact]
         public async Task AUserWithoutStartRightsCannotStart()
         {
-            MakeFolder("/tmp/statusweb-tests/slow/src", 2, 100);
+            HubSession.MakeFolder("/tmp/statusweb-tests/slow/src", 2);
             using (var s = await HubSession.StartAsync(_site, SiteFixture.Viewer, SiteFixture.ViewerPassword))
             {
                 var job = await s.FindJobAsync("Office", "Slow Mirror");

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -16,25 +15,7 @@ namespace StatusWeb.Tests
         private readonly SiteFixture _site;
         public PageTests(SiteFixture site) { _site = site; }
 
-        private static void MakeFolder(string path, int files)
-        {
-            if (Directory.Exists(path)) Directory.Delete(path, true);
-            Directory.CreateDirectory(path);
-            for (int i = 0; i < files; i++) File.WriteAllText(Path.Combine(path, "f" + i + ".txt"), new string('x', 100 + i));
-        }
-
         private Task<HubSession> Operator() { return HubSession.StartAsync(_site, SiteFixture.Operator, SiteFixture.OperatorPassword); }
-
-        // Starts the job through the hub and waits for its run to end; returns its last update.
-        private static async Task<JObject> RunAsync(HubSession s, string group, string name)
-        {
-            var job = await s.FindJobAsync(group, name);
-            await s.Hub.Invoke("StartJob", name, (string)job["SchedulerName"], (string)job["Id"], "");
-            Assert.NotNull(s.WaitForJob((string)job["Id"], m => (bool)m["IsBusy"]));
-            var done = s.WaitForJob((string)job["Id"], m => !(bool)m["IsBusy"]);
-            Assert.NotNull(done);
-            return done;
-        }
 
         // The page a job's link of the given text points to.
         private static string Link(JObject job, string text)
@@ -52,8 +33,8 @@ namespace StatusWeb.Tests
         [Fact]
         public async Task JobCmdExecutesTheChosenCommandAndClosesTheDialog()
         {
-            MakeFolder("/tmp/statusweb-tests/quick/src", 4);
-            MakeFolder("/tmp/statusweb-tests/quick/dst", 0);
+            HubSession.MakeFolder("/tmp/statusweb-tests/quick/src", 4);
+            HubSession.MakeFolder("/tmp/statusweb-tests/quick/dst", 0);
             using (var s = await Operator())
             {
                 var job = await s.FindJobAsync("Office", "Quick Mirror");
@@ -70,7 +51,7 @@ namespace StatusWeb.Tests
         [Fact]
         public async Task JobCmdShowsRefusalsInTheErrorPanel()
         {
-            MakeFolder("/tmp/statusweb-tests/slow/src", 10);
+            HubSession.MakeFolder("/tmp/statusweb-tests/slow/src", 10);
             using (var s = await Operator())
             {
                 var job = await s.FindJobAsync("Office", "Slow Mirror");
@@ -142,11 +123,11 @@ namespace StatusWeb.Tests
         [Fact]
         public async Task JobLogShowsTheRunsRowsWithDetailsAndExports()
         {
-            MakeFolder("/tmp/statusweb-tests/quick/src", 2);
-            MakeFolder("/tmp/statusweb-tests/quick/dst", 0);
+            HubSession.MakeFolder("/tmp/statusweb-tests/quick/src", 2);
+            HubSession.MakeFolder("/tmp/statusweb-tests/quick/dst", 0);
             using (var s = await Operator())
             {
-                var url = Link(await RunAsync(s, "Office", "Quick Mirror"), "Log");
+                var url = Link(await s.RunAsync("Office", "Quick Mirror"), "Log");
                 var form = await WebForm.GetAsync(s.Client, url);
                 Assert.Contains("Job completed", form.Html);
                 Assert.DoesNotContain("f1.txt", form.Html);
@@ -168,11 +149,11 @@ namespace StatusWeb.Tests
         [Fact]
         public async Task JobLogSplitsALongLogIntoSegments()
         {
-            MakeFolder("/tmp/statusweb-tests/bulk/src", 600);
-            MakeFolder("/tmp/statusweb-tests/bulk/dst", 0);
+            HubSession.MakeFolder("/tmp/statusweb-tests/bulk/src", 600);
+            HubSession.MakeFolder("/tmp/statusweb-tests/bulk/dst", 0);
             using (var s = await Operator())
             {
-                var url = Link(await RunAsync(s, "Office", "Bulk Mirror"), "Log");
+                var url = Link(await s.RunAsync("Office", "Bulk Mirror"), "Log");
                 var form = (await WebForm.GetAsync(s.Client, url)).Set("chkShowDetails", "on");
                 form = new WebForm(await (await form.PostAsync(s.Client, url, "btnRefresh")).Content.ReadAsStringAsync());
                 Assert.Matches("There are [0-9,]+ records in this log.", form.Html);
@@ -189,11 +170,11 @@ namespace StatusWeb.Tests
         [Fact]
         public async Task MFTLogShowsTheCompletedActionsAsSoonAsTheHubAnswers()
         {
-            MakeFolder("/tmp/statusweb-tests/transfer/src", 3);
-            MakeFolder("/tmp/statusweb-tests/transfer/dst", 0);
+            HubSession.MakeFolder("/tmp/statusweb-tests/transfer/src", 3);
+            HubSession.MakeFolder("/tmp/statusweb-tests/transfer/dst", 0);
             using (var s = await Operator())
             {
-                var url = Link(await RunAsync(s, "Transfers", "Hub Transfer"), "MFT Log");
+                var url = Link(await s.RunAsync("Transfers", "Hub Transfer"), "MFT Log");
                 var started = DateTime.UtcNow;
                 var form = await WebForm.GetAsync(s.Client, url);
                 Assert.True(DateTime.UtcNow - started < TimeSpan.FromMinutes(1));
@@ -210,7 +191,7 @@ namespace StatusWeb.Tests
         {
             using (var s = await Operator())
             {
-                var url = Link(await RunAsync(s, "Office", "Missing Source"), "Alerts");
+                var url = Link(await s.RunAsync("Office", "Missing Source"), "Alerts");
                 var form = await WebForm.GetAsync(s.Client, url);
                 Assert.Contains("does not exist", form.Html);
                 var html = await (await form.PostAsync(s.Client, url, "btnPerformActions")).Content.ReadAsStringAsync();
