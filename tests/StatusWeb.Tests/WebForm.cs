@@ -52,12 +52,6 @@ namespace StatusWeb.Tests
             return this;
         }
 
-        public WebForm Uncheck(string id)
-        {
-            Fields.Remove(Name(id));
-            return this;
-        }
-
         // The index a select posts for the option with this text.
         public string Option(string id, string text)
         {
