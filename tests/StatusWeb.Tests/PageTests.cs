@@ -174,6 +174,8 @@ namespace StatusWeb.Tests
             HubSession.MakeFolder("/tmp/statusweb-tests/transfer/dst", 0);
             using (var s = await Operator())
             {
+                // The browser's zone is five hours behind the site's: the grid's times and the dates typed are in it.
+                s.Cookies.Add(new Cookie("ZoneOffsetMinutes", "-300", "/", "127.0.0.1"));
                 var url = Link(await s.RunAsync("Transfers", "Hub Transfer"), "MFT Log");
                 var started = DateTime.UtcNow;
                 var form = await WebForm.GetAsync(s.Client, url);
@@ -183,6 +185,16 @@ namespace StatusWeb.Tests
                 var html = await (await form.PostAsync(s.Client, url, "btnRefresh")).Content.ReadAsStringAsync();
                 Assert.Contains("f2.txt", html);
                 Assert.DoesNotContain("f1.txt", html);
+
+                // A second run replaces the rewritten files; a low date between the runs shows its rows alone.
+                var between = DateTime.UtcNow.AddSeconds(1);
+                await Task.Delay(2000);
+                HubSession.MakeFolder("/tmp/statusweb-tests/transfer/src", 3);
+                await s.RunAsync("Transfers", "Hub Transfer");
+                form.Set("comboJobs", "0").Set("dateLowDate", between.AddMinutes(-300).ToString("yyyy-MM-ddTHH:mm:ss"));
+                html = await (await form.PostAsync(s.Client, url, "btnRefresh")).Content.ReadAsStringAsync();
+                Assert.Contains("replaced ", html);
+                Assert.DoesNotContain("added ", html);
             }
         }
 

@@ -203,9 +203,11 @@ function error_handler(e) {
     alert("Errors:\n" + message);
 }
 
-// Opens the row's command page (CommandPath is relative to the site) in the command window.
+// Opens the row's command page (CommandPath is relative to the site) in the command window. A job
+// grid sits in its group's row: the click stops there, so the group grid does not take it too.
 function cmdJobOnClick(e) {
     e.preventDefault();
+    e.stopPropagation();
     var item = this.dataItem($(e.currentTarget).closest("tr"));
     if (!item.CommandPath) {
         return;

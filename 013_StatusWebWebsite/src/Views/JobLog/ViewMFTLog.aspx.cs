@@ -285,14 +285,15 @@ namespace StatusWebWebsite.Views.JobLog
         else FSReq.HighDate = dateHighDate.SelectedDate.Value;
 
         // The sentinel bounds are sent unconverted so the open ends of the range stay exactly at
-        // the values the agent compares against. Only real user-chosen dates are shifted to UTC.
-        if (FSReq.LowDate != SPIBase.DBDateZero)
+        // the values the agent compares against. Only real user-chosen dates are shifted to UTC,
+        // by the browser's offset that the grid shows its times in.
+        if (FSReq.LowDate != SPIBase.DBDateZero && ZoneOffsetInMinutes != int.MinValue)
           {
-          FSReq.LowDate = FSReq.LowDate.ToUniversalTime();
+          FSReq.LowDate = FSReq.LowDate.AddMinutes(-ZoneOffsetInMinutes);
           }
-        if (FSReq.HighDate < SPIBase.DBDateSafeMax)
+        if (FSReq.HighDate < SPIBase.DBDateSafeMax && ZoneOffsetInMinutes != int.MinValue)
           {
-          FSReq.HighDate = FSReq.HighDate.ToUniversalTime();
+          FSReq.HighDate = FSReq.HighDate.AddMinutes(-ZoneOffsetInMinutes);
           }
 
 
