@@ -8,7 +8,6 @@ namespace StatusWebWebsite
     {
         public enum LogonType
         {
-            LOGON32_LOGON_INTERACTIVE = 2,
             LOGON32_LOGON_NETWORK = 3,
         }
 

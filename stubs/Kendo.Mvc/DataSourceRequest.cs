@@ -31,8 +31,6 @@ namespace Kendo.Mvc.UI
     {
         public IEnumerable Data { get; set; }
         public int Total { get; set; }
-        public IEnumerable AggregateResults { get; set; }
-        public object Errors { get; set; }
     }
 
     public class DataSourceRequestAttribute : CustomModelBinderAttribute

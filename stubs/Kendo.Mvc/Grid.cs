@@ -10,8 +10,7 @@ namespace Kendo.Mvc.UI
 {
     public enum GridSortMode
     {
-        SingleColumn,
-        MultipleColumn
+        SingleColumn
     }
 
     public class GridBuilder<T> : WidgetBuilderBase<GridBuilder<T>> where T : class
@@ -175,7 +174,7 @@ namespace Kendo.Mvc.UI
 
         public GridSortableSettingsBuilder SortMode(GridSortMode mode)
         {
-            Sortable["mode"] = mode == GridSortMode.SingleColumn ? "single" : "multiple";
+            Sortable["mode"] = "single";
             return this;
         }
     }

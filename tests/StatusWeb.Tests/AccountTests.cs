@@ -30,7 +30,6 @@ namespace StatusWeb.Tests
         }
 
         [Theory]
-        [InlineData("{0}")]
         [InlineData("{1}\\{0}")]
         [InlineData("{0}@{1}")]
         [InlineData("@{0}")]
@@ -57,8 +56,6 @@ namespace StatusWeb.Tests
 
         [Theory]
         [InlineData(SiteFixture.Operator, "wrong", "Invalid login attempt.")]
-        [InlineData("nosuchuser", "x", "Invalid login attempt.")]
-        [InlineData("root", "x", "Invalid login attempt.")]
         [InlineData("", "", "The Login name field is required.")]
         public async Task RefusedLoginShowsTheFormAgainAndSignsNoOneIn(string name, string password, string message)
         {

@@ -124,7 +124,7 @@ namespace StatusWebWebsite.Controllers
             {
                 lDebugToken = cSPI.SPIEnter(ModuleName + ".SendAsyncCommand", SPIBase.EnterExitTraceLevels.Debug);
                 StatusServer.StatusSendCommand(Command);
-                String ExData = Command.ExData?.Message; 
+                String ExData = Command.ExData.Message; 
                 return;
             }
             catch (Exception e)
