@@ -259,7 +259,7 @@ internal static partial class Agent
             var d = new FileInfo(Path.Combine(To, s.Name));
             it.ItemsScanned++;
             if (!d.Exists) Act(j, r, Cat.Add, s.FullName, d.FullName);
-            else if (Mirror ? s.Length != d.Length || s.LastWriteTimeUtc != d.LastWriteTimeUtc : s.LastWriteTimeUtc > d.LastWriteTimeUtc)
+            else if (Mirror ? s.Length != d.Length || Micros(s) != Micros(d) : Micros(s) > Micros(d))
                 Act(j, r, Cat.Replace, s.FullName, d.FullName);
             else Log(j, r, Sev.ES_Trace, Cat.Undefined, "Unchanged " + d.FullName, s.FullName);
             if (j.Def.DelayMs > 0) Token.WaitHandle.WaitOne(j.Def.DelayMs);
@@ -273,6 +273,9 @@ internal static partial class Agent
         foreach (string Sub in Directory.GetDirectories(From).OrderBy(x => x, StringComparer.Ordinal))
             Copy(j, r, Sub, Path.Combine(To, Path.GetFileName(Sub)), Mirror, Token);
     }
+
+    /// <summary>A file's last write time in whole microseconds: the precision that the time set on a copy keeps.</summary>
+    private static long Micros(FileInfo Info) => Info.LastWriteTimeUtc.Ticks / 10;
 
     /// <summary>Does one action (copy From to To, delete To, or find the source folder From) and returns the bytes copied.</summary>
     private static long Do(Cat Action, string From, string To)

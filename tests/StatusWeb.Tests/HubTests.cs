@@ -120,6 +120,7 @@ namespace StatusWeb.Tests
                 Assert.Equal("2", (string)done["ItemsAddedFormatted"]);
                 Assert.Equal("1", (string)done["ItemsReplacedFormatted"]);
                 Assert.Equal(3, Directory.GetFiles("/tmp/statusweb-tests/quick/dst").Length);
+                Assert.Equal("0", (string)(await s.RunAsync("Office", "Quick Mirror"))["ItemsReplacedFormatted"]);   // nothing changed
             }
         }
 
