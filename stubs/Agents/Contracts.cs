@@ -187,7 +187,7 @@ namespace MFTConnectorLib
 
     public class MFTFileStatusRequest
     {
-        public enum CommandTypes { CmdType_GetMFTLogOutput, CmdType_GetJobExecs, PauseAllMFTJobs, ResumeAllMFTJobs }
+        public enum CommandTypes { CmdType_GetMFTLogOutput, CmdType_GetJobExecs }
         [Flags]
         public enum MFTFileStatusRequest_Flags
         {
