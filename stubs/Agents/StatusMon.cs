@@ -40,7 +40,7 @@ public class StatusMon : INotifyPropertyChanged, IDisposable
             .Select(s => $"{s.Set.Kind} {s.ComputerName} is offline."));
 
     /// <summary>The stand-in holds no licence.</summary>
-    public string LicensedOrgName => "Unlicensed";
+    public string LicensedOrgName => "";
 
     /// <summary>The first call lists the groups and jobs of the schedulers that answer; later calls report them again.</summary>
     public void AskSchedulersForJobsStatus()
