@@ -30,7 +30,7 @@ internal static partial class Agent
     internal class JobDef
     {
         public string Name = "", Type = "MirrorDir", Group = "", Source = "", Destination = "", PromptForStartMessage = "", PromptForStopMessage = "";
-        public bool PromptForStartComment, PromptForStopComment, CreateFolders = true;
+        public bool PromptForStartComment, PromptForStopComment;
         public int DelayMs;
         public List<string> View = new List<string>(), Start = new List<string>(), Stop = new List<string>();
     }
@@ -119,12 +119,6 @@ internal static partial class Agent
                     foreach (var Rights in new[] { it.GroupPermissions, g.Item.GroupPermissions })
                         foreach (string n in Names)
                             Rights[n] = (Rights.TryGetValue(n, out var f) ? f : 0) | Right;
-                if (d.CreateFolders && !Directory.Exists(d.Source))
-                {   // A new source folder gets a few files, so that a run has something to copy.
-                    Directory.CreateDirectory(Path.Combine(d.Source, "sub"));
-                    foreach (string f in new[] { "a.txt", "b.txt", "c.txt", "sub/d.txt", "sub/e.txt" })
-                        File.WriteAllText(Path.Combine(d.Source, f), d.Name + ": " + f + Environment.NewLine);
-                }
                 g.Jobs.Add(j);
                 Jobs.Add(j);
                 Display(j);
