@@ -25,8 +25,17 @@ namespace SPIStatusMonLib;
 internal static partial class Agent
 {
     // The data file (JSON, member names matched ignoring case)
-    internal class SchedDef { public string Name = "."; public string Kind = "sync"; public bool Online = true; }
-    internal class GroupDef { public string Name = ""; public bool Mft; }
+    internal class SchedDef
+    {
+        public string Name = ".";
+        public string Kind = "sync";
+        public bool Online = true;
+    }
+    internal class GroupDef
+    {
+        public string Name = "";
+        public bool Mft;
+    }
     internal class JobDef
     {
         public string Name = "", Type = "MirrorDir", Group = "", Source = "", Destination = "", PromptForStartMessage = "", PromptForStopMessage = "";
@@ -41,11 +50,25 @@ internal static partial class Agent
         public List<JobDef> Jobs = new List<JobDef>();
     }
 
-    internal class Run { public long ExecId; public DateTime Start, End; public long Bytes, Scanned, Errors, Deleted; }
-    internal class Grp { public string Name; public JobStatusItem Item; public bool Mft; public List<Job> Jobs = new List<Job>(); }
+    internal class Run
+    {
+        public long ExecId;
+        public DateTime Start, End;
+        public long Bytes, Scanned, Errors, Deleted;
+    }
+    internal class Grp
+    {
+        public string Name;
+        public JobStatusItem Item;
+        public bool Mft;
+        public List<Job> Jobs = new List<Job>();
+    }
     internal class Job
     {
-        public JobDef Def; public JobStatusItem Item; public Grp Group; public bool Mft;
+        public JobDef Def;
+        public JobStatusItem Item;
+        public Grp Group;
+        public bool Mft;
         public List<Run> Runs = new List<Run>();
         public List<LogRecord> Log = new List<LogRecord>();
         public List<StatusAlert> Alerts = new List<StatusAlert>();
@@ -82,46 +105,59 @@ internal static partial class Agent
             if (cSPI?.cSPILog.LogIsActive == true) cSPI.cSPILog.InsertMsg("Agents data file: " + DataPath);
 
             Sets = new List<ComServiceSet> { new ComServiceSet(false) };
-            if (Data.Schedulers.Any(s => IsMft(s.Kind)) || Data.Groups.Any(g => g.Mft))
+            if (Data.Schedulers.Any(Sched => IsMft(Sched.Kind)) || Data.Groups.Any(Group => Group.Mft))
                 Sets.Add(new ComServiceSet(true));
-            foreach (var s in Data.Schedulers)
+            foreach (var Sched in Data.Schedulers)
             {
-                var Set = Sets.Last(x => x.IsMFT == IsMft(s.Kind));
-                Set.Services.Add(new ComServiceItem { ComputerName = LocalName(s.Name), Set = Set, StatusConnected = s.Online });
+                var Set = Sets.Last(ServiceSet => ServiceSet.IsMFT == IsMft(Sched.Kind));
+                Set.Services.Add(new ComServiceItem { ComputerName = LocalName(Sched.Name), Set = Set, StatusConnected = Sched.Online });
             }
 
-            Groups = Data.Groups.Select((d, i) => new Grp { Name = d.Name, Mft = d.Mft, Item = NewItem(d.Mft, d.Name, d.Name) }).ToList();
-            foreach (var (g, i) in Groups.Select((g, i) => (g, i)))
+            Groups = Data.Groups.Select((Def, Index) => new Grp { Name = Def.Name, Mft = Def.Mft, Item = NewItem(Def.Mft, Def.Name, Def.Name) }).ToList();
+            foreach (var (Group, Index) in Groups.Select((Group, Index) => (Group, Index)))
             {
-                var it = g.Item;
-                it.IsGroup = true;
-                it.JobIconType = "JobIconGroup";
-                if (g.Mft) it.DesktopFolderIdGuid = IdFor("group:" + g.Name); else it.DesktopFolderId = i + 1;
-                it.EntKey = JobStatusItem.CreateGroupKey(it.DBGuid, it.DesktopFolderId, it.DesktopFolderIdGuid);
+                var Item = Group.Item;
+                Item.IsGroup = true;
+                Item.JobIconType = "JobIconGroup";
+                if (Group.Mft)
+                    Item.DesktopFolderIdGuid = IdFor("group:" + Group.Name);
+                else
+                    Item.DesktopFolderId = Index + 1;
+                Item.EntKey = JobStatusItem.CreateGroupKey(Item.DBGuid, Item.DesktopFolderId, Item.DesktopFolderIdGuid);
             }
             Jobs = new List<Job>();
-            foreach (var (d, i) in Data.Jobs.Select((d, i) => (d, i)))
+            foreach (var (Def, Index) in Data.Jobs.Select((Def, Index) => (Def, Index)))
             {
-                var g = Groups.Find(x => x.Name.Equals(d.Group, IC)) ?? throw new InvalidDataException($"Job '{d.Name}' names the unknown group '{d.Group}'. ");
-                var j = new Job { Def = d, Group = g, Mft = g.Mft, Item = NewItem(g.Mft, d.Name, g.Name) };
-                var it = j.Item;
-                it.JobType = (SyncObjectTypes)Enum.Parse(typeof(SyncObjectTypes), d.Type, true);
-                it.JobIconType = g.Mft ? "JobIconMFT" : "JobIconSync";
-                it.JobId = IdFor("job:" + d.Name);
-                if (g.Mft) { it.RuleSetId = it.JobId; it.DesktopFolderIdGuid = g.Item.DesktopFolderIdGuid; }
-                else { it.ScheduleId = it.RelationId = i + 1; it.DesktopFolderId = g.Item.DesktopFolderId; }
-                it.EntKey = JobStatusItem.CreateJobKey(it.ScheduleId, it.DBGuid, it.RuleSetId);
-                it.PromptForStartComment = d.PromptForStartComment; it.PromptForStartMessage = d.PromptForStartMessage ?? "";
-                it.PromptForStopComment = d.PromptForStopComment; it.PromptForStopMessage = d.PromptForStopMessage ?? "";
+                var Group = Groups.Find(Candidate => Candidate.Name.Equals(Def.Group, IC)) ?? throw new InvalidDataException($"Job '{Def.Name}' names the unknown group '{Def.Group}'. ");
+                var Job = new Job { Def = Def, Group = Group, Mft = Group.Mft, Item = NewItem(Group.Mft, Def.Name, Group.Name) };
+                var Item = Job.Item;
+                Item.JobType = (SyncObjectTypes)Enum.Parse(typeof(SyncObjectTypes), Def.Type, true);
+                Item.JobIconType = Group.Mft ? "JobIconMFT" : "JobIconSync";
+                Item.JobId = IdFor("job:" + Def.Name);
+                if (Group.Mft)
+                {
+                    Item.RuleSetId = Item.JobId;
+                    Item.DesktopFolderIdGuid = Group.Item.DesktopFolderIdGuid;
+                }
+                else
+                {
+                    Item.ScheduleId = Item.RelationId = Index + 1;
+                    Item.DesktopFolderId = Group.Item.DesktopFolderId;
+                }
+                Item.EntKey = JobStatusItem.CreateJobKey(Item.ScheduleId, Item.DBGuid, Item.RuleSetId);
+                Item.PromptForStartComment = Def.PromptForStartComment;
+                Item.PromptForStartMessage = Def.PromptForStartMessage ?? "";
+                Item.PromptForStopComment = Def.PromptForStopComment;
+                Item.PromptForStopMessage = Def.PromptForStopMessage ?? "";
                 // A group's rights are those of its jobs together.
-                foreach (var (Names, Right) in new[] { (d.View, PermissionGrantedFlags.AccessReadFlag),
-                    (d.Start, PermissionGrantedFlags.AccessControlFlag), (d.Stop, PermissionGrantedFlags.AccessScheduleFlag) })
-                    foreach (var Rights in new[] { it.GroupPermissions, g.Item.GroupPermissions })
-                        foreach (string n in Names)
-                            Rights[n] = (Rights.TryGetValue(n, out var f) ? f : 0) | Right;
-                g.Jobs.Add(j);
-                Jobs.Add(j);
-                Display(j);
+                foreach (var (Names, Right) in new[] { (Def.View, PermissionGrantedFlags.AccessReadFlag),
+                    (Def.Start, PermissionGrantedFlags.AccessControlFlag), (Def.Stop, PermissionGrantedFlags.AccessScheduleFlag) })
+                    foreach (var Rights in new[] { Item.GroupPermissions, Group.Item.GroupPermissions })
+                        foreach (string GroupName in Names)
+                            Rights[GroupName] = (Rights.TryGetValue(GroupName, out var Granted) ? Granted : 0) | Right;
+                Group.Jobs.Add(Job);
+                Jobs.Add(Job);
+                Display(Job);
             }
             Groups.ForEach(Aggregate);
         }
@@ -131,141 +167,167 @@ internal static partial class Agent
 
     private static JobStatusItem NewItem(bool Mft, string Name, string GroupName)
     {
-        var it = new JobStatusItem
+        var Item = new JobStatusItem
         {
             IsMFT = Mft, DBGuid = IdFor(Mft ? "db:mft" : "db:sync"), ScheduleName = Name, GroupFullName = GroupName, DesktopFolderName = GroupName,
             ProductId = Mft ? SPIBase.ProductIds.SynchronizeItPro : SPIBase.ProductIds.SynchronizeIt
         };
-        var Names = Sets.Where(x => x.IsMFT == Mft).SelectMany(x => x.Services).Select(s => s.ComputerName).ToList();
-        Names.ForEach(n => it.SchedulerList[n] = IdFor("sched:" + n));
-        it.SchedulerName = string.Join(Environment.NewLine, Names);
-        return it;
+        var Names = Sets.Where(Set => Set.IsMFT == Mft).SelectMany(Set => Set.Services).Select(Service => Service.ComputerName).ToList();
+        Names.ForEach(ComputerName => Item.SchedulerList[ComputerName] = IdFor("sched:" + ComputerName));
+        Item.SchedulerName = string.Join(Environment.NewLine, Names);
+        return Item;
     }
 
-    private static void Display(Job j)
+    private static void Display(Job Job)
     {
-        var it = j.Item;
-        if (j.Cts != null) it.Duration = DateTime.UtcNow - it.JobStartTime;
-        it.BytesTransmittedFormatted = j.Mft ? $"{it.BytesCopied:n0} bytes" : "";
-        lock (j) { it.NumAlerts = j.Alerts.Count(a => !a.IsResolved); it.TotalAlerts = j.Alerts.Count; }
-        SetIcon(it, j.Outcome == "" ? "" : $" (last run {j.Outcome})");
+        var Item = Job.Item;
+        if (Job.Cts != null) Item.Duration = DateTime.UtcNow - Item.JobStartTime;
+        Item.BytesTransmittedFormatted = Job.Mft ? $"{Item.BytesCopied:n0} bytes" : "";
+        lock (Job)
+        {
+            Item.NumAlerts = Job.Alerts.Count(Alert => !Alert.IsResolved);
+            Item.TotalAlerts = Job.Alerts.Count;
+        }
+        SetIcon(Item, Job.Outcome == "" ? "" : $" (last run {Job.Outcome})");
     }
 
-    private static void SetIcon(JobStatusItem it, string Suffix)
-        => (it.StatusIconName, it.JobStatusDisplay) = it.JobStatus switch
+    private static void SetIcon(JobStatusItem Item, string Suffix)
+        => (Item.StatusIconName, Item.JobStatusDisplay) = Item.JobStatus switch
         {
             JobObjectStatus.Running => ("StatusRunning", "Running"),
             JobObjectStatus.Canceling => ("StatusStopping", "Canceling"),
             JobObjectStatus.MFTEnabled => ("StatusEnabled", "Enabled" + Suffix),
             JobObjectStatus.MFTDisabled => ("StatusDisabled", "Disabled" + Suffix),
             JobObjectStatus.Held => ("StatusHeld", "Held" + Suffix),
-            _ => (it.NumErrors > 0 ? "StatusError" : "StatusIdle", "Idle" + Suffix)
+            _ => (Item.NumErrors > 0 ? "StatusError" : "StatusIdle", "Idle" + Suffix)
         };
 
     /// <summary>A group shows the sums of its jobs and runs while any of them runs.</summary>
-    private static void Aggregate(Grp g)
+    private static void Aggregate(Grp Group)
     {
-        var Items = g.Jobs.Select(x => x.Item).ToList();
-        var it = g.Item;
-        it.ItemsScanned = Items.Sum(x => x.ItemsScanned); it.FoldersScanned = Items.Sum(x => x.FoldersScanned);
-        it.ItemsAdded = Items.Sum(x => x.ItemsAdded); it.ItemsReplaced = Items.Sum(x => x.ItemsReplaced);
-        it.ItemsDeleted = Items.Sum(x => x.ItemsDeleted); it.BytesCopied = Items.Sum(x => x.BytesCopied);
-        it.NumErrors = Items.Sum(x => x.NumErrors); it.NumAlerts = Items.Sum(x => x.NumAlerts); it.TotalAlerts = Items.Sum(x => x.TotalAlerts);
-        it.NumActiveTasks = Items.Count(x => x.JobStatus == JobObjectStatus.Running || x.JobStatus == JobObjectStatus.Canceling);
-        bool All(JobObjectStatus s) => g.Mft && Items.Count > 0 && Items.All(x => x.JobStatus == s);
-        it.JobStatus = it.NumActiveTasks > 0 ? JobObjectStatus.Running : All(JobObjectStatus.MFTEnabled) ? JobObjectStatus.MFTEnabled
+        var Items = Group.Jobs.Select(Job => Job.Item).ToList();
+        var Item = Group.Item;
+        Item.ItemsScanned = Items.Sum(JobItem => JobItem.ItemsScanned);
+        Item.FoldersScanned = Items.Sum(JobItem => JobItem.FoldersScanned);
+        Item.ItemsAdded = Items.Sum(JobItem => JobItem.ItemsAdded);
+        Item.ItemsReplaced = Items.Sum(JobItem => JobItem.ItemsReplaced);
+        Item.ItemsDeleted = Items.Sum(JobItem => JobItem.ItemsDeleted);
+        Item.BytesCopied = Items.Sum(JobItem => JobItem.BytesCopied);
+        Item.NumErrors = Items.Sum(JobItem => JobItem.NumErrors);
+        Item.NumAlerts = Items.Sum(JobItem => JobItem.NumAlerts);
+        Item.TotalAlerts = Items.Sum(JobItem => JobItem.TotalAlerts);
+        Item.NumActiveTasks = Items.Count(JobItem => JobItem.JobStatus == JobObjectStatus.Running || JobItem.JobStatus == JobObjectStatus.Canceling);
+        bool All(JobObjectStatus Status) => Group.Mft && Items.Count > 0 && Items.All(JobItem => JobItem.JobStatus == Status);
+        Item.JobStatus = Item.NumActiveTasks > 0 ? JobObjectStatus.Running : All(JobObjectStatus.MFTEnabled) ? JobObjectStatus.MFTEnabled
             : All(JobObjectStatus.MFTDisabled) ? JobObjectStatus.MFTDisabled : JobObjectStatus.Idle;
-        SetIcon(it, "");
+        SetIcon(Item, "");
     }
 
     /// <summary>Reports a job and its group as changed (called with no lock held).</summary>
-    private static void Changed(Job j)
+    private static void Changed(Job Job)
     {
-        j.LastRaise = DateTime.UtcNow;
-        Display(j);
-        Aggregate(j.Group);
-        ItemChanged?.Invoke(j.Item);
-        ItemChanged?.Invoke(j.Group.Item);
+        Job.LastRaise = DateTime.UtcNow;
+        Display(Job);
+        Aggregate(Job.Group);
+        ItemChanged?.Invoke(Job.Item);
+        ItemChanged?.Invoke(Job.Group.Item);
     }
 
-    private static string StartRun(Job j, string User, string Comment)
+    private static string StartRun(Job Job, string User, string Comment)
     {
-        var it = j.Item;
-        var r = new Run { ExecId = Interlocked.Increment(ref s_ExecId), Start = DateTime.UtcNow, End = SPIBase.DBDateSafeMax };
-        lock (j)
+        var Item = Job.Item;
+        var Run = new Run { ExecId = Interlocked.Increment(ref s_ExecId), Start = DateTime.UtcNow, End = SPIBase.DBDateSafeMax };
+        lock (Job)
         {
-            if (j.Cts != null) return $"The job '{j.Def.Name}' is already running. ";
-            if (j.Base == JobObjectStatus.MFTDisabled) return $"The job '{j.Def.Name}' is disabled. ";
-            j.Cts = new CancellationTokenSource();
-            j.Runs.Add(r);
-            it.ExecId = r.ExecId; it.JobStartTime = r.Start; it.JobCompletedTime = SPIBase.DBDateZero; it.Duration = TimeSpan.Zero;
-            it.ItemsScanned = it.FoldersScanned = it.ItemsAdded = it.ItemsReplaced = it.ItemsDeleted = it.BytesCopied = 0;
-            it.NumErrors = 0; it.ErrorMessage = ""; it.JobStatus = JobObjectStatus.Running;
+            if (Job.Cts != null) return $"The job '{Job.Def.Name}' is already running. ";
+            if (Job.Base == JobObjectStatus.MFTDisabled) return $"The job '{Job.Def.Name}' is disabled. ";
+            Job.Cts = new CancellationTokenSource();
+            Job.Runs.Add(Run);
+            Item.ExecId = Run.ExecId;
+            Item.JobStartTime = Run.Start;
+            Item.JobCompletedTime = SPIBase.DBDateZero;
+            Item.Duration = TimeSpan.Zero;
+            Item.ItemsScanned = Item.FoldersScanned = Item.ItemsAdded = Item.ItemsReplaced = Item.ItemsDeleted = Item.BytesCopied = 0;
+            Item.NumErrors = 0;
+            Item.ErrorMessage = "";
+            Item.JobStatus = JobObjectStatus.Running;
         }
-        var Token = j.Cts.Token;
-        new Thread(() => Execute(j, r, User, Comment, Token)) { IsBackground = true, Name = "Job " + j.Def.Name }.Start();
+        var Token = Job.Cts.Token;
+        new Thread(() => Execute(Job, Run, User, Comment, Token)) { IsBackground = true, Name = "Job " + Job.Def.Name }.Start();
         return null;
     }
 
-    private static void Execute(Job j, Run r, string User, string Comment, CancellationToken Token)
+    private static void Execute(Job Job, Run Run, string User, string Comment, CancellationToken Token)
     {
-        var it = j.Item;
+        var Item = Job.Item;
         string Outcome = "completed";
         try
         {
-            Log(j, r, Sev.ES_Info, Cat.Application, (User == "" ? "Job started." : $"Job started by {User}.") + (Comment == "" ? "" : " " + Comment));
-            Changed(j);
-            if (!Directory.Exists(j.Def.Source))
-                Fail(j, r, Cat.Application, $"The source folder '{j.Def.Source}' does not exist. ", j.Def.Source, null);
+            Log(Job, Run, Sev.ES_Info, Cat.Application, (User == "" ? "Job started." : $"Job started by {User}.") + (Comment == "" ? "" : " " + Comment));
+            Changed(Job);
+            if (!Directory.Exists(Job.Def.Source))
+                Fail(Job, Run, Cat.Application, $"The source folder '{Job.Def.Source}' does not exist. ", Job.Def.Source, null);
             else
             {   // A SyncPair copies newer files both ways and deletes nothing; the other types mirror.
-                bool TwoWay = it.JobType == SyncObjectTypes.SyncPair;
-                Copy(j, r, j.Def.Source, j.Def.Destination, !TwoWay, Token);
-                if (TwoWay) Copy(j, r, j.Def.Destination, j.Def.Source, false, Token);
+                bool TwoWay = Item.JobType == SyncObjectTypes.SyncPair;
+                Copy(Job, Run, Job.Def.Source, Job.Def.Destination, !TwoWay, Token);
+                if (TwoWay) Copy(Job, Run, Job.Def.Destination, Job.Def.Source, false, Token);
             }
-            if (it.NumErrors > 0) Outcome = "completed with errors";
+            if (Item.NumErrors > 0) Outcome = "completed with errors";
         }
         catch (OperationCanceledException) { Outcome = "canceled"; }
-        catch (Exception e) { Fail(j, r, Cat.Application, e.Message, j.Def.Source, null); Outcome = "failed"; }
-        lock (j)
+        catch (Exception Ex)
         {
-            r.End = DateTime.UtcNow; r.Bytes = it.BytesCopied; r.Scanned = it.ItemsScanned; r.Errors = it.NumErrors; r.Deleted = it.ItemsDeleted;
-            it.JobCompletedTime = r.End; it.Duration = r.End - r.Start; it.StatusLine1 = "";
-            it.JobStatus = j.Base; j.Outcome = Outcome; j.Cts = null;
+            Fail(Job, Run, Cat.Application, Ex.Message, Job.Def.Source, null);
+            Outcome = "failed";
         }
-        Log(j, r, Sev.ES_Info, Cat.Application, $"Job {Outcome}: {it.ItemsScanned:n0} scanned, {it.ItemsAdded:n0} added, " +
-            $"{it.ItemsReplaced:n0} replaced, {it.ItemsDeleted:n0} deleted, {it.BytesCopied:n0} bytes, {it.NumErrors:n0} errors.");
-        Changed(j);
+        lock (Job)
+        {
+            Run.End = DateTime.UtcNow;
+            Run.Bytes = Item.BytesCopied;
+            Run.Scanned = Item.ItemsScanned;
+            Run.Errors = Item.NumErrors;
+            Run.Deleted = Item.ItemsDeleted;
+            Item.JobCompletedTime = Run.End;
+            Item.Duration = Run.End - Run.Start;
+            Item.StatusLine1 = "";
+            Item.JobStatus = Job.Base;
+            Job.Outcome = Outcome;
+            Job.Cts = null;
+        }
+        Log(Job, Run, Sev.ES_Info, Cat.Application, $"Job {Outcome}: {Item.ItemsScanned:n0} scanned, {Item.ItemsAdded:n0} added, " +
+            $"{Item.ItemsReplaced:n0} replaced, {Item.ItemsDeleted:n0} deleted, {Item.BytesCopied:n0} bytes, {Item.NumErrors:n0} errors.");
+        Changed(Job);
     }
 
     /// <summary>Copies the new and changed files of From into To; a mirror also deletes what From lacks.</summary>
-    private static void Copy(Job j, Run r, string From, string To, bool Mirror, CancellationToken Token)
+    private static void Copy(Job Job, Run Run, string From, string To, bool Mirror, CancellationToken Token)
     {
-        var it = j.Item;
+        var Item = Job.Item;
         Token.ThrowIfCancellationRequested();
-        it.FoldersScanned++;
-        it.StatusLine1 = "Scanning " + From;
-        Log(j, r, Sev.ES_Debug, Cat.Undefined, "Scanning " + From, From);
+        Item.FoldersScanned++;
+        Item.StatusLine1 = "Scanning " + From;
+        Log(Job, Run, Sev.ES_Debug, Cat.Undefined, "Scanning " + From, From);
         Directory.CreateDirectory(To);
-        foreach (string f in Directory.GetFiles(From).OrderBy(x => x, StringComparer.Ordinal))
+        foreach (string SourcePath in Directory.GetFiles(From).OrderBy(Name => Name, StringComparer.Ordinal))
         {
-            var s = new FileInfo(f);
-            var d = new FileInfo(Path.Combine(To, s.Name));
-            it.ItemsScanned++;
-            if (!d.Exists) Act(j, r, Cat.Add, s.FullName, d.FullName);
-            else if (Mirror ? s.Length != d.Length || Micros(s) != Micros(d) : Micros(s) > Micros(d))
-                Act(j, r, Cat.Replace, s.FullName, d.FullName);
-            else Log(j, r, Sev.ES_Trace, Cat.Undefined, "Unchanged " + d.FullName, s.FullName);
-            if (j.Def.DelayMs > 0) Token.WaitHandle.WaitOne(j.Def.DelayMs);
+            var Source = new FileInfo(SourcePath);
+            var Dest = new FileInfo(Path.Combine(To, Source.Name));
+            Item.ItemsScanned++;
+            if (!Dest.Exists) Act(Job, Run, Cat.Add, Source.FullName, Dest.FullName);
+            else if (Mirror ? Source.Length != Dest.Length || Micros(Source) != Micros(Dest) : Micros(Source) > Micros(Dest))
+                Act(Job, Run, Cat.Replace, Source.FullName, Dest.FullName);
+            else Log(Job, Run, Sev.ES_Trace, Cat.Undefined, "Unchanged " + Dest.FullName, Source.FullName);
+            if (Job.Def.DelayMs > 0) Token.WaitHandle.WaitOne(Job.Def.DelayMs);
             Token.ThrowIfCancellationRequested();
-            if ((DateTime.UtcNow - j.LastRaise).TotalMilliseconds >= 250) Changed(j);
+            if ((DateTime.UtcNow - Job.LastRaise).TotalMilliseconds >= 250) Changed(Job);
         }
         if (Mirror)
-            foreach (string d in Directory.GetFileSystemEntries(To))
-                if (!File.Exists(Path.Combine(From, Path.GetFileName(d))) && !Directory.Exists(Path.Combine(From, Path.GetFileName(d))))
-                    Act(j, r, Cat.Delete, null, d);
-        foreach (string Sub in Directory.GetDirectories(From).OrderBy(x => x, StringComparer.Ordinal))
-            Copy(j, r, Sub, Path.Combine(To, Path.GetFileName(Sub)), Mirror, Token);
+            foreach (string DestPath in Directory.GetFileSystemEntries(To))
+                if (!File.Exists(Path.Combine(From, Path.GetFileName(DestPath))) && !Directory.Exists(Path.Combine(From, Path.GetFileName(DestPath))))
+                    Act(Job, Run, Cat.Delete, null, DestPath);
+        foreach (string Sub in Directory.GetDirectories(From).OrderBy(Name => Name, StringComparer.Ordinal))
+            Copy(Job, Run, Sub, Path.Combine(To, Path.GetFileName(Sub)), Mirror, Token);
     }
 
     /// <summary>A file's last write time in whole microseconds: the precision that the time set on a copy keeps.</summary>
@@ -278,7 +340,10 @@ internal static partial class Agent
             return Directory.Exists(From) ? 0 : throw new DirectoryNotFoundException($"The source folder '{From}' does not exist. ");
         if (Action == Cat.Delete)
         {
-            if (Directory.Exists(To)) Directory.Delete(To, true); else File.Delete(To);
+            if (Directory.Exists(To))
+                Directory.Delete(To, true);
+            else
+                File.Delete(To);
             return 0;
         }
         File.Copy(From, To, true);
@@ -286,45 +351,50 @@ internal static partial class Agent
         return new FileInfo(To).Length;
     }
 
-    private static void Act(Job j, Run r, Cat Action, string From, string To)
+    private static void Act(Job Job, Run Run, Cat Action, string From, string To)
     {
-        var it = j.Item;
+        var Item = Job.Item;
         string Verb = Action == Cat.Add ? "add" : Action == Cat.Replace ? "replace" : "delete";
         DateTime Begin = DateTime.UtcNow;
         try
         {
-            long n = Do(Action, From, To);
-            it.BytesCopied += n;
-            if (Action == Cat.Add) it.ItemsAdded++; else if (Action == Cat.Replace) it.ItemsReplaced++; else it.ItemsDeleted++;
-            Log(j, r, Sev.ActionCompleted, Action, Verb.TrimEnd('e') + "ed " + To, From ?? To, From, To, n, (DateTime.UtcNow - Begin).TotalSeconds);
+            long Bytes = Do(Action, From, To);
+            Item.BytesCopied += Bytes;
+            if (Action == Cat.Add)
+                Item.ItemsAdded++;
+            else if (Action == Cat.Replace)
+                Item.ItemsReplaced++;
+            else
+                Item.ItemsDeleted++;
+            Log(Job, Run, Sev.ActionCompleted, Action, Verb.TrimEnd('e') + "ed " + To, From ?? To, From, To, Bytes, (DateTime.UtcNow - Begin).TotalSeconds);
         }
-        catch (Exception e) { Fail(j, r, Action, $"Could not {Verb} {To}: {e.Message}", From, To); }
+        catch (Exception Ex) { Fail(Job, Run, Action, $"Could not {Verb} {To}: {Ex.Message}", From, To); }
     }
 
     /// <summary>Records a failed action: an error in the log and an alert that a retry can act on.</summary>
-    private static void Fail(Job j, Run r, Cat Action, string Message, string From, string To)
+    private static void Fail(Job Job, Run Run, Cat Action, string Message, string From, string To)
     {
-        j.Item.NumErrors++;
-        j.Item.ErrorMessage = Message;
-        Log(j, r, Sev.Error, Action, Message, From ?? To, From, To);
-        var a = new StatusAlert
+        Job.Item.NumErrors++;
+        Job.Item.ErrorMessage = Message;
+        Log(Job, Run, Sev.Error, Action, Message, From ?? To, From, To);
+        var Alert = new StatusAlert
         {
-            AlertId = j.Mft ? 0 : (int)Interlocked.Increment(ref s_AlertId), MFTAlertId = j.Mft ? Guid.NewGuid() : Guid.Empty,
-            DisplayPath = From ?? To ?? "", RelationId = j.Item.RelationId, RuleSetId = j.Item.RuleSetId, EventCategory = Action,
+            AlertId = Job.Mft ? 0 : (int)Interlocked.Increment(ref s_AlertId), MFTAlertId = Job.Mft ? Guid.NewGuid() : Guid.Empty,
+            DisplayPath = From ?? To ?? "", RelationId = Job.Item.RelationId, RuleSetId = Job.Item.RuleSetId, EventCategory = Action,
             AlertType = MFTEnums.AlertFilter_FilterTypes.AlertFilter_FilterTypes_ExceptionsFailures, EventTime = DateTime.UtcNow,
-            Message = Message, ExecId = r.ExecId, Source = From, Dest = To
+            Message = Message, ExecId = Run.ExecId, Source = From, Dest = To
         };
-        lock (j) j.Alerts.Add(a);
+        lock (Job) Job.Alerts.Add(Alert);
     }
 
-    private static void Log(Job j, Run r, Sev Severity, Cat Category, string Desc, string Source = null,
+    private static void Log(Job Job, Run Run, Sev Severity, Cat Category, string Desc, string Source = null,
                             string From = null, string To = null, long Bytes = 0, double Seconds = 0)
     {
         var Rec = new LogRecord
         {
-            EventTime = DateTime.UtcNow, EventSeverity = Severity, EventCategory = Category, EventDesc = Desc, EventSource = Source ?? j.Def.Name,
-            ExecId = r.ExecId, Source = From, Dest = To, Bytes = Bytes, Seconds = Seconds
+            EventTime = DateTime.UtcNow, EventSeverity = Severity, EventCategory = Category, EventDesc = Desc, EventSource = Source ?? Job.Def.Name,
+            ExecId = Run.ExecId, Source = From, Dest = To, Bytes = Bytes, Seconds = Seconds
         };
-        lock (j) j.Log.Add(Rec);
+        lock (Job) Job.Log.Add(Rec);
     }
 }

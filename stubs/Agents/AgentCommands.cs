@@ -26,127 +26,135 @@ internal static partial class Agent
     private const int HubPageSize = 100;
 
     /// <summary>Answers a command sent to a scheduler or hub; a refusal sets ExData.</summary>
-    internal static void Command(ComServiceItem Service, CommandRequest c)
+    internal static void Command(ComServiceItem Service, CommandRequest Request)
     {
-        int I = cSPI?.SPIEnter("Agents.StatusSendCommand") ?? 0;
+        int TraceNbr = cSPI?.SPIEnter("Agents.StatusSendCommand") ?? 0;
         try
         {
             if (cSPI?.cSPILog.LogIsActive == true)
-                cSPI.cSPILog.InsertMsg($"{Service.ComputerName}: {c.CommandType} ScheduleId={c.ScheduleId} JobId={c.JobId} ExecId={c.ExecId} {c.CommandText}");
-            c.ExData = null;
-            string Error = Service.StatusConnected ? Answer(Service, c) : $"{Service.Set.Kind} {Service.ComputerName} is offline. ";
-            if (Error != null) c.ExData = new SPIExceptionData { Message = Error };
+                cSPI.cSPILog.InsertMsg($"{Service.ComputerName}: {Request.CommandType} ScheduleId={Request.ScheduleId} JobId={Request.JobId} ExecId={Request.ExecId} {Request.CommandText}");
+            Request.ExData = null;
+            string Error = Service.StatusConnected ? Answer(Service, Request) : $"{Service.Set.Kind} {Service.ComputerName} is offline. ";
+            if (Error != null) Request.ExData = new SPIExceptionData { Message = Error };
         }
-        catch (Exception e) { c.ExData = new SPIExceptionData { Message = e.Message }; }
-        finally { cSPI?.SPIExit(I); }
+        catch (Exception Ex) { Request.ExData = new SPIExceptionData { Message = Ex.Message }; }
+        finally { cSPI?.SPIExit(TraceNbr); }
     }
 
-    private static string Answer(ComServiceItem Service, CommandRequest c)
+    private static string Answer(ComServiceItem Service, CommandRequest Request)
     {
-        if (c.CommandType == Cmd.SPICommand_StatusRetryAlertsRequest || c.CommandType == Cmd.SPICommand_StatusResolveAlertsRequest)
-            return RetryOrResolve(Service, c);
-        bool IsStart = c.CommandType == Cmd.Start || c.CommandType == Cmd.StartJob, IsQuery = c.CommandType >= Cmd.GetJobLogRecords;
+        if (Request.CommandType == Cmd.SPICommand_StatusRetryAlertsRequest || Request.CommandType == Cmd.SPICommand_StatusResolveAlertsRequest)
+            return RetryOrResolve(Service, Request);
+        bool IsStart = Request.CommandType == Cmd.Start || Request.CommandType == Cmd.StartJob, IsQuery = Request.CommandType >= Cmd.GetJobLogRecords;
         // A start line the site builds: /M"name" | /S"name" | /R"name", /N"comment" /U"user" /C"machine" /2folder /3schedule /4relation
         var Sw = new Dictionary<char, string>();
         if (IsStart)
-            foreach (Match m in Regex.Matches(c.CommandText ?? "", "/([A-Za-z0-9])(?:\"((?:[^\"]|\"\")*)\"|(\\S*))"))
-                Sw[char.ToUpperInvariant(m.Groups[1].Value[0])] = m.Groups[2].Success ? m.Groups[2].Value.Replace("\"\"", "\"") : m.Groups[3].Value;
-        var Found = Targets(Service, c, Sw);
+            foreach (Match SwitchMatch in Regex.Matches(Request.CommandText ?? "", "/([A-Za-z0-9])(?:\"((?:[^\"]|\"\")*)\"|(\\S*))"))
+                Sw[char.ToUpperInvariant(SwitchMatch.Groups[1].Value[0])] = SwitchMatch.Groups[2].Success ? SwitchMatch.Groups[2].Value.Replace("\"\"", "\"") : SwitchMatch.Groups[3].Value;
+        var Found = Targets(Service, Request, Sw);
         if (Found.Count == 0) return "The job was not found. ";
         var Need = IsQuery ? PermissionGrantedFlags.AccessReadFlag
-            : c.CommandType <= Cmd.EnableNoActions ? PermissionGrantedFlags.AccessControlFlag : PermissionGrantedFlags.AccessScheduleFlag;
-        Job Denied = Found.Find(j => !Allowed(j.Item, c.RequestorGroups, Need, !IsQuery));
+            : Request.CommandType <= Cmd.EnableNoActions ? PermissionGrantedFlags.AccessControlFlag : PermissionGrantedFlags.AccessScheduleFlag;
+        Job Denied = Found.Find(Job => !Allowed(Job.Item, Request.RequestorGroups, Need, !IsQuery));
         if (Denied != null) return $"The groups of the requestor may not {(IsQuery ? "view" : "control")} '{Denied.Def.Name}'. ";
-        return IsQuery ? Query(Found[0], c) : Control(Found, c, IsStart, Sw);
+        return IsQuery ? Query(Found[0], Request) : Control(Found, Request, IsStart, Sw);
     }
 
-    private static string Query(Job j, CommandRequest c)
+    private static string Query(Job Job, CommandRequest Request)
     {
-        lock (j)
+        lock (Job)
         {
-            if (c.CommandType == Cmd.kListLogJobs)   // one run a line: name, flags, start (UTC), exec id, relation id, schedule id
-                c.CommandText = string.Join("\r\n", j.Runs.Select(r => string.Join("\t", j.Def.Name, 0,
-                    r.Start.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), r.ExecId, j.Item.RelationId, j.Item.ScheduleId)));
-            else if (c.CommandType == Cmd.SPICommand_StatusAlertQueryRequest)
+            if (Request.CommandType == Cmd.kListLogJobs)   // one run a line: name, flags, start (UTC), exec id, relation id, schedule id
+                Request.CommandText = string.Join("\r\n", Job.Runs.Select(Run => string.Join("\t", Job.Def.Name, 0,
+                    Run.Start.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), Run.ExecId, Job.Item.RelationId, Job.Item.ScheduleId)));
+            else if (Request.CommandType == Cmd.SPICommand_StatusAlertQueryRequest)
             {
-                var q = c.StatusAlertQuery ?? new StatusAlertQuery();
-                long Last = j.Runs.Count == 0 ? -1 : j.Runs[j.Runs.Count - 1].ExecId;
-                c.StatusAlerts = j.Alerts.Where(a => a.EventTime >= q.LowEventTime && a.EventTime <= q.HighEventTime
-                    && (q.Flags.HasFlag(StatusAlertQuery.StatusAlertQuery_Flags.IncludeResolved) || !a.IsResolved)
-                    && (!q.Flags.HasFlag(StatusAlertQuery.StatusAlertQuery_Flags.OnlyLastExecutionId) || a.ExecId == Last)).Select(a => a.Copy()).ToList();
-                if (c.StatusAlerts.Count == 0) c.StatusAlerts = null;   // no match: no list
+                var AlertQuery = Request.StatusAlertQuery ?? new StatusAlertQuery();
+                long Last = Job.Runs.Count == 0 ? -1 : Job.Runs[Job.Runs.Count - 1].ExecId;
+                Request.StatusAlerts = Job.Alerts.Where(Alert => Alert.EventTime >= AlertQuery.LowEventTime && Alert.EventTime <= AlertQuery.HighEventTime
+                    && (AlertQuery.Flags.HasFlag(StatusAlertQuery.StatusAlertQuery_Flags.IncludeResolved) || !Alert.IsResolved)
+                    && (!AlertQuery.Flags.HasFlag(StatusAlertQuery.StatusAlertQuery_Flags.OnlyLastExecutionId) || Alert.ExecId == Last)).Select(Alert => Alert.Copy()).ToList();
+                if (Request.StatusAlerts.Count == 0) Request.StatusAlerts = null;   // no match: no list
             }
-            else if (c.CommandType == Cmd.GetJobLogRecords)   // every record of the run (ExecId 0: of all runs)
-                c.LogRecords = j.Log.Where(x => c.ExecId == 0 || x.ExecId == c.ExecId).Select(x => x.Copy()).ToList();
-            else if (c.CommandType == Cmd.kListLogRows)
+            else if (Request.CommandType == Cmd.GetJobLogRecords)   // every record of the run (ExecId 0: of all runs)
+                Request.LogRecords = Job.Log.Where(Record => Request.ExecId == 0 || Record.ExecId == Request.ExecId).Select(Record => Record.Copy()).ToList();
+            else if (Request.CommandType == Cmd.kListLogRows)
             {   // One page (RangeStart is 0-based); RangeCount comes back as the number of matching records.
-                var f = c.Flags;
-                int Min = f.HasFlag(CF.kCF_LogSearchValues) ? 0 : f.HasFlag(CF.kCF_LogShowDetails) ? 1 : 2;
-                var Rows = j.Log.Where(x => (c.ExecId == 0 || x.ExecId == c.ExecId) && Rank(x.EventSeverity) >= Min
-                    && (x.EventSeverity != Sev.ActionCompleted || Shown(x.EventCategory, (int)f >> 4 ^ 0xF))).ToList();  // bulk bits 2-5 leave actions out
-                int Count = c.RangeCount > 0 ? (int)c.RangeCount : int.MaxValue;
-                c.RangeCount = Rows.Count;
-                c.LogRecords = Rows.Skip(Math.Max(0, c.RangeStart)).Take(Count).Select(x => x.Copy()).ToList();
+                var Flags = Request.Flags;
+                int Min = Flags.HasFlag(CF.kCF_LogSearchValues) ? 0 : Flags.HasFlag(CF.kCF_LogShowDetails) ? 1 : 2;
+                var Rows = Job.Log.Where(Record => (Request.ExecId == 0 || Record.ExecId == Request.ExecId) && Rank(Record.EventSeverity) >= Min
+                    && (Record.EventSeverity != Sev.ActionCompleted || Shown(Record.EventCategory, (int)Flags >> 4 ^ 0xF))).ToList();  // bulk bits 2-5 leave actions out
+                int Count = Request.RangeCount > 0 ? (int)Request.RangeCount : int.MaxValue;
+                Request.RangeCount = Rows.Count;
+                Request.LogRecords = Rows.Skip(Math.Max(0, Request.RangeStart)).Take(Count).Select(Record => Record.Copy()).ToList();
             }
         }
         return null;
     }
 
     /// <summary>Start, stop, enable and disable; a group command acts on each of the group's jobs.</summary>
-    private static string Control(List<Job> Found, CommandRequest c, bool IsStart, Dictionary<char, string> Sw)
+    private static string Control(List<Job> Found, CommandRequest Request, bool IsStart, Dictionary<char, string> Sw)
     {
-        var t = c.CommandType;
-        bool Starting = t <= Cmd.StartMFT, Stopping = t >= Cmd.StopEndpoint;
-        string Comment = (IsStart && Sw.Count > 0 ? (Sw.TryGetValue('N', out string n) ? n : "") : c.CommandText ?? "").Trim();
-        Job NoComment = Found.Find(j => Starting ? j.Def.PromptForStartComment : (Stopping || t == Cmd.DisableJob && !j.Mft) && j.Def.PromptForStopComment);
+        var CommandType = Request.CommandType;
+        bool Starting = CommandType <= Cmd.StartMFT, Stopping = CommandType >= Cmd.StopEndpoint;
+        string Comment = (IsStart && Sw.Count > 0 ? (Sw.TryGetValue('N', out string Note) ? Note : "") : Request.CommandText ?? "").Trim();
+        Job NoComment = Found.Find(Job => Starting ? Job.Def.PromptForStartComment : (Stopping || CommandType == Cmd.DisableJob && !Job.Mft) && Job.Def.PromptForStopComment);
         if (NoComment != null && Comment == "") return $"A comment is required for '{NoComment.Def.Name}'. ";
-        string User = Sw.TryGetValue('U', out string u) && u != "" ? u : c.RequestorUserId ?? "";
+        string User = Sw.TryGetValue('U', out string UserName) && UserName != "" ? UserName : Request.RequestorUserId ?? "";
         var Errors = new List<string>();
-        foreach (Job j in Found)
+        foreach (Job Job in Found)
         {
             string Err = null;
-            if (Starting) Err = StartRun(j, User, Comment);
-            else if (t == Cmd.EnableJob) SetBase(j, j.Mft ? JobObjectStatus.MFTEnabled : JobObjectStatus.Idle, false);
-            else if (t == Cmd.EnableNoActions || t == Cmd.StopMFT) SetBase(j, JobObjectStatus.Held, t == Cmd.StopMFT);
-            else if (t == Cmd.DisableJob && j.Mft) SetBase(j, JobObjectStatus.MFTDisabled, true);
-            else if (!SetBase(j, j.Base, true)) Err = $"The job '{j.Def.Name}' is not running. ";
+            if (Starting) Err = StartRun(Job, User, Comment);
+            else if (CommandType == Cmd.EnableJob) SetBase(Job, Job.Mft ? JobObjectStatus.MFTEnabled : JobObjectStatus.Idle, false);
+            else if (CommandType == Cmd.EnableNoActions || CommandType == Cmd.StopMFT) SetBase(Job, JobObjectStatus.Held, CommandType == Cmd.StopMFT);
+            else if (CommandType == Cmd.DisableJob && Job.Mft) SetBase(Job, JobObjectStatus.MFTDisabled, true);
+            else if (!SetBase(Job, Job.Base, true)) Err = $"The job '{Job.Def.Name}' is not running. ";
             if (Err != null) Errors.Add(Err);
-            if (!Starting) Changed(j);
+            if (!Starting) Changed(Job);
         }
         return Errors.Count == Found.Count ? string.Concat(Errors) : null;
     }
 
     /// <summary>Sets the status a job keeps between runs; Cancel also stops its run. Returns whether a run was stopped.</summary>
-    private static bool SetBase(Job j, JobObjectStatus Base, bool Cancel)
+    private static bool SetBase(Job Job, JobObjectStatus Base, bool Cancel)
     {
-        lock (j)
+        lock (Job)
         {
-            j.Base = Base;
-            if (j.Cts == null) { j.Item.JobStatus = Base; return false; }
-            if (Cancel) { j.Cts.Cancel(); j.Item.JobStatus = JobObjectStatus.Canceling; }
+            Job.Base = Base;
+            if (Job.Cts == null)
+            {
+                Job.Item.JobStatus = Base;
+                return false;
+            }
+            if (Cancel)
+            {
+                Job.Cts.Cancel();
+                Job.Item.JobStatus = JobObjectStatus.Canceling;
+            }
             return Cancel;
         }
     }
 
     /// <summary>The jobs a command names: by job id, schedule id, relation id, the name in a start line, else (control) by group.</summary>
-    private static List<Job> Targets(ComServiceItem Service, CommandRequest c, Dictionary<char, string> Sw)
+    private static List<Job> Targets(ComServiceItem Service, CommandRequest Request, Dictionary<char, string> Sw)
     {
-        int Num(char Key, int Given) => Given != 0 ? Given : int.TryParse(Sw.TryGetValue(Key, out string v) ? v : "", out int i) ? i : 0;
-        var In = InSet(Service, c);
-        Guid Id = c.JobId != Guid.Empty ? c.JobId : c.JobKey;
-        int Sched = Num('3', c.ScheduleId), Rel = Num('4', c.RelationId), Folder = Num('2', c.FolderId);
-        string Name = Sw.TryGetValue('M', out string m) || Sw.TryGetValue('S', out m) || Sw.TryGetValue('R', out m) ? m : null;
-        if (Id != Guid.Empty) return In.FindAll(j => j.Item.JobId == Id || j.Item.RuleSetId == Id);
-        if (Sched > 0) return In.FindAll(j => j.Item.ScheduleId == Sched);
-        if (Rel > 0) return In.FindAll(j => j.Item.RelationId == Rel);
-        if (Name != null) return In.FindAll(j => j.Def.Name.Equals(Name, IC));
-        if (c.CommandType >= Cmd.GetJobLogRecords) return new List<Job>();
-        return In.FindAll(j => c.DesktopFolderId != Guid.Empty ? j.Group.Item.DesktopFolderIdGuid == c.DesktopFolderId
-            : Folder != 0 && j.Group.Item.DesktopFolderId == Folder);
+        int Num(char Key, int Given) => Given != 0 ? Given : int.TryParse(Sw.TryGetValue(Key, out string Value) ? Value : "", out int Number) ? Number : 0;
+        var In = InSet(Service, Request);
+        Guid Id = Request.JobId != Guid.Empty ? Request.JobId : Request.JobKey;
+        int Sched = Num('3', Request.ScheduleId), Rel = Num('4', Request.RelationId), Folder = Num('2', Request.FolderId);
+        string Name = Sw.TryGetValue('M', out string Named) || Sw.TryGetValue('S', out Named) || Sw.TryGetValue('R', out Named) ? Named : null;
+        if (Id != Guid.Empty) return In.FindAll(Job => Job.Item.JobId == Id || Job.Item.RuleSetId == Id);
+        if (Sched > 0) return In.FindAll(Job => Job.Item.ScheduleId == Sched);
+        if (Rel > 0) return In.FindAll(Job => Job.Item.RelationId == Rel);
+        if (Name != null) return In.FindAll(Job => Job.Def.Name.Equals(Name, IC));
+        if (Request.CommandType >= Cmd.GetJobLogRecords) return new List<Job>();
+        return In.FindAll(Job => Request.DesktopFolderId != Guid.Empty ? Job.Group.Item.DesktopFolderIdGuid == Request.DesktopFolderId
+            : Folder != 0 && Job.Group.Item.DesktopFolderId == Folder);
     }
 
-    private static List<Job> InSet(ComServiceItem Service, CommandRequest c)
-        => Jobs.FindAll(j => j.Mft == Service.Set.IsMFT && (c.DBGuid == Guid.Empty || j.Item.DBGuid == c.DBGuid));
+    private static List<Job> InSet(ComServiceItem Service, CommandRequest Request)
+        => Jobs.FindAll(Job => Job.Mft == Service.Set.IsMFT && (Request.DBGuid == Guid.Empty || Job.Item.DBGuid == Request.DBGuid));
 
     /// <summary>
     /// Whether one of the requestor's groups (a comma list) holds the right. A query without groups, and a
@@ -154,40 +162,48 @@ internal static partial class Agent
     /// </summary>
     private static bool Allowed(JobStatusItem Item, string Groups, PermissionGrantedFlags Need, bool Control)
         => Groups == null || !Control && Groups.Trim() == ""
-           || Groups.Split(',').Any(g => Item.GroupPermissions.TryGetValue(g.Trim(), out var f) && (f & Need) != 0);
+           || Groups.Split(',').Any(Group => Item.GroupPermissions.TryGetValue(Group.Trim(), out var Granted) && (Granted & Need) != 0);
 
     /// <summary>Whether an action is shown, given the bits 1 add, 2 replace, 4 delete, 8 alter.</summary>
     private static bool Shown(Cat Action, int Bits)
         => (Bits & (Action == Cat.Add ? 1 : Action == Cat.Replace ? 2 : Action == Cat.Delete ? 4 : Action == Cat.Alter ? 8 : 0xF)) != 0;
 
     /// <summary>0 trace records, 1 detail records (folder scans and file actions), 2 the rest.</summary>
-    private static int Rank(Sev s) => s == Sev.ES_Trace ? 0 : s == Sev.ES_Debug || s == Sev.ActionCompleted ? 1 : 2;
+    private static int Rank(Sev Severity) => Severity == Sev.ES_Trace ? 0 : Severity == Sev.ES_Debug || Severity == Sev.ActionCompleted ? 1 : 2;
 
     /// <summary>Retry does each failed action again and resolves its alert when it succeeds; resolve only marks the alerts.</summary>
-    private static string RetryOrResolve(ComServiceItem Service, CommandRequest c)
+    private static string RetryOrResolve(ComServiceItem Service, CommandRequest Request)
     {
-        bool Resolve = c.CommandType == Cmd.SPICommand_StatusResolveAlertsRequest;
-        var Ids = (c.CommandText ?? "").Split(',').Select(x => x.Trim()).Where(x => x != "").ToList();
-        var Found = new List<(Job j, StatusAlert a)>();
-        foreach (Job j in InSet(Service, c))
-            lock (j)
-                Found.AddRange(j.Alerts.Where(a => Ids.Any(x => Guid.TryParse(x, out Guid g) ? a.MFTAlertId == g : int.TryParse(x, out int n) && a.AlertId == n))
-                    .Select(a => (j, a)));
+        bool Resolve = Request.CommandType == Cmd.SPICommand_StatusResolveAlertsRequest;
+        var Ids = (Request.CommandText ?? "").Split(',').Select(Id => Id.Trim()).Where(Id => Id != "").ToList();
+        var Found = new List<(Job Job, StatusAlert Alert)>();
+        foreach (Job Job in InSet(Service, Request))
+            lock (Job)
+                Found.AddRange(Job.Alerts.Where(Alert => Ids.Any(Id => Guid.TryParse(Id, out Guid AlertGuid) ? Alert.MFTAlertId == AlertGuid : int.TryParse(Id, out int AlertId) && Alert.AlertId == AlertId))
+                    .Select(Alert => (Job, Alert)));
         if (Found.Count == 0) return "No matching alerts were found. ";
-        var Denied = Found.Find(x => !Allowed(x.j.Item, c.RequestorGroups, PermissionGrantedFlags.AccessControlFlag, true));
-        if (Denied.j != null) return $"The groups of the requestor may not act on the alerts of '{Denied.j.Def.Name}'. ";
+        var Denied = Found.Find(Pair => !Allowed(Pair.Job.Item, Request.RequestorGroups, PermissionGrantedFlags.AccessControlFlag, true));
+        if (Denied.Job != null) return $"The groups of the requestor may not act on the alerts of '{Denied.Job.Def.Name}'. ";
         int Done = 0;
         string Failures = "";
-        foreach (var (j, a) in Found)
+        foreach (var (Job, Alert) in Found)
         {
-            try { if (!Resolve) Do(a.EventCategory, a.Source, a.Dest); }
-            catch (Exception e) { Failures += e.Message + " "; continue; }
-            lock (j) { a.IsResolved = true; a.ResolvedByUser = c.RequestorUserId ?? ""; }
+            try { if (!Resolve) Do(Alert.EventCategory, Alert.Source, Alert.Dest); }
+            catch (Exception Ex)
+            {
+                Failures += Ex.Message + " ";
+                continue;
+            }
+            lock (Job)
+            {
+                Alert.IsResolved = true;
+                Alert.ResolvedByUser = Request.RequestorUserId ?? "";
+            }
             Done++;
         }
-        foreach (Job j in Found.Select(x => x.j).Distinct()) Changed(j);
-        c.FolderId = Done;
-        c.CommandText = Resolve ? $"{Done:n0} alert(s) resolved. " : $"{Done:n0} of {Found.Count:n0} alert(s) retried. " + Failures;
+        foreach (Job Job in Found.Select(Pair => Pair.Job).Distinct()) Changed(Job);
+        Request.FolderId = Done;
+        Request.CommandText = Resolve ? $"{Done:n0} alert(s) resolved. " : $"{Done:n0} of {Found.Count:n0} alert(s) retried. " + Failures;
         return null;
     }
 
@@ -198,7 +214,7 @@ internal static partial class Agent
     /// </summary>
     internal static SPIExceptionData HubRequest(MFTConnector Conn, MFTFileStatusRequest Req)
     {
-        var Hub = Sets.Find(s => s.IsMFT)?.FindServiceByComputerName(Conn.ComputerName);
+        var Hub = Sets.Find(Set => Set.IsMFT)?.FindServiceByComputerName(Conn.ComputerName);
         if (Hub == null || !Hub.StatusConnected)
             return new SPIExceptionData { Message = $"The MFT hub {Conn.ComputerName} is {(Hub == null ? "unknown" : "offline")}. " };
         MFTFileStatusPkg Pkg;
@@ -215,38 +231,38 @@ internal static partial class Agent
 
     private static List<MFTFileStatusPkg> HubPages(MFTFileStatusRequest Req)
     {
-        Job j = Jobs.Find(x => x.Mft && x.Item.RuleSetId == Req.RuleSetId);
-        string Error = j == null ? "The job was not found. " : !Allowed(j.Item, Req.RequesterGroups, PermissionGrantedFlags.AccessReadFlag, false)
-            ? $"The groups of the requestor may not view '{j.Def.Name}'. " : null;
-        if (Error != null) return Pages(Req, new List<object>(), (p, l) => p.SPIExData = new SPIExceptionData { Message = Error });
-        var it = j.Item;
-        lock (j)
+        Job Job = Jobs.Find(Candidate => Candidate.Mft && Candidate.Item.RuleSetId == Req.RuleSetId);
+        string Error = Job == null ? "The job was not found. " : !Allowed(Job.Item, Req.RequesterGroups, PermissionGrantedFlags.AccessReadFlag, false)
+            ? $"The groups of the requestor may not view '{Job.Def.Name}'. " : null;
+        if (Error != null) return Pages(Req, new List<object>(), (Pkg, Items) => Pkg.SPIExData = new SPIExceptionData { Message = Error });
+        var Item = Job.Item;
+        lock (Job)
         {
             if (Req.CommandType == MFTFileStatusRequest.CommandTypes.CmdType_GetJobExecs)   // a run that goes on shows the live counts
-                return Pages(Req, j.Runs.Where(r => r.Start >= Req.LowDate && r.Start <= Req.HighDate).Select(r => r.End != SPIBase.DBDateSafeMax ? r
-                    : new Run { ExecId = r.ExecId, Start = r.Start, End = r.End, Bytes = it.BytesCopied, Scanned = it.ItemsScanned, Errors = it.NumErrors, Deleted = it.ItemsDeleted })
-                    .Select(r => new MFTJobStatistics { RuleSetId = it.RuleSetId, ExecId = r.ExecId, JobStart = r.Start, JobEnd = r.End,
-                        LogicalBytesCopied = r.Bytes, FileStateCompares = r.Scanned, NumErrors = r.Errors, ItemsDeleted = r.Deleted }).ToList(),
-                    (p, l) => p.JobStatistics = l);
+                return Pages(Req, Job.Runs.Where(Run => Run.Start >= Req.LowDate && Run.Start <= Req.HighDate).Select(Run => Run.End != SPIBase.DBDateSafeMax ? Run
+                    : new Run { ExecId = Run.ExecId, Start = Run.Start, End = Run.End, Bytes = Item.BytesCopied, Scanned = Item.ItemsScanned, Errors = Item.NumErrors, Deleted = Item.ItemsDeleted })
+                    .Select(Run => new MFTJobStatistics { RuleSetId = Item.RuleSetId, ExecId = Run.ExecId, JobStart = Run.Start, JobEnd = Run.End,
+                        LogicalBytesCopied = Run.Bytes, FileStateCompares = Run.Scanned, NumErrors = Run.Errors, ItemsDeleted = Run.Deleted }).ToList(),
+                    (Pkg, Statistics) => Pkg.JobStatistics = Statistics);
             if (Req.CommandType != MFTFileStatusRequest.CommandTypes.CmdType_GetMFTLogOutput)
-                return Pages(Req, new List<object>(), (p, l) => { });
+                return Pages(Req, new List<object>(), (Pkg, Items) => { });
 
             // The log of a run (ExecId 0: of all runs) between the dates, at or above the severity, the file actions the flags
             // show, the other records with IncludeEvents, paths containing SubfolderPath; RangeStart is 1-based.
-            var f = Req.Flags;
+            var Flags = Req.Flags;
             string Name = (Req.SubfolderPath ?? "").Trim();
-            var Rows = j.Log.Where(x => (Req.ExecId == 0 || x.ExecId == Req.ExecId) && x.EventTime >= Req.LowDate && x.EventTime <= Req.HighDate
-                && Rank(x.EventSeverity) >= Rank(Req.EventSeverity)
-                && (x.EventSeverity == Sev.ActionCompleted ? Shown(x.EventCategory, (int)f & 0xF) : f.HasFlag(ReqFlags.ReqFlag_IncludeEvents))
-                && (Name == "" || (x.Source + "|" + x.Dest).IndexOf(Name, IC) >= 0)).ToList();
-            if (!f.HasFlag(ReqFlags.ReqFlag_SortStateDesc)) Rows.Reverse();   // newest first unless time order is asked for
+            var Rows = Job.Log.Where(Record => (Req.ExecId == 0 || Record.ExecId == Req.ExecId) && Record.EventTime >= Req.LowDate && Record.EventTime <= Req.HighDate
+                && Rank(Record.EventSeverity) >= Rank(Req.EventSeverity)
+                && (Record.EventSeverity == Sev.ActionCompleted ? Shown(Record.EventCategory, (int)Flags & 0xF) : Flags.HasFlag(ReqFlags.ReqFlag_IncludeEvents))
+                && (Name == "" || (Record.Source + "|" + Record.Dest).IndexOf(Name, IC) >= 0)).ToList();
+            if (!Flags.HasFlag(ReqFlags.ReqFlag_SortStateDesc)) Rows.Reverse();   // newest first unless time order is asked for
             var Total = Rows.Count;
             return Pages(Req, Rows.Skip((int)Math.Max(0, Req.RangeStart - 1)).Take(Req.RangeNumRecords > 0 ? (int)Req.RangeNumRecords : int.MaxValue)
-                .Select(x => new MFTCompletedAction
+                .Select(Record => new MFTCompletedAction
                 {
-                    CompletionTime = x.EventTime, Message = x.EventDesc, SourcePath = x.Source ?? "", DestPath = x.Dest ?? "", DataBytesCopied = x.Bytes,
-                    BytesTransmitted = x.Bytes, Duration = x.Seconds, EventSeverity = x.EventSeverity, EventCategory = x.EventCategory
-                }).ToList(), (p, l) => p.CompletedActions = l, Total);
+                    CompletionTime = Record.EventTime, Message = Record.EventDesc, SourcePath = Record.Source ?? "", DestPath = Record.Dest ?? "", DataBytesCopied = Record.Bytes,
+                    BytesTransmitted = Record.Bytes, Duration = Record.Seconds, EventSeverity = Record.EventSeverity, EventCategory = Record.EventCategory
+                }).ToList(), (Pkg, Actions) => Pkg.CompletedActions = Actions, Total);
         }
     }
 
@@ -254,12 +270,12 @@ internal static partial class Agent
     private static List<MFTFileStatusPkg> Pages<T>(MFTFileStatusRequest Req, List<T> Items, Action<MFTFileStatusPkg, List<T>> Fill, long Total = -1)
     {
         int Count = Math.Max(1, (Items.Count + HubPageSize - 1) / HubPageSize);
-        return Enumerable.Range(0, Count).Select(i =>
+        return Enumerable.Range(0, Count).Select(Index =>
         {
-            var p = new MFTFileStatusPkg { RequestId = Req.RequestId, TotalItemsAvailable = Total < 0 ? Items.Count : Total, Flags = PkgFlags.dftpkg_TotalItems };
-            if (i < Count - 1) p.Flags |= PkgFlags.hftpkg_HasMoreItems;
-            Fill(p, Items.Skip(i * HubPageSize).Take(HubPageSize).ToList());
-            return p;
+            var Pkg = new MFTFileStatusPkg { RequestId = Req.RequestId, TotalItemsAvailable = Total < 0 ? Items.Count : Total, Flags = PkgFlags.dftpkg_TotalItems };
+            if (Index < Count - 1) Pkg.Flags |= PkgFlags.hftpkg_HasMoreItems;
+            Fill(Pkg, Items.Skip(Index * HubPageSize).Take(HubPageSize).ToList());
+            return Pkg;
         }).ToList();
     }
 }
