@@ -8,7 +8,7 @@ namespace StatusWebConfig
     /// <summary>
     /// The licence grid with its info texts, and a button for each job: refresh the licence status,
     /// import a licence, activate or deactivate online, export an activation request, export the grid
-    /// to Excel, add a server.
+    /// to Excel, add a server (the known servers are listed beside the grid).
     /// </summary>
     public partial class MainWindow : Window
     {
@@ -58,8 +58,10 @@ namespace StatusWebConfig
                 hFrame = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".AddServer_Click");
                 ServerAddForm frm = new ServerAddForm { Owner = this, Icon = Icon };
                 string ServerName = frm.AddNewServer(new ProductItem { ProductId = SPIBaseSource.cSPI.SPI_ProductId });
-                if (ServerName.Length > 0)
+                if (ServerName.Length > 0) {
                     ConfigGlobals.g_Servers.Add(new SchedulerServiceItem(new ComServiceItem(ServerName)));
+                    lstServers.ItemsSource = ConfigGlobals.g_Servers.ConvertAll(s => s.ComService.MachineName.ComputerName);
+                }
             } catch (Exception ex) {
                 ConfigGlobals.g_WPFThemes.DebugNotify(ex, this);
             } finally {
