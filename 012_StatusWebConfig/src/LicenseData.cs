@@ -292,11 +292,11 @@ namespace StatusWebConfig
             }
         }
 
-        private void CmdHelp_Executed(object sender, ExecutedRoutedEventArgs e)
+        internal void CmdHelp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             ConfigGlobals.DisplayHelpTopic("305");
         }
-        private void SelectAll_Click(object sender, RoutedEventArgs e)
+        internal void SelectAll_Click(object sender, RoutedEventArgs e)
         {
             MarkAllRows(true);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Windows.Input;
 using LandaRia;
 using SPIComServiceSetLib;
 
@@ -43,6 +44,10 @@ namespace StatusWebConfig
         }
 
         private void ImportLicense_Click(object sender, RoutedEventArgs e) { ConfigGlobals.g_cLicenseData.ImportLicense(); }
+
+        private void SelectAll_Click(object sender, RoutedEventArgs e) { ConfigGlobals.g_cLicenseData.SelectAll_Click(sender, e); }
+
+        private void CmdHelp_Executed(object sender, ExecutedRoutedEventArgs e) { ConfigGlobals.g_cLicenseData.CmdHelp_Executed(sender, e); }
 
         private void Activate_Click(object sender, RoutedEventArgs e) { ConfigGlobals.g_cLicenseData.ActivateLicense(); }
 
