@@ -95,11 +95,12 @@ namespace SPILicenseLib
         public void UseLicense(bool Use) { }
 
         /// <summary>Writes the pending requests of changed summaries to the temp licence file and counts the machines
-        /// flagged for activation and for deactivation. The primary licence file is never written: nothing is licensed.</summary>
+        /// flagged for deactivation. It activates nothing, so none counts as activated. The primary licence file is never
+        /// written: nothing is licensed.</summary>
         public void SaveLicenseChangesToFile(string LicFile, string TempLicFile, string AuditFile, ref int NumActivate, ref int NumDeactivate, bool Option1, bool Option2)
         {
             IEnumerable<SPI_ActiveMachine> Machines = m_Summaries.Values.SelectMany(s => s.ActiveMachines.Values).ToList();
-            NumActivate = Machines.Count(m => (m.Flags & Activations_Flags.kNeedActivation) != 0);
+            NumActivate = 0;
             NumDeactivate = Machines.Count(m => (m.Flags & Activations_Flags.kDeactivate) != 0);
             if (!m_Summaries.Values.Any(s => s.UpdatePending)) return;
             File.WriteAllText(FullPath(TempLicFile), TempLicenseXML());
