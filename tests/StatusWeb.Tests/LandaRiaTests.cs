@@ -55,6 +55,17 @@ namespace StatusWeb.Tests
         }
 
         [Fact]
+        public void LinesBufferedOnAnotherThreadReachTheFileAtLogStop()
+        {
+            var cSPI = NewBase(out string Dir);
+            cSPI.cSPILog.LogStart();
+            var t = new Thread(() => { cSPI.cSPILog.BufferedLinesMax = 100; cSPI.cSPILog.InsertMsg("buffered elsewhere"); });
+            t.Start(); t.Join();
+            cSPI.cSPILog.LogStop();
+            Assert.Contains("buffered elsewhere", ReadLogs(Dir));
+        }
+
+        [Fact]
         public void WrapTraceKeepsLinesInMemoryUntilLogStartFlushesThemToTheFile()
         {
             var cSPI = NewBase(out string Dir);

@@ -827,7 +827,7 @@ namespace LandaRia
         /// <summary>Writes out all buffered lines for all threads</summary>
         public void FlushBufferedLinesAllThreads()
         {
-            FlushBufferedLinesSince(double.MaxValue);
+            FlushBufferedLinesSince(0);
         }   // end FlushBufferedLinesAllThreads
 
         internal void FlushBufferedLinesSince(double OldestWrite)
@@ -842,8 +842,8 @@ namespace LandaRia
                     if (kvp.Value.ThreadBufferedLines != null && kvp.Value.ThreadBufferedLines.Count != 0)
                     {   // function may flush when list is empty, but keep this check here
                         // A thread is flushed only when its last line is at least OldestWrite
-                        // seconds old. double.MaxValue is never exceeded by a stopwatch, so the
-                        // all-threads call never takes this skip path, and a thread without a
+                        // seconds old. A stopwatch never reads less than 0, so the all-threads
+                        // call (0) never takes this skip path, and a thread without a
                         // stopwatch is always flushed.
                         if (kvp.Value.LastLineStopwatch != null &&
                             kvp.Value.LastLineStopwatch.Elapsed.TotalSeconds < OldestWrite)
