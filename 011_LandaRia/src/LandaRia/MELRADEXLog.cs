@@ -94,9 +94,9 @@ namespace LandaRia
             {
                 value = (value ?? "").Trim(' ');
                 if (Path.DirectorySeparatorChar == '/') value = value.Replace('\\', '/');    // Unix: rooted path with '/' separators
-                // A value is accepted only as a drive path, with ':' as its second character, or
-                // as a UNC path starting with two backslashes. Anything shorter or relative is
-                // silently ignored, and the previous folder is kept.
+                // A value is accepted only as a drive path, with ':' as its second character, as a
+                // UNC path starting with two backslashes, or as a rooted Unix path starting with '/'.
+                // Anything shorter or relative is silently ignored, and the previous folder is kept.
                 if (value.Length >= 2)
                     if (value.Substring(1, 1) == ":" || value.StartsWith(@"\\") || value.StartsWith("/"))
                     {   // trailing "" at end
