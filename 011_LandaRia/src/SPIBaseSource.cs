@@ -240,7 +240,7 @@ internal static class SPIBaseSource
     internal static string SPI_Msg(int MsgNumber, params string[] Inserts)
     {
         string LogMsg = "";
-        string RetMsg = "";
+        string RetMsg = null;
         try
         {
             var ResourceManager = TextResourceMgr(false);
