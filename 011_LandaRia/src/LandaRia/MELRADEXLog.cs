@@ -94,9 +94,9 @@ namespace LandaRia
             {
                 value = (value ?? "").Trim(' ');
                 if (Path.DirectorySeparatorChar == '/') value = value.Replace('\\', '/');    // Unix: rooted path with '/' separators
-                // A value is accepted only as a drive path, with ':' as its second character, or
-                // as a UNC path starting with two backslashes. Anything shorter or relative is
-                // silently ignored, and the previous folder is kept.
+                // A value is accepted only as a drive path, with ':' as its second character, as a
+                // UNC path starting with two backslashes, or as a rooted Unix path starting with '/'.
+                // Anything shorter or relative is silently ignored, and the previous folder is kept.
                 if (value.Length >= 2)
                     if (value.Substring(1, 1) == ":" || value.StartsWith(@"\\") || value.StartsWith("/"))
                     {   // trailing "" at end
@@ -827,7 +827,7 @@ namespace LandaRia
         /// <summary>Writes out all buffered lines for all threads</summary>
         public void FlushBufferedLinesAllThreads()
         {
-            FlushBufferedLinesSince(double.MaxValue);
+            FlushBufferedLinesSince(0);
         }   // end FlushBufferedLinesAllThreads
 
         internal void FlushBufferedLinesSince(double OldestWrite)
@@ -842,8 +842,8 @@ namespace LandaRia
                     if (kvp.Value.ThreadBufferedLines != null && kvp.Value.ThreadBufferedLines.Count != 0)
                     {   // function may flush when list is empty, but keep this check here
                         // A thread is flushed only when its last line is at least OldestWrite
-                        // seconds old. double.MaxValue is never exceeded by a stopwatch, so the
-                        // all-threads call never takes this skip path, and a thread without a
+                        // seconds old. A stopwatch never reads less than 0, so the all-threads
+                        // call (0) never takes this skip path, and a thread without a
                         // stopwatch is always flushed.
                         if (kvp.Value.LastLineStopwatch != null &&
                             kvp.Value.LastLineStopwatch.Elapsed.TotalSeconds < OldestWrite)
