@@ -12,8 +12,10 @@ cp "$root/StatusWebPages/bin/$config/"*.dll "$site/bin/"
 mkdir -p "$site/Views/Alerts"
 cp "$root/003_StatusWebWebsiteViewsAlerts/src/ViewAlerts.aspx" "$site/Views/Alerts/"
 cp "$root/005_StatusWebWebsiteViewsJobLog/src/ViewMFTLog.aspx" "$site/Views/JobLog/"
-# The sign-in stand-in for advapi32's LogonUser (host/start.sh puts bin on LD_LIBRARY_PATH).
+# The sign-in stand-in for advapi32's LogonUser and kernel32's CloseHandle (host/start.sh puts bin
+# on LD_LIBRARY_PATH).
 gcc -shared -fPIC -O2 -o "$site/bin/libadvapi32.so" "$root/stubs/SignIn/logonuser.c"
+ln -sf libadvapi32.so "$site/bin/libkernel32.so"
 
 # Precompiled pages: virtual path and class in the App_Web_StatusWeb assembly. Each page but
 # global.asax also gets a marker file, so that MVC, Web Pages and the page parser find it on disk

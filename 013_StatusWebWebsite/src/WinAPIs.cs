@@ -19,5 +19,8 @@ namespace StatusWebWebsite
         [DllImport("advapi32.dll", SetLastError = true)]
         public static extern bool LogonUser(string lpszUsername, string lpszDomain, string lpszPassword,
             LogonType dwLogonType, LogonProvider dwLogonProvider, ref IntPtr phToken);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        public static extern bool CloseHandle(IntPtr hObject);
     }
 }

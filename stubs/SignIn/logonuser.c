@@ -1,6 +1,6 @@
 /*
- * Stand-in for Windows' advapi32 LogonUser on this machine (the site's WinAPIs.LogonUser reaches
- * it as libadvapi32.so). It accepts the name and password pairs of an accounts file (the path in
+ * Stand-in for Windows' advapi32 LogonUser and kernel32 CloseHandle on this machine (the site's
+ * WinAPIs reaches it as libadvapi32.so and libkernel32.so). It accepts the name and password pairs of an accounts file (the path in
  * SPI_SIGNIN_ACCOUNTS, one "name:password" a line) for local, non-root accounts of this machine,
  * and hands back the account's uid as the token: Mono's WindowsIdentity(token) is that account.
  * The domain must be this machine (".", its host name, or none).
@@ -53,5 +53,11 @@ int LogonUserA(const char *user, const char *domain, const char *password, int t
         return 0;
     }
     *token = (intptr_t)pw->pw_uid;
+    return 1;
+}
+
+/* The token is a uid: there is no handle to release. */
+int CloseHandle(intptr_t handle)
+{
     return 1;
 }

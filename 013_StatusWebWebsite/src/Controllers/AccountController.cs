@@ -126,6 +126,8 @@ namespace StatusWebWebsite.Controllers
                     // Attempt session login
                     using (WindowsIdentity Identity = new WindowsIdentity(hToken))
                     {
+                        // The identity holds its own copy of the token.
+                        WinAPIs.CloseHandle(hToken);
                         if (Identity.IsAnonymous || Identity.IsGuest || Identity.IsSystem)
                         {
                             {
