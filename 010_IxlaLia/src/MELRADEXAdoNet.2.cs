@@ -240,7 +240,7 @@ namespace IxlaLia
 
 				// Nonzero NextNum and EndOfRange are taken as a block from an earlier call. The
 				// next number is served from that block, without reading the database, only while
-				// it stays below EndOfRange. Otherwise a new block is reserved.
+				// it stays within EndOfRange. Otherwise a new block is reserved.
 				if (NextNum != 0 && EndOfRange != 0)
 				{
 					// Validate results from the last call to this function
@@ -248,7 +248,7 @@ namespace IxlaLia
 						iRet = CheckDigitMod11Next(ref NextNum);
 					else
 						iRet = checked(NextNum + 1);
-					if (iRet < EndOfRange)
+					if (iRet <= EndOfRange)
 					{
 						iRow = 1;
 					}
@@ -281,6 +281,7 @@ namespace IxlaLia
 						{
 							objValue = 0;
 						}
+						int iOriginal = Convert.ToInt32(objValue);
 						// This is compared in decimal so that int.MaxValue - Increment cannot
 						// overflow when Increment is negative. Example: Increment 100 restarts
 						// numbering once the stored value reaches 2147483547.
@@ -308,7 +309,7 @@ namespace IxlaLia
 						// result other than 1 sends the loop back to read the row again and
 						// reserve a block after the newer value.
 						iRow = ExecutePreparedCmd(m_SQLIncrCtl, ref m_CmdSQLIncrCtl, ref m_CmdOleIncrCtl, 60,
-								new object[] { EndOfRange, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToInt32(objValue) },
+								new object[] { EndOfRange, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, iOriginal },
 							new string[] { "@IntegerValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_IntegerValue" });
 					}
 				}

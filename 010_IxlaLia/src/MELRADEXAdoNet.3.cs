@@ -716,9 +716,10 @@ public partial class MELRADEXAdoNet : IDisposable {
               SQLConnParameter.DbType = DbType.Single;
               break;
             case VariantType.Decimal:
-            // 64-bit integers are sent as Currency, the same as Decimal.
-            case VariantType.Long:
               SQLConnParameter.DbType = DbType.Currency;
+              break;
+            case VariantType.Long:
+              SQLConnParameter.DbType = DbType.Int64;
               break;
             case VariantType.Double:
               SQLConnParameter.DbType = DbType.Double;

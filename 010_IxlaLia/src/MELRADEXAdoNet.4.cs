@@ -78,7 +78,7 @@ namespace IxlaLia
                   }
 
 
-                  if (!(ConnectionString.ToLower().Contains("connecttimeout") | ConnectionString.ToLower().Contains("connection timeout")))
+                  if (!(ConnectionString.ToLower().Contains("connecttimeout") | ConnectionString.ToLower().Contains("connect timeout") | ConnectionString.ToLower().Contains("connection timeout")))
                   {
                     if (!ConnectionString.EndsWith(";"))
                     {
@@ -873,6 +873,10 @@ namespace IxlaLia
               {
                 Tmr2MinContinue = true;
                 Thread.Sleep(1000);
+              }
+              else
+              {
+                throw;
               }
             }
           }

@@ -45,6 +45,7 @@ namespace IxlaLia
 				// Check if using TransactionScope
 				if (m_UseTransactionScope)
 				{
+					int lScopeCount = m_TransactionScope.Count;
 					try
 					{
 						// Create a new transaction scope
@@ -93,7 +94,12 @@ namespace IxlaLia
 						MELRADEXBaseSource.MELRADEX_AssertErrAttach(ex,"Aborting use of TransactionScope. ","");
 						// Once a scope fails, this instance switches to plain ADO.NET transactions
 						// for the rest of its life, and the same call carries on below with that
-						// path.
+						// path. A scope this call already pushed is undone first, so no ambient
+						// transaction stays open under the plain transactions.
+						if (m_TransactionScope.Count > lScopeCount)
+						{
+							m_TransactionScope.Pop().Dispose();
+						}
 						m_UseTransactionScope = false;
 					}
 
@@ -128,11 +134,11 @@ namespace IxlaLia
 					{
 						// Transaction for current transaction nesting level already exists.
 						// Allow nesting of transactions.
-						m_SQLTransaction.Add(m_SQLTransaction[0]);
 						// Every nesting level above zero stores the same SqlTransaction object and
 						// adds a save point named after its level, for example "Trans2". Rollback
 						// uses that name to undo only the inner level.
 						m_SQLTransaction[0].Save("Trans" + m_TransNestIndex);
+						m_SQLTransaction.Add(m_SQLTransaction[0]);
 					}
 				}
 				else
@@ -159,12 +165,13 @@ namespace IxlaLia
 			{
 				// If the failure happens after the increment, this undoes it. If the level is back
 				// below zero, the owning thread is cleared so that no thread appears to own a
-				// transaction.
+				// transaction. The mutex taken above is released, as no level holds it.
 				m_TransNestIndex = checked(m_TransNestIndex - 1);
 				if (m_TransNestIndex < 0)
 				{
 					m_TransactionThreadId = 0;
 				}
+				LockAdoNet.ReleaseMutex();
 				MELRADEXBaseSource.MELRADEX_AssertErrAttach(ex, "", "");
 				throw;
 			}
@@ -193,6 +200,7 @@ namespace IxlaLia
 			}
 
 			int lEnter = 0;
+			int lStartIndex = m_TransNestIndex;
 			try
 			{
 				lEnter = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.CommitTransaction", MELRADEXBase.EnterExitTraceLevels.EnterExitLevelInternalOnly);
@@ -214,11 +222,11 @@ namespace IxlaLia
 					if (m_UseTransactionScope)
 					{
 						// Complete the TransactionScope created at transaction nesting level BEFORE decrementing nesting level
-						m_TransNestIndex = checked(m_TransNestIndex - 1);
-
 						TransactionScope trnScope = m_TransactionScope.Pop();
 						trnScope.Complete();
 						trnScope.Dispose();
+
+						m_TransNestIndex = checked(m_TransNestIndex - 1);
 					}
 					else if (m_SQLServer)
 					{
@@ -243,11 +251,8 @@ namespace IxlaLia
 					{
 						OleDbTransaction OleMasterTransaction = m_OLETransaction.Pop();
 
-						if (m_TransNestIndex == 0)
-						{
-							// Close the transaction
-							OleMasterTransaction.Commit();
-						}
+						// Close the transaction; a nested level commits into the level around it
+						OleMasterTransaction.Commit();
 
 						OleMasterTransaction.Dispose();
 						OleMasterTransaction = null;
@@ -268,8 +273,9 @@ namespace IxlaLia
 			}
 			catch (Exception ex)
 			{
-				// Drop the transaction nesting level even though an error occurred
-				if (m_UseTransactionScope)
+				// Drop the transaction nesting level even though an error occurred. A scope that was
+				// already popped for this level is not popped again.
+				if (m_UseTransactionScope && m_TransactionScope.Count > m_TransNestIndex)
 				{
 					try
 					{
@@ -282,6 +288,10 @@ namespace IxlaLia
 					{
 						MELRADEXBaseSource.MELRADEX_AssertErrAttach(ex2, "", "");
 					}
+				}
+				else if (!m_UseTransactionScope && m_SQLServer && m_SQLTransaction.Count > m_TransNestIndex && m_TransNestIndex >= 0)
+				{
+					m_SQLTransaction.RemoveAt(m_TransNestIndex);
 				}
 				// The level is dropped even when a commit fails, so the caller's next Rollback
 				// does not target a level that is already gone.
@@ -305,10 +315,13 @@ namespace IxlaLia
 				}
 
 				MELRADEXBaseSource.cMELRADEX.MELRADEXExit(lEnter);
-				// The mutex is released once per call, even on error, to match the single WaitOne
-				// held since BeginTransaction. The early return above skips this finally block,
+				// The mutex is released once per level dropped, even on error, to match the WaitOne
+				// each BeginTransaction holds. The early return above skips this finally block,
 				// because it happens before the try.
-				LockAdoNet.ReleaseMutex();
+				for (int i = m_TransNestIndex; i < lStartIndex; i++)
+				{
+					LockAdoNet.ReleaseMutex();
+				}
 			}
 		}
 
@@ -324,6 +337,7 @@ namespace IxlaLia
 			}
 
 			int lEnter = 0;
+			int lStartIndex = m_TransNestIndex;
 			try
 			{
 				lEnter = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.RollbackTransaction", MELRADEXBase.EnterExitTraceLevels.EnterExitLevelInternalOnly);
@@ -379,15 +393,15 @@ namespace IxlaLia
 					}
 					else
 					{
-						// Move out to the previous transaction nesting level
-						m_TransNestIndex = checked(m_TransNestIndex - 1);
-
 						// Rollback nested transactions -- first closes are first removed
 						OleDbTransaction OleMasterTransaction = m_OLETransaction.Pop();
 
 						// Close the transaction
 						OleMasterTransaction.Rollback();
 						OleMasterTransaction.Dispose();
+
+						// Move out to the previous transaction nesting level
+						m_TransNestIndex = checked(m_TransNestIndex - 1);
 					}
 				}
 				// While any remaining transactions to roll back
@@ -421,6 +435,10 @@ namespace IxlaLia
 							MELRADEXBaseSource.MELRADEX_AssertErrAttach(ex2, "", "");
 						}
 					}
+					else if (m_SQLServer && m_SQLTransaction.Count > m_TransNestIndex)
+					{
+						m_SQLTransaction.RemoveAt(m_TransNestIndex);
+					}
 				}
 				// In the catch block the level is always dropped and the exception is swallowed,
 				// so a failed rollback still unwinds one level and does not throw to the caller.
@@ -441,7 +459,10 @@ namespace IxlaLia
 				}
 
 				MELRADEXBaseSource.cMELRADEX.MELRADEXExit(lEnter);
-				LockAdoNet.ReleaseMutex();
+				for (int i = m_TransNestIndex; i < lStartIndex; i++)
+				{
+					LockAdoNet.ReleaseMutex();
+				}
 			}
 		}
 
@@ -642,7 +663,7 @@ namespace IxlaLia
 
 				int I1;
 				int I2;
-				char[] ParamDelims = { ' ', ',', '.', ':', '(', ')', '[', ']' };
+				char[] ParamDelims = { ' ', ',', '.', ':', '(', ')', '[', ']', '=', '<', '>', '!', '+', '-', '*', '/', '%', '&', '|', '^', ';', '\t', '\r', '\n' };
 				StringBuilder SrcSQLString = new System.Text.StringBuilder();
 				string ParStr;
 

@@ -53,10 +53,10 @@ namespace IxlaLia
         private const string m_SQLUpdateCtl = "UPDATE MELRADEX_Control SET CurrencyValue = @CurrencyValue, DateValue = @DateValue, FloatValue = @FloatValue, IntegerValue = @IntegerValue, ItemDescription = @ItemDescription, LastAltered = @LastAltered, LastUser = @LastUser, StringValue = @StringValue WHERE (ItemName = @ItemName)";
         private SqlCommand m_CmdSQLUpdateCtl = null;
         private OleDbCommand m_CmdOleUpdateCtl = null;
-        private const string m_SQLIncrCtl = "UPDATE MELRADEX_Control SET IntegerValue = @IntegerValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and IntegerValue = @Original_IntegerValue";
+        private const string m_SQLIncrCtl = "UPDATE MELRADEX_Control SET IntegerValue = @IntegerValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and (IntegerValue = @Original_IntegerValue or IntegerValue IS NULL and @Original_IntegerValue = 0)";
         private SqlCommand m_CmdSQLIncrCtl = null;
         private OleDbCommand m_CmdOleIncrCtl = null;
-        private const string m_SQLIncrDecCtl = "UPDATE MELRADEX_Control SET CurrencyValue = @CurrencyValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and CurrencyValue = @Original_CurrencyValue";
+        private const string m_SQLIncrDecCtl = "UPDATE MELRADEX_Control SET CurrencyValue = @CurrencyValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and (CurrencyValue = @Original_CurrencyValue or CurrencyValue IS NULL and @Original_CurrencyValue = 0)";
         private SqlCommand m_CmdSQLIncrDecCtl = null;
         private OleDbCommand m_CmdOleIncrDecCtl = null;
         private string m_DBInfoFolder = "";
@@ -540,7 +540,7 @@ namespace IxlaLia
                         // The WHERE clause also matches the string just read, so a row changed by
                         // another writer since the read is not overwritten. The loop then reads
                         // again and retries until this call returns 1.
-                        Cmd = "UPDATE MELRADEX_Control SET StringValue = @StringValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and StringValue = @Original_StringValue";
+                        Cmd = "UPDATE MELRADEX_Control SET StringValue = @StringValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and (StringValue = @Original_StringValue or StringValue IS NULL and @Original_StringValue = '')";
                         ParamName1 = new string[] { "@StringValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_StringValue" };
 
                         ParamValue = new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, MELRADEXBaseSource.cMELRADEX.MELRADEX_StringFromObj(Results) };
@@ -810,7 +810,7 @@ namespace IxlaLia
                         else {
                             // DateValue has no cached prepared command, so this statement is sent
                             // as plain text on every call.
-                            CreateHelpDesk = ExecuteCmd("UPDATE MELRADEX_Control SET DateValue = @DateValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and DateValue = @Original_DateValue", CommandType.Text, 60, new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToDateTime(Results) }, new string[] { "@DateValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_DateValue" });
+                            CreateHelpDesk = ExecuteCmd("UPDATE MELRADEX_Control SET DateValue = @DateValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and (DateValue = @Original_DateValue or DateValue IS NULL and @Original_DateValue = @DBDateZero)", CommandType.Text, 60, new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToDateTime(Results), LandaRia.MELRADEXBase.DBDateZero }, new string[] { "@DateValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_DateValue", "@DBDateZero" });
                         }
                     }
                     if (CreateHelpDesk == 1) {
@@ -889,7 +889,7 @@ namespace IxlaLia
                             CreateHelpDesk = 1;
                         }
                         else {
-                            CreateHelpDesk = ExecuteCmd("UPDATE MELRADEX_Control SET FloatValue = @FloatValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and FloatValue = @Original_FloatValue", CommandType.Text, 60, new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToDouble(Results) }, new string[] { "@FloatValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_FloatValue" });
+                            CreateHelpDesk = ExecuteCmd("UPDATE MELRADEX_Control SET FloatValue = @FloatValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and (FloatValue = @Original_FloatValue or FloatValue IS NULL and @Original_FloatValue = 0)", CommandType.Text, 60, new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToDouble(Results) }, new string[] { "@FloatValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_FloatValue" });
                         }
                     }
                     if (CreateHelpDesk == 1) {
