@@ -138,7 +138,7 @@ namespace StatusWebWebsite.Views.Alerts
             Page.Validate();
             if (Page.IsValid)
             {
-                HookupRunLogData(0, null);
+                HookupRunLogData(long.Parse(Request.QueryString["MftJobRunLogId"]), string.IsNullOrEmpty(Request.QueryString["MftSyncJobLogId"]) ? 0 : long.Parse(Request.QueryString["MftSyncJobLogId"]));
                 // Newest alerts come first. Rebind raises NeedDataSource, which reloads the rows
                 // using the query string ids.
                 gridAlerts.MasterTableView.SortExpressions
@@ -166,8 +166,9 @@ namespace StatusWebWebsite.Views.Alerts
                     mftSyncJobLogId = long.Parse(Request.QueryString["MftSyncJobLogId"]);
                 }
 
+                long mftJobRunLogId = long.Parse(Request.QueryString["MftJobRunLogId"]);
                 var queryAlerts = (from mftAlert in db.vwMftAlerts
-                                   where mftAlert.MftJobRunLogId == long.Parse(Request.QueryString["MftJobRunLogId"])
+                                   where mftAlert.MftJobRunLogId == mftJobRunLogId
                                      && mftAlert.MftSyncJobLogId == mftSyncJobLogId
                                    select mftAlert).AsEnumerable();
 
@@ -187,6 +188,9 @@ namespace StatusWebWebsite.Views.Alerts
             //
             List<AlertModel> listRetries = new List<AlertModel>();
             BuildRetryList(listRetries, false);
+            // The Resolved marks are read now, before the rebind below resets the checkboxes.
+            List<AlertModel> listResolved = new List<AlertModel>();
+            BuildResolvedList(listResolved, false);
             // Each group is saved separately, so a failure in one group leaves earlier groups
             // committed.
             ProcessRetryAlerts(listRetries.GroupBy(x => x.MftJobId));
@@ -199,8 +203,6 @@ namespace StatusWebWebsite.Views.Alerts
             //
             // Perform Resolved.
             //
-            List<AlertModel> listResolved = new List<AlertModel>();
-            BuildResolvedList(listResolved, false);
             ProcessResolvedAlerts(listResolved.GroupBy(x => x.MftJobId));
 
             //
@@ -330,7 +332,7 @@ namespace StatusWebWebsite.Views.Alerts
                 {
                     try
                     {
-                        MftJobRunLog jobRunLog = db.MftJobRunLogs.Find(group.Key);
+                        MftJobRunLog jobRunLog = db.MftJobRunLogs.Find(group.First().MftJobRunLogId);
                         foreach (AlertModel alert in group)
                         {
                             if (alert.MftSyncJobLogId != null)
@@ -366,7 +368,7 @@ namespace StatusWebWebsite.Views.Alerts
                                 {
                                     MftSyncJobLog syncJobLog = (from x in jobRunLog.MftSyncJobLogs
                                                                 where x.MftSyncJobLogId == runLogAlert.MftSyncJobLogId
-                                                                select x).First();
+                                                                select x).FirstOrDefault();
                                     // Leaves an already flagged or resolved alert unchanged. This
                                     // keeps the resolution if it was made after the page loaded.
                                     if (runLogAlert.MftAlertRetryEvent != true
