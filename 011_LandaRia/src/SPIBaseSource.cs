@@ -18,10 +18,11 @@ internal static class SPIBaseSource
     private static readonly System.Globalization.CultureInfo m_EnglishCultureInfo = new System.Globalization.CultureInfo("en-US");
 
     static LandaRia.SPIBase _cSPI = null;
+    private static readonly object m_LockcSPI = new object();
     /// <summary>
-    /// Lazily creates a default SPIBase on first read. Once an instance exists, a different
-    /// non-null value is not stored; the attempt is only logged. Assigning null clears it so a new
-    /// instance can be set.
+    /// Lazily creates a default SPIBase on first read; threads that read it together share one.
+    /// Once an instance exists, a different non-null value is not stored; the attempt is only
+    /// logged. Assigning null clears it so a new instance can be set.
     /// </summary>
     internal static LandaRia.SPIBase cSPI
     {
@@ -29,7 +30,11 @@ internal static class SPIBaseSource
         {
             if (_cSPI == null)
             {
-                _cSPI = new LandaRia.SPIBase("SPI", LandaRia.SPIBase.ProductIds.None, SPIBaseSource.SPI_ProductVersion(), SPI_AssemblyFileVersion(), false, SPIBase.SPIProgramIds.Unknown);
+                lock (m_LockcSPI)
+                {
+                    if (_cSPI == null)
+                        _cSPI = new LandaRia.SPIBase("SPI", LandaRia.SPIBase.ProductIds.None, SPIBaseSource.SPI_ProductVersion(), SPI_AssemblyFileVersion(), false, SPIBase.SPIProgramIds.Unknown);
+                }
             }
             return _cSPI;
         }
@@ -353,8 +358,9 @@ internal static class SPIBaseSource
     }
 
     /// <summary>
-    /// Packs the first 8 bytes of this assembly's public key token big-endian into a UInt64 and
-    /// compares it with Token. On a mismatch it throws, or returns false when RaiseError is false.
+    /// Packs the first 8 bytes of this assembly's public key token big-endian into a UInt64 (0 when
+    /// the assembly is not signed) and compares it with Token. On a mismatch it throws, or returns
+    /// false when RaiseError is false.
     /// </summary>
     internal static bool SPI_MsgToken(UInt64 Token, bool RaiseError = true)
     {
@@ -363,7 +369,7 @@ internal static class SPIBaseSource
         int idx;
         Bytes = System.Reflection.Assembly.GetExecutingAssembly().GetName().GetPublicKeyToken();
         TestToken = 0;
-        for (idx = 0; idx <= 7; idx++)
+        for (idx = 0; idx <= 7 && idx < Bytes.Length; idx++)
         {
             TestToken = (TestToken << 8) | Bytes[idx];
         }

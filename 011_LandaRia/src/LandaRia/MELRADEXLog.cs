@@ -496,10 +496,10 @@ namespace LandaRia
                 if (m_LogFileSize > m_MaxLogFileSize && !m_FlushingBuffers)
                 {   // Time to split log
                     FlushBufferedLinesAllThreads();
-                    BufferedLinesMax = 0;     // makes sure each write gets to disk
                     // LogStop sets BufferedLinesMax to 0 and clears nothing during a split. The
                     // caller's limit is saved and put back after the restart.
                     int BufferLinesSave = MyOptions.ThreadBufferedLinesMax;     // CloseLogFile zaps buffer lines settings
+                    BufferedLinesMax = 0;     // makes sure each write gets to disk
                     m_SplittingTrace = true;
                     m_LogWriter.WriteLine(string.Format("{0:HH:mm:ss.fff} {0:yyyy-MM-dd} === Splitting log due to large size ===",
                                     DateTime.Now));
