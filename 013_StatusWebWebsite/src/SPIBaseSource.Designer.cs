@@ -243,7 +243,7 @@ public static class SPIBaseSource
     public static string SPI_Msg(int MsgNumber, params string[] Inserts)
     {
         string CSPILog = "";
-        string s = "";
+        string s = null;
 
         try
         {
@@ -289,6 +289,7 @@ public static class SPIBaseSource
         {
             int j = 0;
             string s2 = "";
+            string s3 = "";
             string s4 = null;
             foreach (string Insert in Inserts)
             {
@@ -296,7 +297,7 @@ public static class SPIBaseSource
                 s4 = s.Replace("{" + j.ToString() + "}", Insert);
                 if (s4 == s)
                 {
-                    s2 = s2 + " " + s4;
+                    s2 = s2 + " " + Insert;
                 }
                 else
                 {
@@ -308,7 +309,7 @@ public static class SPIBaseSource
                     s4 = CSPILog.Replace("{" + j.ToString() + "}", Insert);
                     if (s4 == CSPILog)
                     {
-                        s2 = s2 + " " + s4;
+                        s3 = s3 + " " + Insert;
                     }
                     else
                     {
@@ -320,7 +321,7 @@ public static class SPIBaseSource
             s = s + s2;
             if (!string.IsNullOrWhiteSpace(CSPILog))
             {
-                CSPILog = CSPILog + s2;
+                CSPILog = CSPILog + s3;
             }
         }
         catch (MissingManifestResourceException ex)
@@ -360,7 +361,7 @@ public static class SPIBaseSource
     {
         byte[] Tok1 = Assembly.GetExecutingAssembly().GetName().GetPublicKeyToken();
         ulong ui64Tok = 0;
-        for (int i = 0; i <= 7; i++)
+        for (int i = 0; i <= 7 && i < Tok1.Length; i++)
         {
             ui64Tok = (ui64Tok << 8) | Tok1[i];
         }
