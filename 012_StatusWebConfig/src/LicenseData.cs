@@ -481,9 +481,9 @@ namespace StatusWebConfig
 
                 if (e.Error == null)
                 {
-                    // An unset Result converts to false, so only a reported success returns early.
-                    // The busy indicator is still cleared in the finally block.
-                    if (Convert.ToBoolean(e.Result) == true)
+                    // An unset Result converts to false, so only a reported success goes on to
+                    // update the status service. The busy indicator is cleared in the finally block.
+                    if (Convert.ToBoolean(e.Result) == false)
                     {
                         return;
                     }
@@ -514,6 +514,7 @@ namespace StatusWebConfig
             finally
             {
                 ConfigGlobals.g_MainWindow.BusyIndicator.IsBusy = false;
+                SPIBaseSource.cSPI.SPIExit(iLoc);
             }
         }
 
