@@ -95,6 +95,24 @@ namespace StatusWeb.Tests
         }
 
         [Fact]
+        public async Task PagesShowTheJobNameAndTheURLsSchedulerAsText()
+        {
+            using (var s = await Operator())
+            {
+                var job = await s.FindJobAsync("Office", "Quick Mirror");
+                foreach (var page in new[] { "Alerts", "Log" })
+                    Assert.Equal("An unexpected error occurred. Scheduler=R&amp;D was not found.", ErrorPanel(await s.Client.GetStringAsync(Link(job, page) + "?Scheduler=R%26D")));
+                var html = await s.Client.GetStringAsync(Link(await s.FindJobAsync("Transfers", "Hub Transfer"), "MFT Log") + "?Scheduler=R%26D");
+                Assert.Equal("The MFT hub R&amp;D is unknown.", ErrorPanel(html));
+
+                // The alerts heading and the MFT log's run picker show the job's name as it is.
+                job = await s.RunAsync("Transfers", "&lt;b&gt;Bold&lt;/b&gt; Transfer");   // the grid's names come encoded
+                foreach (var page in new[] { "Alerts", "MFT Log" })
+                    Assert.Contains("&lt;b&gt;Bold&lt;/b&gt; Transfer", await s.Client.GetStringAsync(Link(job, page)));
+            }
+        }
+
+        [Fact]
         public async Task JobFilterSavesFiltersThatLimitTheDashboard()
         {
             using (var s = await Operator())

@@ -146,7 +146,7 @@ namespace StatusWebWebsite.Views.Alerts
                 {
                     // Literal renders its text raw, so names coming from the job model and query
                     // string are encoded.
-                    lblJobName.Text = HttpUtility.HtmlEncode(modelJob.ScheduleName);
+                    lblJobName.Text = HttpUtility.HtmlEncode(modelJob.BoundItem.ScheduleName);
                     lblServer.Text = String.Format("Reported from {0}", HttpUtility.HtmlEncode(qScheduler));
                 }
             }
@@ -388,7 +388,7 @@ namespace StatusWebWebsite.Views.Alerts
             catch (Exception ex)
             {
                 SPIBaseSource.SPI_AssertErrAttach(ex, "", "");
-                WebErrorMessage.Text = "An unexpected error occurred. " + SPIException.SPI_ExceptionMessage(ex);
+                WebErrorMessage.Text = "An unexpected error occurred. " + HttpUtility.HtmlEncode(SPIException.SPI_ExceptionMessage(ex));
             }
             finally
             {
@@ -568,7 +568,7 @@ namespace StatusWebWebsite.Views.Alerts
             catch (Exception ex)
             {
                 SPIBaseSource.SPI_AssertErrAttach(ex, "", "");
-                WebErrorMessage.Text = "An unexpected error occurred. " + SPIException.SPI_ExceptionMessage(ex);
+                WebErrorMessage.Text = "An unexpected error occurred. " + HttpUtility.HtmlEncode(SPIException.SPI_ExceptionMessage(ex));
             }
             finally
             {

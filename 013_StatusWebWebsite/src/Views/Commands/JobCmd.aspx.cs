@@ -194,8 +194,8 @@ namespace StatusWebWebsite.Views.Commands
                         }
                     }
 
-                    // The name is inserted as markup without encoding. The Literal renders it as
-                    // it stands.
+                    // The model's name comes HTML-encoded, and the Literal renders it as it
+                    // stands.
                     lblJobName.Text = String.Format("<h4>{0}</h4>", CurrModel.ScheduleName);
 
                     switch (CommandName)
@@ -651,9 +651,9 @@ namespace StatusWebWebsite.Views.Commands
                         break;
 
                     case "StopStep":
-                        if (CurrModel.PromptForStartComment == true && String.IsNullOrEmpty(CurrReq.CommandText))
+                        if (CurrModel.PromptForStopComment == true && String.IsNullOrEmpty(CurrReq.CommandText))
                         {
-                            WebErrorMessage.Text = "You must entry a reply for the 'start' prompt field. ";
+                            WebErrorMessage.Text = "You must entry a reply for the 'stop job' prompt field. ";
                             return;
                         }
 

@@ -343,7 +343,7 @@ namespace StatusWebWebsite.Views.JobLog
             catch (Exception ex)
             {
                 SPIBaseSource.SPI_AssertErrAttach(ex);
-                WebErrorMessage.Text = "An unexpected error occurred. " + SPIException.SPI_ExceptionMessage(ex);
+                WebErrorMessage.Text = "An unexpected error occurred. " + HttpUtility.HtmlEncode(SPIException.SPI_ExceptionMessage(ex));
             }
             finally
             {
@@ -580,7 +580,7 @@ namespace StatusWebWebsite.Views.JobLog
             catch (Exception ex)
             {
                 SPIBaseSource.SPI_AssertErrAttach(ex);
-                WebErrorMessage.Text = "An unexpected error occurred. " + SPIException.SPI_ExceptionMessage(ex);
+                WebErrorMessage.Text = "An unexpected error occurred. " + HttpUtility.HtmlEncode(SPIException.SPI_ExceptionMessage(ex));
             }
             finally
             {

@@ -245,9 +245,8 @@ namespace StatusWebWebsite.Views.JobLog
 
         Int64 ExecIdToUse = ExecId;
         // An index of 0 is the "[No Filtering by Job Execution]" row, whose ExecId is left at its
-        // default. Any selected row therefore overrides the ExecId from the query string. This
-        // uses Convert.ToInt32, so the value must fit in 32 bits even though ExecId is Int64.
-        if (comboJobs.SelectedIndex >= 0) ExecIdToUse = Convert.ToInt32(comboJobs.SelectedValue);
+        // default. Any selected row therefore overrides the ExecId from the query string.
+        if (comboJobs.SelectedIndex >= 0) ExecIdToUse = Convert.ToInt64(comboJobs.SelectedValue);
 
 
         // Get the log itself from the scheduler agent.
@@ -329,7 +328,7 @@ namespace StatusWebWebsite.Views.JobLog
         // It uses an Agent that is not in the scheduler group.
         StatusRequestResponse rsp = AgentAccess.RequestStatus(FSReq, SchedAgent);
         // An agent error is shown, but any actions that came back with it are still bound.
-        if (rsp.SPIEx != null) WebErrorMessage.Text = rsp.SPIEx.Message;
+        if (rsp.SPIEx != null) WebErrorMessage.Text = Server.HtmlEncode(rsp.SPIEx.Message);
 
           if (rsp.CompletedActions != null)
           {
@@ -594,7 +593,7 @@ namespace StatusWebWebsite.Views.JobLog
 
           StatusRequestResponse rsp = AgentAccess.RequestStatus(FSReq, SchedAgent);
 
-          if (rsp.SPIEx != null) WebErrorMessage.Text = rsp.SPIEx.Message;
+          if (rsp.SPIEx != null) WebErrorMessage.Text = Server.HtmlEncode(rsp.SPIEx.Message);
           else if (rsp.JobStatistics == null) WebErrorMessage.Text = "No Job Statistics were returned. ";
           else
             {
@@ -611,7 +610,7 @@ namespace StatusWebWebsite.Views.JobLog
               {
               EventTime = j.JobStart,
               ExecId = j.ExecId,
-              JobName = JobInfo.ScheduleName,
+              JobName = JobInfo.BoundItem.ScheduleName,
               SchedFlags = 0,
               TimeZoneOffsetInMinutes = ZoneOffsetInMinutes
               }).ToList();

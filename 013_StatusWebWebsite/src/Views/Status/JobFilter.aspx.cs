@@ -47,7 +47,7 @@ namespace StatusWebWebsite.Views.Status
                 {
                     var shared = SessionData.FindOrCreateSessionData(Request, Response, User.Identity);
                     // An empty identity sends the user to login; Redirect ends the response by
-                    // throwing ThreadAbortException, which the catch below reports as an error.
+                    // throwing ThreadAbortException, which the first catch below leaves unreported.
                     if (string.IsNullOrEmpty(shared.IdentityName))
                     {
                         this.Response.Redirect(this.ResolveClientUrl("~/Account/Login"));
@@ -83,6 +83,10 @@ namespace StatusWebWebsite.Views.Status
                         txtGroupFilters.Text = txtGroupFilters.Text + text;
                     }
                 }
+            }
+            catch (System.Threading.ThreadAbortException)
+            {
+                return;
             }
             catch (Exception ex)
             {
