@@ -83,7 +83,7 @@ WriteLiteral("\";\r\n    var StatusErrorMessages = \"");
 
             
             #line 30 "..\..\Views\Status\EntStatus.cshtml"
-                          Write(StatusErrorMessages);
+                          Write(Html.Raw(HttpUtility.JavaScriptStringEncode(Html.Encode(StatusErrorMessages))));
 
             
             #line default

@@ -1,5 +1,8 @@
 using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace StatusWeb.Tests
@@ -22,6 +25,8 @@ namespace StatusWeb.Tests
                     Assert.Contains("\"signalr\":{\"promise\":hubStart,\"hub\":hub", html.Replace(" ", ""));
                     Assert.Contains("/Scripts/SPIEntStatus.js", html);
                     Assert.Contains("The scheduler sync-old is offline.", html);
+                    var message = Regex.Match(html, "var StatusErrorMessages = (\".*\");").Groups[1].Value;
+                    Assert.Contains("The scheduler BRANCH\\sync-dr is offline.", WebUtility.HtmlDecode((string)JToken.Parse(message)));
                 }
             }
         }
