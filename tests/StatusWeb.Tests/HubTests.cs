@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.AspNet.SignalR.Client;
 using Microsoft.AspNet.SignalR.Client.Transports;
@@ -149,6 +150,45 @@ namespace StatusWeb.Tests
                 var job = await s.FindJobAsync("Office", "Slow Mirror");
                 await s.Hub.Invoke("StartJob", "Slow Mirror", (string)job["SchedulerName"], (string)job["Id"], "");
                 Assert.Null(s.WaitForJob((string)job["Id"], m => (bool)m["IsBusy"], 5));
+            }
+        }
+
+        // Jobs read right after ReadGroups (before its delayed group list goes out) stay registered:
+        // a job of that group that leaves the user's view (a job filter saved meanwhile) makes the
+        // open group reload.
+        [Fact]
+        public async Task JobsReadRightAfterReadGroupsKeepTheGroupReloading()
+        {
+            HubSession.MakeFolder("/tmp/statusweb-tests/quick/src", 1);
+            using (var viewer = await HubSession.StartAsync(_site, SiteFixture.Viewer, SiteFixture.ViewerPassword))
+            using (var oper = await HubSession.StartAsync(_site, SiteFixture.Operator, SiteFixture.OperatorPassword))
+            {
+                var reloads = new BlockingCollection<string>();
+                oper.Hub.On<string>("ReloadJobsForGroup", id => reloads.Add(id));
+                var office = (string)(await oper.ReadGroupsAsync()).First(g => (string)g["ScheduleName"] == "Office")["Id"];
+                await oper.JobDataAsync(office);
+                await Task.Delay(1500);
+                await (await WebForm.GetAsync(oper.Client, "/JobFilter/Status")).Set("txtJobFilters", "Slow*").PostAsync(oper.Client, "/JobFilter/Status", "btnSave");
+                await viewer.RunAsync("Office", "Quick Mirror");
+                string reloaded;
+                Assert.True(reloads.TryTake(out reloaded, TimeSpan.FromSeconds(20)));
+                Assert.Equal(office, reloaded);
+            }
+        }
+
+        // The MFT hub answers a long log in pages; the MFT log gets them all, as one segment.
+        [Fact]
+        public async Task AnMFTHubReplyOfSeveralPagesIsGatheredWhole()
+        {
+            HubSession.MakeFolder("/tmp/statusweb-tests/transfer/src", 150);
+            HubSession.MakeFolder("/tmp/statusweb-tests/transfer/dst", 0);
+            using (var s = await HubSession.StartAsync(_site, SiteFixture.Operator, SiteFixture.OperatorPassword))
+            {
+                var job = await s.RunAsync("Transfers", "Hub Transfer");
+                var url = Regex.Match((string)job["ScheduleNameAndLinks"], "href='([^']*MFTLog/[^']*)'").Groups[1].Value;
+                var form = await WebForm.GetAsync(s.Client, url);
+                var html = await (await form.Set("chkShowDetails", "on").PostAsync(s.Client, url, "btnRefresh")).Content.ReadAsStringAsync();
+                Assert.DoesNotMatch("There are [0-9,]+ records in this log.", html);
             }
         }
     }

@@ -72,6 +72,7 @@ namespace StatusWebWebsite.Controllers
             catch (Exception e)
             {
                 SPI_AssertErrAttach(e);
+                lActionResult = new HttpStatusCodeResult(System.Net.HttpStatusCode.InternalServerError);
             }
             finally
             {

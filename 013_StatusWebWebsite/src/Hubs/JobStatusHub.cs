@@ -80,10 +80,10 @@ namespace StatusWebWebsite.Hubs
           // dropped here. StatusItemChanged cannot create new entries.
           if (ListToUpdate.TryGetValue(JobKey, out JobModel))
           {
-            // Access is recalculated from the model's current BoundItem, before Refresh copies the
-            // new status into it.
-            SignalRContext.UpdateAccessForAllConnections(JobModel);
+            // Refresh copies the new status, with its permission map, into the model before access
+            // is recalculated from it.
             JobModel.Refresh(JobStatus);
+            SignalRContext.UpdateAccessForAllConnections(JobModel);
             if (cSPI.cSPILog.LogIsActive)
             {
               if (JobStatus.IsGroup)
@@ -442,10 +442,12 @@ namespace StatusWebWebsite.Hubs
 
           if (JobModel != null)
           {
-            // destroy for a removed group goes to every client, whatever its permissions. For a
-            // removed job, only the pages that have that job's group open are told to reload it.
+            // destroy for a removed group goes only to the connections that may view it, with the
+            // model built for their rights. For a removed job, only the pages that have that job's
+            // group open are told to reload it.
             if (JobModel.IsGroup)
-              SignalRHubCtx.Clients.All.destroy(JobModel);
+              foreach (JobStatusItemModel.ModelWrapper MW in JobModel.GetModelsToSend())
+                SignalRHubCtx.Clients.Clients(MW.ConnectionIdList).destroy(MW.ModelToSend);
             else
             {
               //
@@ -582,7 +584,6 @@ namespace StatusWebWebsite.Hubs
             cSPI.cSPILog.InsertMsg(String.Format("GroupList.Count={0:n0}, IdentityName={1}, ConnectionId={2}", GroupList.Count, UserName, ConnectionId), true, true);
           }
 
-          SignalRCtx.SPISession.FilteredJobsByGroup.Clear();
           int JobsSent = 0;
           foreach (JobStatusItemModel GroupModel in GroupList)
           {

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Web;
 using MFTConnectorLib;
 using static SPIBaseSource;
@@ -731,8 +732,10 @@ namespace StatusWebWebsite.Models
 
 		/// <summary>
 		/// Picks the single allowed command before building the model. CommandPath reads
-		/// CommandButtonName, so the name must be set first.
+		/// CommandButtonName, so the name must be set first; one build at a time per item, as the
+		/// name is shared.
 		/// </summary>
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public JobDetailModel CreateJobDetailModel(bool CanStart, bool CanStop)
         {
 			// Cleared first so a name from an earlier call never survives. Non-MFT groups keep an
