@@ -562,6 +562,17 @@ namespace StatusWebWebsite.Models
                         Task.Factory.StartNew(() =>
                         {
                             SPIFileIOShared.SPIExceptionData exData = CurStatusReqResponse.MFTConnector.HubFileStatusRequest(CurStatusReqResponse.StatusReq);
+                            // A failed send means no further page will come: the request ends here
+                            // with the error, unless it has already timed out.
+                            if (exData != null)
+                            {
+                                CurStatusReqResponse.SPIEx = exData.CreateSPIException(SPIBaseSource.cSPI);
+                                using (new LandaRia.SPIMutexWait(LockStatusItems))
+                                {
+                                    if (StatusRequestResponses.Remove(CurStatusReqResponse.StatusReq.RequestId))
+                                        CurStatusReqResponse.WaitEvent.Set();
+                                }
+                            }
                         }, TaskCreationOptions.PreferFairness);
                         return;
                     }
@@ -648,10 +659,15 @@ namespace StatusWebWebsite.Models
                 else
                 {
                     // While any items remain, processing is rescheduled every 50 ms so bulk
-                    // updates reach the browser gradually. The counts are never reduced here, so
-                    // the loop stops only when something else empties these lists.
+                    // updates reach the browser gradually. This pass has taken the items counted
+                    // above, so the next pass finds none left and the loop ends.
                     if (ItemsToUpdate > 0)
                     {
+                        foreach (System.Collections.IList Items in new System.Collections.IList[] { CurStatusReqResponse.FileItems, CurStatusReqResponse.RootPathItems, CurStatusReqResponse.RuleSets, CurStatusReqResponse.ComputerGroups,
+                            CurStatusReqResponse.ServerItems, CurStatusReqResponse.SubfolderItems, CurStatusReqResponse.VolumeStats, CurStatusReqResponse.JobStatistics })
+                        {
+                            Items.Clear();
+                        }
                         // A subscription response has no StatusReq, so only a request-driven
                         // response gets the fetchMoreItems flag.
                         if (CurStatusReqResponse.StatusReq != null)
@@ -725,6 +741,11 @@ namespace StatusWebWebsite.Models
 
                 if (TimedOut)
                 {
+                    // The entry goes, so a late reply is discarded as unknown.
+                    using (new LandaRia.SPIMutexWait(AgentAccess.LockStatusItems))
+                    {
+                        StatusRequestResponses.Remove(CurStatusReqResponse.StatusReq.RequestId);
+                    }
                     CurStatusReqResponse.SPIEx = new LandaRia.SPIException(
                         SPIBaseSource.cSPI,
                         null,
@@ -746,8 +767,8 @@ namespace StatusWebWebsite.Models
             }
             finally
             {
-                // The event is disposed on every path. Any later Set from ProcessHubResponse on
-                // this response would then act on a disposed handle.
+                // The event is disposed on every path. A request that timed out or failed to send
+                // has left the table first, so a late reply is discarded instead of setting it.
                 if (CurStatusReqResponse.WaitEvent != null)
                 {
                     CurStatusReqResponse.WaitEvent.Dispose();
