@@ -666,7 +666,7 @@ namespace StatusWebWebsite.Models
                         foreach (System.Collections.IList Items in new System.Collections.IList[] { CurStatusReqResponse.FileItems, CurStatusReqResponse.RootPathItems, CurStatusReqResponse.RuleSets, CurStatusReqResponse.ComputerGroups,
                             CurStatusReqResponse.ServerItems, CurStatusReqResponse.SubfolderItems, CurStatusReqResponse.VolumeStats, CurStatusReqResponse.JobStatistics })
                         {
-                            Items.Clear();
+                            Items?.Clear();
                         }
                         // A subscription response has no StatusReq, so only a request-driven
                         // response gets the fetchMoreItems flag.
