@@ -7,7 +7,7 @@ site=${SITE_DIR:-$root/out/site}
 config=${CONFIGURATION:-Debug}
 rm -rf "$site"
 mkdir -p "$site/bin" "$site/Scripts/kendo/2023.1.117" "$site/Content/kendo/2023.1.117"
-cp -r "$root/013_StatusWebWebsite/site/." "$site/"
+cp -r "$root/StatusWebWebsite/site/." "$site/"
 cp "$root/StatusWebPages/bin/$config/"*.dll "$site/bin/"
 mkdir -p "$site/Views/Alerts"
 cp "$root/003_StatusWebWebsiteViewsAlerts/src/ViewAlerts.aspx" "$site/Views/Alerts/"
@@ -46,7 +46,7 @@ cp -r "$nm/@progress/kendo-ui/css/web/fonts/glyphs" "$site/Content/kendo/2023.1.
 # Missing art is a blank placeholder image: the images the compiled pages and the MFT log model name,
 # and the agents' status icons.
 for name in $( (grep -ohE '~/Images/[A-Za-z0-9_-]+\.png' "$root"/0*/src/*.cs | sed 's|~/Images/||'
-    grep -oE 'strIconSrc = "[A-Za-z]+"' "$root/013_StatusWebWebsite/src/Models/MFTLogModel.cs" | cut -d'"' -f2 | grep -v '^Blank$' | sed 's/$/.png/'
+    grep -oE 'strIconSrc = "[A-Za-z]+"' "$root/StatusWebWebsite/src/Models/MFTLogModel.cs" | cut -d'"' -f2 | grep -v '^Blank$' | sed 's/$/.png/'
     sed "s/$/.png/" "$root/stubs/Agents/icons.txt") | sort -u); do
   cp "$site/Images/Blank.png" "$site/Images/$name"
 done
