@@ -45,7 +45,7 @@ cp -r "$nm/@progress/kendo-ui/css/web/fonts/glyphs" "$site/Content/kendo/2023.1.
 
 # Missing art is a blank placeholder image: the images the compiled pages and the MFT log model name,
 # and the agents' status icons.
-for name in $( (grep -ohE '~/Images/[A-Za-z0-9_-]+\.png' "$root"/0*/src/*.cs | sed 's|~/Images/||'
+for name in $( (grep -ohE '~/Images/[A-Za-z0-9_-]+\.png' "$root"/StatusWebPages/ASP/*.cs | sed 's|~/Images/||'
     grep -oE 'strIconSrc = "[A-Za-z]+"' "$root/StatusWebWebsite/src/Models/MFTLogModel.cs" | cut -d'"' -f2 | grep -v '^Blank$' | sed 's/$/.png/'
     sed "s/$/.png/" "$root/stubs/Agents/icons.txt") | sort -u); do
   cp "$site/Images/Blank.png" "$site/Images/$name"
