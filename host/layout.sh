@@ -9,7 +9,6 @@ rm -rf "$site"
 mkdir -p "$site/bin" "$site/Scripts/kendo/2023.1.117" "$site/Content/kendo/2023.1.117"
 cp -r "$root/StatusWebWebsite/site/." "$site/"
 cp "$root/StatusWebPages/bin/$config/"*.dll "$site/bin/"
-cp "$root/005_StatusWebWebsiteViewsJobLog/src/ViewMFTLog.aspx" "$site/Views/JobLog/"
 # The sign-in stand-in for advapi32's LogonUser and kernel32's CloseHandle (host/start.sh puts bin
 # on LD_LIBRARY_PATH).
 gcc -shared -fPIC -O2 -o "$site/bin/libadvapi32.so" "$root/stubs/SignIn/logonuser.c"
