@@ -727,10 +727,10 @@ namespace StatusWebConfig
             {
                 iLoc = SPIBaseSource.cSPI.SPIEnter("LicenseData.ImportLicense");
 
-                string ImportFile = "";
+                string LicMsgs = "";
                 ImportLicenseForm frm = new ImportLicenseForm();
                 frm.Owner = ConfigGlobals.g_MainWindow; frm.Icon = ConfigGlobals.g_MainWindow.Icon;
-                frm.DisplayLicenseImport(ref ImportFile);
+                frm.DisplayLicenseImport(ref LicMsgs);
 
                 // Licenses are reloaded after the import dialog however it was closed.
                 LoadLicenses();
