@@ -79,8 +79,8 @@ namespace StatusWebConfig
         {
             try
             {
-                OpenFileDialog d = new OpenFileDialog();
-                d.Title = SPIBaseSource.SPI_Msg(4161);
+                OpenFileDialog dlg = new OpenFileDialog();
+                dlg.Title = SPIBaseSource.SPI_Msg(4161);
 
                 // If a path/file is already in the text box (e.g. from a previous selection), pre-povulate so the user doesn't have to retype.
                 txtPath.Text = txtPath.Text.Trim(' ');
@@ -88,21 +88,21 @@ namespace StatusWebConfig
                 {
                     // Starting the browse dialog in the folder of the typed path lets a retry pick
                     // a nearby file.
-                    d.InitialDirectory = SPIBaseSource.cSPI.SPI_GetDirFromPath(txtPath.Text, true);
-                    d.FileName = SPIBaseSource.cSPI.SPI_GetFileFromPath(txtPath.Text);
+                    dlg.InitialDirectory = SPIBaseSource.cSPI.SPI_GetDirFromPath(txtPath.Text, true);
+                    dlg.FileName = SPIBaseSource.cSPI.SPI_GetFileFromPath(txtPath.Text);
                 }
 
-                d.DefaultExt = ".lic";
-                d.Filter = "License Files (*.lic)|*.lic|All Files (*.*)|*.*";
+                dlg.DefaultExt = ".lic";
+                dlg.Filter = "License Files (*.lic)|*.lic|All Files (*.*)|*.*";
                 // FilterIndex is 1-based; 0 also selects the first filter, *.lic.
-                d.FilterIndex = 0;
-                d.CheckFileExists = true;
-                d.CheckPathExists = true;
-                if (d.ShowDialog(this) == true)
+                dlg.FilterIndex = 0;
+                dlg.CheckFileExists = true;
+                dlg.CheckPathExists = true;
+                if (dlg.ShowDialog(this) == true)
                 {
-                    txtPath.Text = d.FileName;
+                    txtPath.Text = dlg.FileName;
                 }
-                d = null;
+                dlg = null;
             }
             catch (Exception e2)
             {
