@@ -98,29 +98,29 @@ namespace StatusWebWebsite.Views.JobLog
 
           // Get the query string sent by the caller
           string qs = Request.QueryString["DBGuid"];
-          Guid intId = Guid.Empty;
-          Guid.TryParse(qs, out intId);
+          Guid parsedGuid = Guid.Empty;
+          Guid.TryParse(qs, out parsedGuid);
           // A value in the query string wins. The route value is only tried when the query string
           // value is missing, unparsable, or Guid.Empty.
-          if (intId == Guid.Empty)
+          if (parsedGuid == Guid.Empty)
             {
             SPIBase SPI = SPIBaseSource.cSPI;
             qs = SPI.SPI_StringFromObj(this.Page.RouteData.Values["DBGuid"]);
-            Guid.TryParse(qs, out intId);
+            Guid.TryParse(qs, out parsedGuid);
             }
-          DBGuid = intId;
+          DBGuid = parsedGuid;
 
 
           qs = Request.QueryString["JobId"];
-          intId = Guid.Empty;
-          Guid.TryParse(qs, out intId);
-          if (intId == Guid.Empty)
+          parsedGuid = Guid.Empty;
+          Guid.TryParse(qs, out parsedGuid);
+          if (parsedGuid == Guid.Empty)
           {
             SPIBase SPI = SPIBaseSource.cSPI;
             qs = SPI.SPI_StringFromObj(this.Page.RouteData.Values["JobId"]);
-            Guid.TryParse(qs, out intId);
+            Guid.TryParse(qs, out parsedGuid);
           }
-          RuleSetId = intId;
+          RuleSetId = parsedGuid;
 
 
           qs = Request.QueryString["ExecId"];
@@ -146,7 +146,7 @@ namespace StatusWebWebsite.Views.JobLog
             string logmsg = String.Format(
               "Scheduler={0}, RuleSetId={1}, ExecId={2:n0}, DBGuid={3}",
               sched,
-              intId,
+              parsedGuid,
               Id,
               DBGuid);
             SPIBaseSource.cSPI.cSPILog.InsertMsg(logmsg, true, true);
