@@ -237,9 +237,8 @@ namespace StatusWebWebsite.Views.JobLog
 
         // Get the offset between local time and GMT so that times can be displayed in local time.
         int ZoneOffsetInMinutes = int.MinValue;
-        // int.MinValue means no offset was known. If the cookie is missing or does not parse, the
-        // value is still int.MinValue when it is passed to MFTLogModel, because TryParse leaves 0
-        // only on a successful parse of "0" and writes 0 on failure.
+        // int.MinValue means no offset was known; it stays when the cookie is missing. A cookie
+        // that does not parse gives 0, because TryParse writes 0 on failure.
         if (Request.Cookies["ZoneOffsetMinutes"] != null) int.TryParse(Request.Cookies["ZoneOffsetMinutes"].Value, out ZoneOffsetInMinutes);
 
 
