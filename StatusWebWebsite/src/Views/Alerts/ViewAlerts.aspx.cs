@@ -134,8 +134,8 @@ namespace StatusWebWebsite.Views.Alerts
                 // GetGridData.
                 timeHigh.SelectedDate = SPIBase.DBDateSafeMax;
 
-                // The lookup uses the parsed local values, not the properties. An empty Guid or a
-                // zero id is passed through as-is.
+                // The lookup uses the parsed Guids and ScheduleId. An empty Guid or a zero id is
+                // passed through as-is.
                 var modelJob = StatusWebWebsite.Hubs.JobStatusHub.FindJobModelForJob(gidDBGuid, ScheduleId, gidRuleSetId);
                 if (modelJob == null)
                 {
