@@ -607,13 +607,13 @@ namespace StatusWebWebsite.Views.JobLog
                 // Double width of each column
                 int idxLocalTimeColumn = 0;
                 // Multiplier applied to every exported column width.
-                const int ColDamper = 2;
+                const int ColWidthMultiplier = 2;
                 // Export structure columns and rows are 1-based, so the loops run from 1 through
                 // Count inclusive.
                 for (int colLoopIdx = 1; colLoopIdx <= e.ExportStructure.Tables[0].Columns.Count; colLoopIdx++)
                 {
                     var column = e.ExportStructure.Tables[0].Columns[colLoopIdx];
-                    column.Width = column.Width * ColDamper;
+                    column.Width = column.Width * ColWidthMultiplier;
 
                     // Find "Local Time" column so we can format Dates in that column as date compatible with Excel
                     if (e.ExportStructure.Tables[0].Cells[colLoopIdx, 1].Text == "Local Time")
