@@ -551,8 +551,8 @@ namespace StatusWebWebsite.Views.JobLog
                 if(!string.IsNullOrEmpty(CmdRequest.CommandText))
                 { 
                     string[] NewLine = { Environment.NewLine };
-                    string[] words = CmdRequest.CommandText.Split(NewLine, StringSplitOptions.RemoveEmptyEntries);
-                    foreach (string joblistLoop in words)
+                    string[] lines = CmdRequest.CommandText.Split(NewLine, StringSplitOptions.RemoveEmptyEntries);
+                    foreach (string joblistLoop in lines)
                     {
                         if (!string.IsNullOrEmpty(joblistLoop))
                         {
