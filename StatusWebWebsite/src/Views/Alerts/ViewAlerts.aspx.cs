@@ -545,14 +545,13 @@ namespace StatusWebWebsite.Views.Alerts
                     // Each row also carries the cookie offset for display.
                     var AlertModelItems = Cmd.StatusAlerts.Select(a =>
                         {
-                            var m = new AlertModel()
+                            return new AlertModel()
                             {
                                 StatusAlert = a,
                                 IsResolved = a.IsResolved,
                                 IsResolvedOriginal = a.IsResolved,
                                 TimeZoneOffsetInMinutes = ZoneOffsetInMinutes,
                             };
-                            return m;
                         }).ToList();
 
                     gridAlerts.DataSource = AlertModelItems;
