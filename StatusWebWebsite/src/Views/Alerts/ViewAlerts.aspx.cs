@@ -134,8 +134,8 @@ namespace StatusWebWebsite.Views.Alerts
                 // GetGridData.
                 timeHigh.SelectedDate = SPIBase.DBDateSafeMax;
 
-                // The lookup uses the parsed local values, not the properties. An empty Guid or a
-                // zero id is passed through as-is.
+                // The lookup uses the parsed Guids and ScheduleId. An empty Guid or a zero id is
+                // passed through as-is.
                 var modelJob = StatusWebWebsite.Hubs.JobStatusHub.FindJobModelForJob(gidDBGuid, ScheduleId, gidRuleSetId);
                 if (modelJob == null)
                 {
@@ -545,14 +545,13 @@ namespace StatusWebWebsite.Views.Alerts
                     // Each row also carries the cookie offset for display.
                     var AlertModelItems = Cmd.StatusAlerts.Select(a =>
                         {
-                            var m = new AlertModel()
+                            return new AlertModel()
                             {
                                 StatusAlert = a,
                                 IsResolved = a.IsResolved,
                                 IsResolvedOriginal = a.IsResolved,
                                 TimeZoneOffsetInMinutes = ZoneOffsetInMinutes,
                             };
-                            return m;
                         }).ToList();
 
                     gridAlerts.DataSource = AlertModelItems;
