@@ -637,15 +637,13 @@ namespace LandaRia
                     InsertMsg_OutputLine.Append(Message);          // Straight message, not sprintf'd
 
                 string WriteString = InsertMsg_OutputLine.ToString();
-                bool AllowWriteInWrap = AllowWrap;
-                ThreadOptions writeMyOptions = MyOptions;
                 int ThreadId = SPIBase.SPIThreadId;
                 int ManagedThreadId = Environment.CurrentManagedThreadId;
                 string TaskId = m_cSPI.LogTaskId;
                 string SessionId = m_cSPI.ThreadSessionId;
 
                 // May be buffering lines for each thread to decrease time to format and write the log
-                WriteLineToOutput(WriteString, AllowWriteInWrap, writeMyOptions, ThreadId, ManagedThreadId, TaskId, SessionId);
+                WriteLineToOutput(WriteString, AllowWrap, MyOptions, ThreadId, ManagedThreadId, TaskId, SessionId);
 
                 // This is inside the m_LogLock, so we can say only one thread at a time
                 if (MyOptions.ThreadBufferedLines != null && MyOptions.ThreadBufferedLines.Count >= MyOptions.ThreadBufferedLinesMax)
