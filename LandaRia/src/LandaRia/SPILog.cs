@@ -859,19 +859,19 @@ namespace LandaRia
                         string FlushedSessionId = "";
                         while (kvp.Value.ThreadBufferedLines.Count > 0)
                         {   // Clean out all buffered lines for this thhread
-                            SavedLine KeyToWrite = kvp.Value.ThreadBufferedLines.Dequeue();
+                            SavedLine LineToWrite = kvp.Value.ThreadBufferedLines.Dequeue();
                             BufferedLineCount -= 1;
                             ThreadFlushCount += 1;
                             // Lines are dequeued and counted even when logging has stopped, so a
                             // stopped log still empties its queues.
                             if (LogIsActive)
                             {
-                                FlushedLogTaskId = KeyToWrite.LogTaskId;
-                                FlushedSessionId = KeyToWrite.SessionId;
+                                FlushedLogTaskId = LineToWrite.LogTaskId;
+                                FlushedSessionId = LineToWrite.SessionId;
                                 // A null options argument forces a direct write. Flushed lines
                                 // must never be re-queued into the buffer they came from.
-                                WriteLineToOutput(KeyToWrite.LogLine, true, null, kvp.Key, KeyToWrite.ManagedThreadId,
-                                                KeyToWrite.LogTaskId, KeyToWrite.SessionId);
+                                WriteLineToOutput(LineToWrite.LogLine, true, null, kvp.Key, LineToWrite.ManagedThreadId,
+                                                LineToWrite.LogTaskId, LineToWrite.SessionId);
                             }   // end if log active to output
                         }       // end WHILE a key for this thread
                         if (ThreadFlushCount > 0 && LogIsActive && m_GenerateInfoLines)
@@ -917,12 +917,12 @@ namespace LandaRia
 
                 while (ReadLineOptions.ThreadBufferedLines.Count > 0)
                 {
-                    SavedLine KeyToWrite = ReadLineOptions.ThreadBufferedLines.Dequeue();
+                    SavedLine LineToWrite = ReadLineOptions.ThreadBufferedLines.Dequeue();
                     // The counter is shared by all threads and changes only under m_LogLock.
                     BufferedLineCount -= 1;     // may be from another thread
                     if (LogIsActive)
-                        WriteLineToOutput(KeyToWrite.LogLine, true, null, KeyToWrite.ThreadId, KeyToWrite.ManagedThreadId,
-                                        KeyToWrite.LogTaskId, KeyToWrite.SessionId);
+                        WriteLineToOutput(LineToWrite.LogLine, true, null, LineToWrite.ThreadId, LineToWrite.ManagedThreadId,
+                                        LineToWrite.LogTaskId, LineToWrite.SessionId);
                 }           // end WHILE a key for this thread
             }               // end try
             catch (Exception ex)
@@ -953,7 +953,7 @@ namespace LandaRia
                 // the lines are flushed, using each saved line's own thread, task and session.
                 if (ThreadOptions != null && ThreadOptions.ThreadBufferedLines != null && ThreadOptions.ThreadBufferedLinesMax > 0)
                 {   // this thread is logging with buffering, add it to the list (after lock is fetched)
-                    SavedLine KeyToSave = new SavedLine()
+                    SavedLine LineToSave = new SavedLine()
                     {
                         LogLine = OutputString,
                         LogTaskId = LogTaskId,
@@ -961,7 +961,7 @@ namespace LandaRia
                         ThreadId = ThreadId,
                         ManagedThreadId = ManagedThreadId
                     };
-                    ThreadOptions.ThreadBufferedLines.Enqueue(KeyToSave);
+                    ThreadOptions.ThreadBufferedLines.Enqueue(LineToSave);
 
                     BufferedLineCount += 1;
                     return;
