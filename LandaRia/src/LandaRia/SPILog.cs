@@ -1078,7 +1078,7 @@ namespace LandaRia
                 m_cSPI.SPI_LogEvent("SPILog.WriteLineToOutput error: " + Environment.NewLine + ex.ToString(), false);
                 LogStop();
             }               // end catch
-        }   // end WriteLineToWriter
+        }   // end WriteLineToOutput
 
         /// <summary>Flushes the calling thread's buffered lines and forgets its options</summary>
         internal void ThreadRelease()
