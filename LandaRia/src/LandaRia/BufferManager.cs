@@ -374,19 +374,19 @@ namespace LandaRia
                     }
 
                     // Are there any messages waiting to be written on the list
-                    LogWriter Writer1 = null;
+                    LogWriter WriterWithWork = null;
                     Queue<string> MsgQueue = null;
                     lock (s_LogsWithWork)
                     {
                         if (s_LogsWithWork.Count > 0)
                         {
-                            Writer1 = s_LogsWithWork.First();
+                            WriterWithWork = s_LogsWithWork.First();
                             s_LogsWithWork.RemoveFirst();
-                            Writer1.m_LogsWithWorkNode = null;
+                            WriterWithWork.m_LogsWithWorkNode = null;
                             // A writer with nothing to write and no close request is skipped. A
                             // close request is still handled with an empty queue so the file gets
                             // closed.
-                            if (Writer1.m_MsgQueue.Count == 0 && !Writer1.m_TerminateWriter)
+                            if (WriterWithWork.m_MsgQueue.Count == 0 && !WriterWithWork.m_TerminateWriter)
                             {
                                 // Nothing to do for this log 
                                 s_MsgsCanBeQueued.Set();
@@ -396,10 +396,10 @@ namespace LandaRia
                             // Request mutual exclusive access to the queue on this Writer
                             // Swap the queue so the blocking period is short.
                             // *** NOTE: A Queue has no capacity limit. It can grow beyond its original capacity.
-                            MsgQueue = Writer1.m_MsgQueue;
+                            MsgQueue = WriterWithWork.m_MsgQueue;
                             // Swap the queue so WriteLine can keep adding to a fresh queue while
                             // the old one is written without the lock.
-                            Writer1.m_MsgQueue = new Queue<string>(50);
+                            WriterWithWork.m_MsgQueue = new Queue<string>(50);
                             // Adjust Total msg account and message queue capacity event
                             bool TestMsgCanBeQueued = s_MsgCount >= s_MsgQueueCapacity;
                             s_MsgCount -= MsgQueue.Count;
@@ -427,7 +427,7 @@ namespace LandaRia
                         }
 
                         // This releases the lock on s_LogsWithWork
-                        if (Writer1 is null || Writer1.m_LogStream is null)
+                        if (WriterWithWork is null || WriterWithWork.m_LogStream is null)
                         {
                             continue;
                         }
@@ -439,20 +439,20 @@ namespace LandaRia
                         // Write all messages in the queue to the log
                         while (MsgQueue.Count > 0)
                         {
-                            Writer1.m_LogStream.WriteLine(MsgQueue.Dequeue());
+                            WriterWithWork.m_LogStream.WriteLine(MsgQueue.Dequeue());
                         }
-                        Writer1.m_LogStream.Flush();
+                        WriterWithWork.m_LogStream.Flush();
 
                         // The worker closes the stream here rather than Dispose doing it. Dispose
                         // polls for m_LogStream to become null under the same lock.
-                        if (Writer1.m_TerminateWriter)
+                        if (WriterWithWork.m_TerminateWriter)
                         {
                             // Close the log file now instead of within the Dispose method
                             // Some antivirus products trigger an exception if you dispose/close the stream the instant the file
                             // is written to.
-                            Writer1.m_LogStream.Close();
-                            Writer1.m_LogStream.Dispose();
-                            Writer1.m_LogStream = null;
+                            WriterWithWork.m_LogStream.Close();
+                            WriterWithWork.m_LogStream.Dispose();
+                            WriterWithWork.m_LogStream = null;
                         }
                     }
                     catch (Exception ex)
