@@ -146,9 +146,9 @@ namespace LandaRia
                 var BufferDefn = new BufferDefn();
                 BufferDefn.Bytes = Buffer;
                 BufferDefn.Expiration = DateTime.UtcNow.AddMinutes(1);
-                // This Count is the array length, the same amount subtracted when the buffer
-                // leaves the pool, which keeps m_BytesInPool balanced.
-                m_BytesInPool += Enumerable.Count(BufferDefn.Bytes);
+                // The array length is added, the same amount subtracted when the buffer leaves
+                // the pool, which keeps m_BytesInPool balanced.
+                m_BytesInPool += BufferDefn.Bytes.Length;
 
                 if (SPIBaseSource.IsSPICommonInitialized && SPIBaseSource.cSPI.cSPILog.LogIsActive)
                 {
