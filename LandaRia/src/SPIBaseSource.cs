@@ -293,29 +293,29 @@ internal static class SPIBaseSource
             int idx = 0;
             string Suffix = "";
             string LogSuffix = "";
-            string ttt = null;
+            string Replaced = null;
             foreach (var opInsert in Inserts)
             {
-                ttt = RetMsg.Replace("{" + idx.ToString() + "}", opInsert);
-                if (ttt == RetMsg)
+                Replaced = RetMsg.Replace("{" + idx.ToString() + "}", opInsert);
+                if (Replaced == RetMsg)
                 {
                     Suffix += " " + opInsert;
                 }
                 else
                 {
-                    RetMsg = ttt;
+                    RetMsg = Replaced;
                 }
 
                 if (!string.IsNullOrWhiteSpace(LogMsg))
                 {
-                    ttt = LogMsg.Replace("{" + idx.ToString() + "}", opInsert);
-                    if (ttt == LogMsg)
+                    Replaced = LogMsg.Replace("{" + idx.ToString() + "}", opInsert);
+                    if (Replaced == LogMsg)
                     {
                         LogSuffix += " " + opInsert;
                     }
                     else
                     {
-                        LogMsg = ttt;
+                        LogMsg = Replaced;
                     }
                 }
 
