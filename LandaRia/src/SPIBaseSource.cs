@@ -436,12 +436,12 @@ internal static class SPIBaseSource
     internal static LandaRia.SPIException SPI_AssertErrAttach(Exception Exception, string Desc = "", string Suffix = "")
     {
         cSPI.SPI_ErrAttach(0, Desc, false, -1, false, SPIBase.EventSeverity.Event_None, SPIBase.EventCategory.None, Exception, Suffix);
-        var tex = cSPI.SPI_ThreadException;
-        if (tex.EventSeverity >= SPIBase.EventSeverity.Err_Critical)
+        var ThreadError = cSPI.SPI_ThreadException;
+        if (ThreadError.EventSeverity >= SPIBase.EventSeverity.Err_Critical)
         {
             cSPI.cSPILog.FlushBufferedLinesAllThreads();
         }
-        return tex;
+        return ThreadError;
     }
 
     static string _AppPath = null;
