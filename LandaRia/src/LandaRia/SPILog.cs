@@ -637,15 +637,13 @@ namespace LandaRia
                     InsertMsg_OutputLine.Append(Message);          // Straight message, not sprintf'd
 
                 string WriteString = InsertMsg_OutputLine.ToString();
-                bool AllowWriteInWrap = AllowWrap;
-                ThreadOptions writeMyOptions = MyOptions;
                 int ThreadId = SPIBase.SPIThreadId;
                 int ManagedThreadId = Environment.CurrentManagedThreadId;
                 string TaskId = m_cSPI.LogTaskId;
                 string SessionId = m_cSPI.ThreadSessionId;
 
                 // May be buffering lines for each thread to decrease time to format and write the log
-                WriteLineToOutput(WriteString, AllowWriteInWrap, writeMyOptions, ThreadId, ManagedThreadId, TaskId, SessionId);
+                WriteLineToOutput(WriteString, AllowWrap, MyOptions, ThreadId, ManagedThreadId, TaskId, SessionId);
 
                 // This is inside the m_LogLock, so we can say only one thread at a time
                 if (MyOptions.ThreadBufferedLines != null && MyOptions.ThreadBufferedLines.Count >= MyOptions.ThreadBufferedLinesMax)
@@ -861,19 +859,19 @@ namespace LandaRia
                         string FlushedSessionId = "";
                         while (kvp.Value.ThreadBufferedLines.Count > 0)
                         {   // Clean out all buffered lines for this thhread
-                            SavedLine KeyToWrite = kvp.Value.ThreadBufferedLines.Dequeue();
+                            SavedLine LineToWrite = kvp.Value.ThreadBufferedLines.Dequeue();
                             BufferedLineCount -= 1;
                             ThreadFlushCount += 1;
                             // Lines are dequeued and counted even when logging has stopped, so a
                             // stopped log still empties its queues.
                             if (LogIsActive)
                             {
-                                FlushedLogTaskId = KeyToWrite.LogTaskId;
-                                FlushedSessionId = KeyToWrite.SessionId;
+                                FlushedLogTaskId = LineToWrite.LogTaskId;
+                                FlushedSessionId = LineToWrite.SessionId;
                                 // A null options argument forces a direct write. Flushed lines
                                 // must never be re-queued into the buffer they came from.
-                                WriteLineToOutput(KeyToWrite.LogLine, true, null, kvp.Key, KeyToWrite.ManagedThreadId,
-                                                KeyToWrite.LogTaskId, KeyToWrite.SessionId);
+                                WriteLineToOutput(LineToWrite.LogLine, true, null, kvp.Key, LineToWrite.ManagedThreadId,
+                                                LineToWrite.LogTaskId, LineToWrite.SessionId);
                             }   // end if log active to output
                         }       // end WHILE a key for this thread
                         if (ThreadFlushCount > 0 && LogIsActive && m_GenerateInfoLines)
@@ -919,12 +917,12 @@ namespace LandaRia
 
                 while (ReadLineOptions.ThreadBufferedLines.Count > 0)
                 {
-                    SavedLine KeyToWrite = ReadLineOptions.ThreadBufferedLines.Dequeue();
+                    SavedLine LineToWrite = ReadLineOptions.ThreadBufferedLines.Dequeue();
                     // The counter is shared by all threads and changes only under m_LogLock.
                     BufferedLineCount -= 1;     // may be from another thread
                     if (LogIsActive)
-                        WriteLineToOutput(KeyToWrite.LogLine, true, null, KeyToWrite.ThreadId, KeyToWrite.ManagedThreadId,
-                                        KeyToWrite.LogTaskId, KeyToWrite.SessionId);
+                        WriteLineToOutput(LineToWrite.LogLine, true, null, LineToWrite.ThreadId, LineToWrite.ManagedThreadId,
+                                        LineToWrite.LogTaskId, LineToWrite.SessionId);
                 }           // end WHILE a key for this thread
             }               // end try
             catch (Exception ex)
@@ -955,7 +953,7 @@ namespace LandaRia
                 // the lines are flushed, using each saved line's own thread, task and session.
                 if (ThreadOptions != null && ThreadOptions.ThreadBufferedLines != null && ThreadOptions.ThreadBufferedLinesMax > 0)
                 {   // this thread is logging with buffering, add it to the list (after lock is fetched)
-                    SavedLine KeyToSave = new SavedLine()
+                    SavedLine LineToSave = new SavedLine()
                     {
                         LogLine = OutputString,
                         LogTaskId = LogTaskId,
@@ -963,7 +961,7 @@ namespace LandaRia
                         ThreadId = ThreadId,
                         ManagedThreadId = ManagedThreadId
                     };
-                    ThreadOptions.ThreadBufferedLines.Enqueue(KeyToSave);
+                    ThreadOptions.ThreadBufferedLines.Enqueue(LineToSave);
 
                     BufferedLineCount += 1;
                     return;
@@ -1080,7 +1078,7 @@ namespace LandaRia
                 m_cSPI.SPI_LogEvent("SPILog.WriteLineToOutput error: " + Environment.NewLine + ex.ToString(), false);
                 LogStop();
             }               // end catch
-        }   // end WriteLineToWriter
+        }   // end WriteLineToOutput
 
         /// <summary>Flushes the calling thread's buffered lines and forgets its options</summary>
         internal void ThreadRelease()
