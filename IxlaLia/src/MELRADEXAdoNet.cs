@@ -152,14 +152,14 @@ namespace IxlaLia
         public string ControlValueGet(string ItemName, string DefaultValue)
         {
             string ControlValueGet = "";
-            int CreateHelpDesk = 0;
+            int EnterId = 0;
             bool doLogging = true;
             try {
                 // Every public get and set waits on LockAdoNet, so only one thread at a time uses
                 // the connection and the cached commands. The release in finally runs on the same
                 // thread, which ReleaseMutex requires.
                 this.LockAdoNet.WaitOne();
-                CreateHelpDesk = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
+                EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 string Cmd = m_SQLGetString;
                 string[] ParamName1 = { "@ItemName" };
                 object[] ParamValue = { ItemName };
@@ -189,7 +189,7 @@ namespace IxlaLia
                 MELRADEXBaseSource.MELRADEX_AssertErrAttach(exc);
                 throw;
             } finally {
-                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(CreateHelpDesk);
+                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterId);
                 this.LockAdoNet.ReleaseMutex();
             }
             return ControlValueGet;
@@ -201,11 +201,11 @@ namespace IxlaLia
         public int ControlValueGet(string ItemName, int DefaultValue)
         {
             int ControlValueGet = 0;
-            int CreateHelpDesk = 0;
+            int EnterId = 0;
             bool doLogging = true;
             try {
                 this.LockAdoNet.WaitOne();
-                CreateHelpDesk = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
+                EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 string Cmd = m_SQLGetInt;
                 string[] ParamName1 = { "@ItemName" };
                 object[] ParamValue = { ItemName };
@@ -230,7 +230,7 @@ namespace IxlaLia
                 MELRADEXBaseSource.MELRADEX_AssertErrAttach(exc);
                 throw;
             } finally {
-                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(CreateHelpDesk);
+                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterId);
                 this.LockAdoNet.ReleaseMutex();
             }
             return ControlValueGet;
@@ -242,11 +242,11 @@ namespace IxlaLia
         public bool ControlValueGet(string ItemName, bool DefaultValue)
         {
             bool ControlValueGet = false;
-            int CreateHelpDesk = 0;
+            int EnterId = 0;
             bool doLogging = true;
             try {
                 this.LockAdoNet.WaitOne();
-                CreateHelpDesk = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
+                EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 string Cmd = m_SQLGetInt;
                 string[] ParamName1 = { "@ItemName" };
                 object[] ParamValue = { ItemName };
@@ -271,7 +271,7 @@ namespace IxlaLia
                 MELRADEXBaseSource.MELRADEX_AssertErrAttach(exc);
                 throw;
             } finally {
-                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(CreateHelpDesk);
+                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterId);
                 this.LockAdoNet.ReleaseMutex();
             }
             return ControlValueGet;
@@ -283,11 +283,11 @@ namespace IxlaLia
         public DateTime ControlValueGet(string ItemName, DateTime DefaultValue)
         {
             DateTime ControlValueGet = new DateTime(1, 1, 1);
-            int CreateHelpDesk = 0;
+            int EnterId = 0;
             bool doLogging = true;
             try {
                 this.LockAdoNet.WaitOne();
-                CreateHelpDesk = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
+                EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 string Cmd = m_SQLGetDate;
                 string[] ParamName1 = { "@ItemName" };
                 object[] ParamValue = { ItemName };
@@ -312,7 +312,7 @@ namespace IxlaLia
                 MELRADEXBaseSource.MELRADEX_AssertErrAttach(exc);
                 throw;
             } finally {
-                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(CreateHelpDesk);
+                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterId);
                 this.LockAdoNet.ReleaseMutex();
             }
             return ControlValueGet;
@@ -325,11 +325,11 @@ namespace IxlaLia
         public double ControlValueGet(string ItemName, double DefaultValue)
         {
             double ControlValueGet = 0;
-            int CreateHelpDesk = 0;
+            int EnterId = 0;
             bool doLogging = true;
             try {
                 this.LockAdoNet.WaitOne();
-                CreateHelpDesk = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
+                EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 string Cmd = m_SQLGetFloat;
                 CommandType CmdType = CommandType.Text;
                 int ExecTimeout = 60;
@@ -352,7 +352,7 @@ namespace IxlaLia
                 MELRADEXBaseSource.MELRADEX_AssertErrAttach(exc);
                 throw;
             } finally {
-                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(CreateHelpDesk);
+                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterId);
                 this.LockAdoNet.ReleaseMutex();
             }
             return ControlValueGet;
@@ -364,11 +364,11 @@ namespace IxlaLia
         public decimal ControlValueGet(string ItemName, decimal DefaultValue)
         {
             decimal ControlValueGet = 0.0m;
-            int CreateHelpDesk = 0;
+            int EnterId = 0;
             bool doLogging = true;
             try {
                 this.LockAdoNet.WaitOne();
-                CreateHelpDesk = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
+                EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 string Cmd = m_SQLGetDec;
                 string[] ParamName1 = { "@ItemName" };
                 object[] ParamValue = { ItemName };
@@ -393,7 +393,7 @@ namespace IxlaLia
                 MELRADEXBaseSource.MELRADEX_AssertErrAttach(exc);
                 throw;
             } finally {
-                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(CreateHelpDesk);
+                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterId);
                 this.LockAdoNet.ReleaseMutex();
             }
             return ControlValueGet;
@@ -417,12 +417,12 @@ namespace IxlaLia
             System.Data.DataTable dt = new System.Data.DataTable();
             string Data_Renamed = "";
 
-            int CreateHelpDesk = 0;
+            int EnterId = 0;
             // A null LastAltered is replaced before any work, so callers never receive null back.
             if (LastAltered == null)  LastAltered = MELRADEXBase.DBDateZero;
             try {
                 LockAdoNet.WaitOne();
-                CreateHelpDesk = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
+                EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 Data_Renamed = "SELECT CurrencyValue, IntegerValue, LastAltered FROM MELRADEX_Control WHERE ItemName=@ItemName";
                 CommandType CmdType = CommandType.Text;
                 int ExecTimeout = 60;
@@ -456,7 +456,7 @@ namespace IxlaLia
                 // FillDataTable.
                 if(dt != null) { dt.Dispose(); dt = null; }
 
-                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(CreateHelpDesk);
+                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterId);
                 this.LockAdoNet.ReleaseMutex();
             }
 
@@ -482,7 +482,7 @@ namespace IxlaLia
         public bool ControlValueSet(string ItemName, string NewValue, ref string OriginalValue, string NetUserId)
         {
             bool ControlValueSet = false;
-            int CreateHelpDesk = 0;
+            int RowsAffected = 0;
             int EnterId = 0;
 
             try {
@@ -516,11 +516,11 @@ namespace IxlaLia
                     if (Results == null) {
                         // The new row keeps NewValue in StringValue and default values elsewhere.
                         // LastAltered is recorded in UTC.
-                        CreateHelpDesk = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, MELRADEXBase.DBDateZero, 0d, 0, "", ItemName,
+                        RowsAffected = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, MELRADEXBase.DBDateZero, 0d, 0, "", ItemName,
                             DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), NewValue }, new string[] { "@CurrencyValue", "@DateValue", "@FloatValue", "@IntegerValue", "@ItemDescription", "@ItemName", "@LastAltered", "@LastUser", "@StringValue" });
                         // The loop is forced to end after a single insert attempt whatever the
                         // insert returned, so a missing item is created at most once per call.
-                        CreateHelpDesk = 1;
+                        RowsAffected = 1;
                     }
                     else {
                         // A NULL StringValue is compared as "". That means an OriginalValue of ""
@@ -544,10 +544,10 @@ namespace IxlaLia
                         ParamName1 = new string[] { "@StringValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_StringValue" };
 
                         ParamValue = new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, MELRADEXBaseSource.cMELRADEX.MELRADEX_StringFromObj(Results) };
-                        CreateHelpDesk = ExecuteCmd(Cmd, CommandType.Text, 60, ParamValue, ParamName1);
+                        RowsAffected = ExecuteCmd(Cmd, CommandType.Text, 60, ParamValue, ParamName1);
                     }
 
-                    if (CreateHelpDesk == 1) {
+                    if (RowsAffected == 1) {
                         break;
                     }
                 }
@@ -587,7 +587,7 @@ namespace IxlaLia
         public bool ControlValueSet(string ItemName, int NewValue, ref int OriginalValue, string NetUserId)
         {
             bool ControlValueSet = false;
-            int CreateHelpDesk = 0;
+            int RowsAffected = 0;
             int EnterId = 0;
 
             try {
@@ -610,9 +610,9 @@ namespace IxlaLia
                     if (Results == null) {
                         // A new row holds NewValue in IntegerValue, with zero, empty or DBDateZero
                         // in every other value column. It records the current logon and UTC time.
-                        CreateHelpDesk = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, MELRADEXBase.DBDateZero, 0d, NewValue, "", ItemName,
+                        RowsAffected = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, MELRADEXBase.DBDateZero, 0d, NewValue, "", ItemName,
                             DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), "" }, new string[] { "@CurrencyValue", "@DateValue", "@FloatValue", "@IntegerValue", "@ItemDescription", "@ItemName", "@LastAltered", "@LastUser", "@StringValue" });
-                        CreateHelpDesk = 1;
+                        RowsAffected = 1;
                     }
                     else {
                         // A NULL IntegerValue is treated as 0 for both the comparison and the
@@ -632,16 +632,16 @@ namespace IxlaLia
                         // without touching the database.
                         if (Convert.ToInt32(Results) == NewValue) {
                             MELRADEXBaseSource.cMELRADEX.cMELRADEXLog.InsertMsg("No change in value. NewValue=" + NewValue, true, true);
-                            CreateHelpDesk = 1;
+                            RowsAffected = 1;
                         }
                         else {
                             // The UPDATE only applies while IntegerValue still equals the value
                             // just read. If another writer got in first, this returns something
                             // other than 1 and the loop re-reads and tries again.
-                            CreateHelpDesk = ExecutePreparedCmd(m_SQLIncrCtl, ref m_CmdSQLIncrCtl, ref m_CmdOleIncrCtl, 60, new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToInt32(Results) }, new string[] { "@IntegerValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_IntegerValue" });
+                            RowsAffected = ExecutePreparedCmd(m_SQLIncrCtl, ref m_CmdSQLIncrCtl, ref m_CmdOleIncrCtl, 60, new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToInt32(Results) }, new string[] { "@IntegerValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_IntegerValue" });
                         }
                     }
-                    if (CreateHelpDesk == 1) {
+                    if (RowsAffected == 1) {
                         break;
                     }
                 }
@@ -680,7 +680,7 @@ namespace IxlaLia
         public bool ControlValueSet(string ItemName, bool NewValue, ref bool OriginalValue, string NetUserId, bool TestOrigValue)
         {
             bool ControlValueSet = false;
-            int CreateHelpDesk = 0;
+            int RowsAffected = 0;
             int EnterId = 0;
 
             try {
@@ -704,9 +704,9 @@ namespace IxlaLia
                         // A flag is stored in IntegerValue as 1 for true and 0 for false. Math.Abs
                         // turns the -1 for true into 1. On reading, Convert.ToBoolean treats any
                         // non-zero integer as true.
-                        CreateHelpDesk = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, MELRADEXBase.DBDateZero, 0d, Math.Abs(NewValue ? -1 : 0), "", ItemName,
+                        RowsAffected = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, MELRADEXBase.DBDateZero, 0d, Math.Abs(NewValue ? -1 : 0), "", ItemName,
                             DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), "" }, new string[] { "@CurrencyValue", "@DateValue", "@FloatValue", "@IntegerValue", "@ItemDescription", "@ItemName", "@LastAltered", "@LastUser", "@StringValue" });
-                        CreateHelpDesk = 1;
+                        RowsAffected = 1;
                     }
                     else {
                         if (System.Convert.IsDBNull(Results)) {
@@ -720,15 +720,15 @@ namespace IxlaLia
 
                         if (Convert.ToBoolean(Results) == NewValue) {
                             MELRADEXBaseSource.cMELRADEX.cMELRADEXLog.InsertMsg("No change in value. NewValue=" + NewValue, true, true);
-                            CreateHelpDesk = 1;
+                            RowsAffected = 1;
                         }
                         else {
                             // This must use the same 1/0 encoding as the insert above, or later
                             // reads and equality checks would disagree.
-                            CreateHelpDesk = ExecutePreparedCmd(m_SQLIncrCtl, ref m_CmdSQLIncrCtl, ref m_CmdOleIncrCtl, 60, new object[] { Math.Abs(NewValue ? -1 : 0), DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToInt32(Results) }, new string[] { "@IntegerValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_IntegerValue" });
+                            RowsAffected = ExecutePreparedCmd(m_SQLIncrCtl, ref m_CmdSQLIncrCtl, ref m_CmdOleIncrCtl, 60, new object[] { Math.Abs(NewValue ? -1 : 0), DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToInt32(Results) }, new string[] { "@IntegerValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_IntegerValue" });
                         }
                     }
-                    if (CreateHelpDesk == 1) {
+                    if (RowsAffected == 1) {
                         break;
                     }
                 }
@@ -765,7 +765,7 @@ namespace IxlaLia
         public bool ControlValueSet(string ItemName, DateTime NewValue, ref DateTime OriginalValue, string NetUserId)
         {
             bool ControlValueSet = false;
-            int CreateHelpDesk = 0;
+            int RowsAffected = 0;
             int EnterId = 0;
 
             try {
@@ -787,9 +787,9 @@ namespace IxlaLia
 
                     if (Results == null) {
                         // Only DateValue takes NewValue in the new row.
-                        CreateHelpDesk = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, NewValue, 0d, 0, "", ItemName,
+                        RowsAffected = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, NewValue, 0d, 0, "", ItemName,
                             DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), "" }, new string[] { "@CurrencyValue", "@DateValue", "@FloatValue", "@IntegerValue", "@ItemDescription", "@ItemName", "@LastAltered", "@LastUser", "@StringValue" });
-                        CreateHelpDesk = 1;
+                        RowsAffected = 1;
                     }
                     else {
                         if (System.Convert.IsDBNull(Results)) {
@@ -805,15 +805,15 @@ namespace IxlaLia
 
                         if (Convert.ToDateTime(Results) == NewValue) {
                             MELRADEXBaseSource.cMELRADEX.cMELRADEXLog.InsertMsg("No change in value. NewValue=" + NewValue, true, true);
-                            CreateHelpDesk = 1;
+                            RowsAffected = 1;
                         }
                         else {
                             // DateValue has no cached prepared command, so this statement is sent
                             // as plain text on every call.
-                            CreateHelpDesk = ExecuteCmd("UPDATE MELRADEX_Control SET DateValue = @DateValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and (DateValue = @Original_DateValue or DateValue IS NULL and @Original_DateValue = @DBDateZero)", CommandType.Text, 60, new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToDateTime(Results), LandaRia.MELRADEXBase.DBDateZero }, new string[] { "@DateValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_DateValue", "@DBDateZero" });
+                            RowsAffected = ExecuteCmd("UPDATE MELRADEX_Control SET DateValue = @DateValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and (DateValue = @Original_DateValue or DateValue IS NULL and @Original_DateValue = @DBDateZero)", CommandType.Text, 60, new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToDateTime(Results), LandaRia.MELRADEXBase.DBDateZero }, new string[] { "@DateValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_DateValue", "@DBDateZero" });
                         }
                     }
-                    if (CreateHelpDesk == 1) {
+                    if (RowsAffected == 1) {
                         break;
                     }
                 }
@@ -850,7 +850,7 @@ namespace IxlaLia
         public bool ControlValueSet(string ItemName, double NewValue, ref double OriginalValue, string NetUserId)
         {
             bool ControlValueSet = false;
-            int CreateHelpDesk = 0;
+            int RowsAffected = 0;
             int EnterId = 0;
 
             try {
@@ -867,9 +867,9 @@ namespace IxlaLia
                     ExecuteCmd(Cmd, CommandType.Text, 60, ParamValue, ParamName1, ref Results, true);
 
                     if (Results == null) {
-                        CreateHelpDesk = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, MELRADEXBase.DBDateZero, NewValue, 0, "", ItemName,
+                        RowsAffected = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, MELRADEXBase.DBDateZero, NewValue, 0, "", ItemName,
                             DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), "" }, new string[] { "@CurrencyValue", "@DateValue", "@FloatValue", "@IntegerValue", "@ItemDescription", "@ItemName", "@LastAltered", "@LastUser", "@StringValue" });
-                        CreateHelpDesk = 1;
+                        RowsAffected = 1;
                     }
                     else {
                         if (System.Convert.IsDBNull(Results)) {
@@ -886,13 +886,13 @@ namespace IxlaLia
                         // change.
                         if (Convert.ToDouble(Results) == NewValue) {
                             MELRADEXBaseSource.cMELRADEX.cMELRADEXLog.InsertMsg("No change in value. NewValue=" + NewValue, true, true);
-                            CreateHelpDesk = 1;
+                            RowsAffected = 1;
                         }
                         else {
-                            CreateHelpDesk = ExecuteCmd("UPDATE MELRADEX_Control SET FloatValue = @FloatValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and (FloatValue = @Original_FloatValue or FloatValue IS NULL and @Original_FloatValue = 0)", CommandType.Text, 60, new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToDouble(Results) }, new string[] { "@FloatValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_FloatValue" });
+                            RowsAffected = ExecuteCmd("UPDATE MELRADEX_Control SET FloatValue = @FloatValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and (FloatValue = @Original_FloatValue or FloatValue IS NULL and @Original_FloatValue = 0)", CommandType.Text, 60, new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToDouble(Results) }, new string[] { "@FloatValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_FloatValue" });
                         }
                     }
-                    if (CreateHelpDesk == 1) {
+                    if (RowsAffected == 1) {
                         break;
                     }
                 }
