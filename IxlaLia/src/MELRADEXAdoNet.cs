@@ -161,7 +161,7 @@ namespace IxlaLia
                 this.LockAdoNet.WaitOne();
                 EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 string Cmd = m_SQLGetString;
-                string[] ParamName1 = { "@ItemName" };
+                string[] ParamNames = { "@ItemName" };
                 object[] ParamValue = { ItemName };
                 // The cached prepared commands are copied to locals, passed by ref, and written
                 // back. This way a command created on first use is reused by later calls for the
@@ -169,7 +169,7 @@ namespace IxlaLia
                 SqlCommand CmdSQL = m_CmdSQLGetString;
                 OleDbCommand CmdOLE = m_CmdOleGetString;
                 object Results = null;
-                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamName1, ref Results, doLogging);
+                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamNames, ref Results, doLogging);
                 m_CmdSQLGetString = CmdSQL;
                 m_CmdOleGetString = CmdOLE;
                 // No row and a NULL column both produce DefaultValue. The caller cannot tell these
@@ -207,12 +207,12 @@ namespace IxlaLia
                 this.LockAdoNet.WaitOne();
                 EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 string Cmd = m_SQLGetInt;
-                string[] ParamName1 = { "@ItemName" };
+                string[] ParamNames = { "@ItemName" };
                 object[] ParamValue = { ItemName };
                 object Results = null;
                 SqlCommand CmdSQL = m_CmdSQLGetInt;
                 OleDbCommand CmdOLE = m_CmdOleGetInt;
-                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamName1, ref Results, doLogging);
+                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamNames, ref Results, doLogging);
                 m_CmdSQLGetInt = CmdSQL;
                 m_CmdOleGetInt = CmdOLE;
                 if (Results == null || Results is DBNull) {
@@ -248,12 +248,12 @@ namespace IxlaLia
                 this.LockAdoNet.WaitOne();
                 EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 string Cmd = m_SQLGetInt;
-                string[] ParamName1 = { "@ItemName" };
+                string[] ParamNames = { "@ItemName" };
                 object[] ParamValue = { ItemName };
                 object Results = null;
                 SqlCommand CmdSQL = m_CmdSQLGetInt;
                 OleDbCommand CmdOLE = m_CmdOleGetInt;
-                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamName1, ref Results, doLogging);
+                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamNames, ref Results, doLogging);
                 m_CmdSQLGetInt = CmdSQL;
                 m_CmdOleGetInt = CmdOLE;
                 if (Results == null || Results is DBNull) {
@@ -289,12 +289,12 @@ namespace IxlaLia
                 this.LockAdoNet.WaitOne();
                 EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 string Cmd = m_SQLGetDate;
-                string[] ParamName1 = { "@ItemName" };
+                string[] ParamNames = { "@ItemName" };
                 object[] ParamValue = { ItemName };
                 object Results = null;
                 SqlCommand CmdSQL = m_CmdSQLGetDate;
                 OleDbCommand CmdOLE = m_CmdOleGetDate;
-                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamName1, ref Results, doLogging);
+                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamNames, ref Results, doLogging);
                 m_CmdSQLGetDate = CmdSQL;
                 m_CmdOleGetDate = CmdOLE;
                 if (Results == null || Results is DBNull) {
@@ -331,12 +331,10 @@ namespace IxlaLia
                 this.LockAdoNet.WaitOne();
                 EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 string Cmd = m_SQLGetFloat;
-                CommandType CmdType = CommandType.Text;
-                int ExecTimeout = 60;
-                string[] ParamName1 = { "@ItemName" };
+                string[] ParamNames = { "@ItemName" };
                 object[] ParamValue = { ItemName };
                 object Results = null;
-                ExecuteCmd(Cmd, CmdType, ExecTimeout, ParamValue, ParamName1, ref Results, doLogging);
+                ExecuteCmd(Cmd, CommandType.Text, 60, ParamValue, ParamNames, ref Results, doLogging);
                 if (Results == null || Results is DBNull) {
                     ControlValueGet = DefaultValue;
                 }
@@ -370,12 +368,12 @@ namespace IxlaLia
                 this.LockAdoNet.WaitOne();
                 EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 string Cmd = m_SQLGetDec;
-                string[] ParamName1 = { "@ItemName" };
+                string[] ParamNames = { "@ItemName" };
                 object[] ParamValue = { ItemName };
                 object Results = null;
                 SqlCommand CmdSQL = m_CmdSQLGetDec;
                 OleDbCommand CmdOLE = m_CmdOleGetDec;
-                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamName1, ref Results, doLogging);
+                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamNames, ref Results, doLogging);
                 m_CmdSQLGetDec = CmdSQL;
                 m_CmdOleGetDec = CmdOLE;
                 if (Results == null || Results is DBNull) {
@@ -415,7 +413,7 @@ namespace IxlaLia
         {
             long ControlValueGet = 0;
             System.Data.DataTable dt = new System.Data.DataTable();
-            string Data_Renamed = "";
+            string SQL = "";
 
             int EnterId = 0;
             // A null LastAltered is replaced before any work, so callers never receive null back.
@@ -423,13 +421,11 @@ namespace IxlaLia
             try {
                 LockAdoNet.WaitOne();
                 EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
-                Data_Renamed = "SELECT CurrencyValue, IntegerValue, LastAltered FROM MELRADEX_Control WHERE ItemName=@ItemName";
-                CommandType CmdType = CommandType.Text;
-                int ExecTimeout = 60;
-                string[] ParamName1 = { "@ItemName" };
+                SQL = "SELECT CurrencyValue, IntegerValue, LastAltered FROM MELRADEX_Control WHERE ItemName=@ItemName";
+                string[] ParamNames = { "@ItemName" };
                 object[] ParamValue = { ItemName };
                 DataTable results = null;
-                FillDataTable(Data_Renamed, ref results, CmdType, ExecTimeout, ParamValue, ParamName1, false, dt);
+                FillDataTable(SQL, ref results, CommandType.Text, 60, ParamValue, ParamNames, false, dt);
                 if (dt.Rows.Count > 0) {
                     // Convert.ToInt32 on the decimal CurrencyValue rounds to the nearest whole
                     // number, so that column must hold a whole value to round-trip.
@@ -448,7 +444,7 @@ namespace IxlaLia
             catch (Exception exc) {
                 // The SQL text is attached to the error so the failing statement can be
                 // identified. The exception is still rethrown.
-                MELRADEXBaseSource.cMELRADEX.MELRADEX_ErrAttach(0, "SQL=" + Data_Renamed, false, -1, false, default(MELRADEXBase.EventSeverity), default(MELRADEXBase.EventCategory), exc, "");
+                MELRADEXBaseSource.cMELRADEX.MELRADEX_ErrAttach(0, "SQL=" + SQL, false, -1, false, default(MELRADEXBase.EventSeverity), default(MELRADEXBase.EventCategory), exc, "");
 
                 throw;
             } finally {
@@ -502,12 +498,12 @@ namespace IxlaLia
 
                 while (true) {
                     string Cmd = m_SQLGetString;
-                    string[] ParamName1 = { "@ItemName" };
+                    string[] ParamNames = { "@ItemName" };
                     object[] ParamValue = { ItemName };
                     SqlCommand CmdSQL = m_CmdSQLGetString;
                     OleDbCommand CmdOLE = m_CmdOleGetString;
                     object Results = null;
-                    ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamName1, ref Results, true);
+                    ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamNames, ref Results, true);
                     m_CmdSQLGetString = CmdSQL;
                     m_CmdOleGetString = CmdOLE;
 
@@ -541,10 +537,10 @@ namespace IxlaLia
                         // another writer since the read is not overwritten. The loop then reads
                         // again and retries until this call returns 1.
                         Cmd = "UPDATE MELRADEX_Control SET StringValue = @StringValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and (StringValue = @Original_StringValue or StringValue IS NULL and @Original_StringValue = '')";
-                        ParamName1 = new string[] { "@StringValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_StringValue" };
+                        ParamNames = new string[] { "@StringValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_StringValue" };
 
                         ParamValue = new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, MELRADEXBaseSource.cMELRADEX.MELRADEX_StringFromObj(Results) };
-                        RowsAffected = ExecuteCmd(Cmd, CommandType.Text, 60, ParamValue, ParamName1);
+                        RowsAffected = ExecuteCmd(Cmd, CommandType.Text, 60, ParamValue, ParamNames);
                     }
 
                     if (RowsAffected == 1) {
@@ -598,12 +594,12 @@ namespace IxlaLia
 
                 while (true) {
                     string Cmd = m_SQLGetInt;
-                    string[] ParamName1 = { "@ItemName" };
+                    string[] ParamNames = { "@ItemName" };
                     object[] ParamValue = { ItemName };
                     SqlCommand CmdSQL = m_CmdSQLGetInt;
                     OleDbCommand CmdOLE = m_CmdOleGetInt;
                     object Results = null;
-                    ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamName1, ref Results, true);
+                    ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamNames, ref Results, true);
                     m_CmdSQLGetInt = CmdSQL;
                     m_CmdOleGetInt = CmdOLE;
 
@@ -691,12 +687,12 @@ namespace IxlaLia
 
                 while (true) {
                     string Cmd = m_SQLGetInt;
-                    string[] ParamName1 = { "@ItemName" };
+                    string[] ParamNames = { "@ItemName" };
                     object[] ParamValue = { ItemName };
                     SqlCommand CmdSQL = m_CmdSQLGetInt;
                     OleDbCommand CmdOLE = m_CmdOleGetInt;
                     object Results = null;
-                    ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamName1, ref Results, true);
+                    ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamNames, ref Results, true);
                     m_CmdSQLGetInt = CmdSQL;
                     m_CmdOleGetInt = CmdOLE;
 
@@ -776,12 +772,12 @@ namespace IxlaLia
 
                 while (true) {
                     string Cmd = m_SQLGetDate;
-                    string[] ParamName1 = { "@ItemName" };
+                    string[] ParamNames = { "@ItemName" };
                     object[] ParamValue = { ItemName };
                     SqlCommand CmdSQL = m_CmdSQLGetDate;
                     OleDbCommand CmdOLE = m_CmdOleGetDate;
                     object Results = null;
-                    ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamName1, ref Results, true);
+                    ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamNames, ref Results, true);
                     m_CmdSQLGetDate = CmdSQL;
                     m_CmdOleGetDate = CmdOLE;
 
@@ -861,10 +857,10 @@ namespace IxlaLia
 
                 while (true) {
                     string Cmd = m_SQLGetFloat;
-                    string[] ParamName1 = { "@ItemName" };
+                    string[] ParamNames = { "@ItemName" };
                     object[] ParamValue = { ItemName };
                     object Results = null;
-                    ExecuteCmd(Cmd, CommandType.Text, 60, ParamValue, ParamName1, ref Results, true);
+                    ExecuteCmd(Cmd, CommandType.Text, 60, ParamValue, ParamNames, ref Results, true);
 
                     if (Results == null) {
                         RowsAffected = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, MELRADEXBase.DBDateZero, NewValue, 0, "", ItemName,
@@ -915,11 +911,9 @@ namespace IxlaLia
         }
         public bool ControlValueSet(string ItemName, decimal NewValue)
         {
-            // This builds the most negative decimal, the same value as decimal.MinValue: all three
-            // 32-bit parts are set, the sign is negative and the scale is 0. The four-argument
-            // overload treats that value as "no original value given", so the stored value is not
-            // checked before writing.
-            decimal OriginalValue = new decimal(-1, -1, -1, true, 0);
+            // decimal.MinValue marks "no original value given", so the four-argument overload
+            // does not check the stored value before writing.
+            decimal OriginalValue = decimal.MinValue;
             return ControlValueSet(ItemName, NewValue, ref OriginalValue, "");
         }
     }
