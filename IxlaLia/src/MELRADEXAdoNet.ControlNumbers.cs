@@ -22,7 +22,7 @@ namespace IxlaLia
 		public bool ControlValueSet(string ItemName, decimal NewValue, ref decimal OriginalValue, string NetUserId)
 		{
 			bool Success = false;
-			int iRet = 0;
+			int RowsAffected = 0;
 			int EnterTrace = 0;
 
 			try
@@ -39,39 +39,39 @@ namespace IxlaLia
 				// Repeats until an insert, an unchanged value or the update yields 1. The update
 				// passes the value just read as @Original_CurrencyValue, so any other result reads
 				// the row again and tries again.
-				while (iRet != 1)
+				while (RowsAffected != 1)
 				{
-					object objValue = null;
-					ExecutePreparedCmd(m_SQLGetDec, ref m_CmdSQLGetDec, ref m_CmdOleGetDec, 60, new object[] { ItemName }, new string[] { "@ItemName" }, ref objValue, true);
+					object StoredValue = null;
+					ExecutePreparedCmd(m_SQLGetDec, ref m_CmdSQLGetDec, ref m_CmdOleGetDec, 60, new object[] { ItemName }, new string[] { "@ItemName" }, ref StoredValue, true);
 
-					if (objValue == null)
+					if (StoredValue == null)
 					{   // New entry required.
-						iRet = ExecuteCmd(m_SQLInsertCtl, System.Data.CommandType.Text, 60, new object[] { NewValue, MELRADEXBase.DBDateZero, (double)0, 
+						RowsAffected = ExecuteCmd(m_SQLInsertCtl, System.Data.CommandType.Text, 60, new object[] { NewValue, MELRADEXBase.DBDateZero, (double)0, 
 							0, "", ItemName, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), "" }, new string[] { "@CurrencyValue", "@DateValue", "@FloatValue", 
 							"@IntegerValue", "@ItemDescription", "@ItemName", "@LastAltered", "@LastUser", "@StringValue" });
-						iRet = 1;
+						RowsAffected = 1;
 					}
 					else
 					{   // Entry exists. Change the value.
 						// A NULL stored value is compared as 0.
-						if (Convert.IsDBNull(objValue))
-							objValue = Decimal.Zero;
+						if (Convert.IsDBNull(StoredValue))
+							StoredValue = Decimal.Zero;
 
-						if (OriginalValue != decimal.MinValue && Convert.ToDecimal(objValue) != OriginalValue)
+						if (OriginalValue != decimal.MinValue && Convert.ToDecimal(StoredValue) != OriginalValue)
 						{	// Can't change control value because the original value has changed.
-							OriginalValue = Convert.ToDecimal(objValue);
+							OriginalValue = Convert.ToDecimal(StoredValue);
 							return Success;
 						}
 						else
-							if (Convert.ToDecimal(objValue) == NewValue)
+							if (Convert.ToDecimal(StoredValue) == NewValue)
 							{	// They are the same.
 								// An equal value writes nothing and still returns true.
 								MELRADEXBaseSource.cMELRADEX.cMELRADEXLog.InsertMsg("No change in value. NewValue=" + NewValue.ToString(), true, true);
-								iRet = 1;
+								RowsAffected = 1;
 							}
 							else
-								iRet = ExecutePreparedCmd(m_SQLIncrDecCtl, ref m_CmdSQLIncrDecCtl, ref m_CmdOleIncrDecCtl, 60,
-									new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToDecimal(objValue) },
+								RowsAffected = ExecutePreparedCmd(m_SQLIncrDecCtl, ref m_CmdSQLIncrDecCtl, ref m_CmdOleIncrDecCtl, 60,
+									new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToDecimal(StoredValue) },
 									new string[] { "@CurrencyValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_CurrencyValue" });
 					}
 				}
@@ -227,11 +227,9 @@ namespace IxlaLia
 		/// </summary>
 		public int ControlNumIncrement(string ItemName, int Increment, bool Mod11, ref int NextNum, ref int EndOfRange)
 		{
-			int iRet = 0;
+			int FirstNum = 0;
 			int EnterTrace = 0;
-			int iRow = 0;
-
-			iRet = 0;
+			int RowsAffected = 0;
 
 			try
 			{
@@ -245,76 +243,76 @@ namespace IxlaLia
 				{
 					// Validate results from the last call to this function
 					if (Mod11)
-						iRet = CheckDigitMod11Next(ref NextNum);
+						FirstNum = CheckDigitMod11Next(ref NextNum);
 					else
-						iRet = checked(NextNum + 1);
-					if (iRet <= EndOfRange)
+						FirstNum = checked(NextNum + 1);
+					if (FirstNum <= EndOfRange)
 					{
-						iRow = 1;
+						RowsAffected = 1;
 					}
 				}
 
-				while (iRow != 1)
+				while (RowsAffected != 1)
 				{
-					object objValue = null;
-					ExecutePreparedCmd(m_SQLGetInt, ref m_CmdSQLGetInt, ref m_CmdOleGetInt, 60, new object[] { ItemName }, new string[] { "@ItemName" }, ref objValue, true);
+					object StoredValue = null;
+					ExecutePreparedCmd(m_SQLGetInt, ref m_CmdSQLGetInt, ref m_CmdOleGetInt, 60, new object[] { ItemName }, new string[] { "@ItemName" }, ref StoredValue, true);
 
-					if (objValue == null)
+					if (StoredValue == null)
 					{   // New entry required.
 						// A new row starts the first block at 1, or at the Mod11 number after 1,
 						// and stores the block's end as IntegerValue.
-						iRet = 1;   // Start numbering at 1;
+						FirstNum = 1;   // Start numbering at 1;
 						if (Mod11)
-							iRet = CheckDigitMod11Next(ref iRet);
-						EndOfRange = checked(iRet + Increment - 1);
-						if (EndOfRange < iRet)
-							EndOfRange = iRet;
-						iRow = ExecuteCmd(m_SQLInsertCtl, System.Data.CommandType.Text, 60, new object[] { (decimal)0, MELRADEXBase.DBDateZero, (double)0,
+							FirstNum = CheckDigitMod11Next(ref FirstNum);
+						EndOfRange = checked(FirstNum + Increment - 1);
+						if (EndOfRange < FirstNum)
+							EndOfRange = FirstNum;
+						RowsAffected = ExecuteCmd(m_SQLInsertCtl, System.Data.CommandType.Text, 60, new object[] { (decimal)0, MELRADEXBase.DBDateZero, (double)0,
 							EndOfRange, "", ItemName, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), "" }, new string[] { "@CurrencyValue", "@DateValue", "@FloatValue",
 							"@IntegerValue", "@ItemDescription", "@ItemName", "@LastAltered", "@LastUser", "@StringValue" });
-						iRow = 1;
+						RowsAffected = 1;
 					}
 					else
 					{   // Entry exists. Change the value.
 						// A NULL stored value counts as 0, so numbering begins at 1.
-						if (Convert.IsDBNull(objValue))
+						if (Convert.IsDBNull(StoredValue))
 						{
-							objValue = 0;
+							StoredValue = 0;
 						}
-						int iOriginal = Convert.ToInt32(objValue);
+						int iOriginal = Convert.ToInt32(StoredValue);
 						// This is compared in decimal so that int.MaxValue - Increment cannot
 						// overflow when Increment is negative. Example: Increment 100 restarts
 						// numbering once the stored value reaches 2147483547.
-						if ((decimal)Convert.ToInt32(objValue) >= (decimal)int.MaxValue - (decimal)Increment)
+						if ((decimal)Convert.ToInt32(StoredValue) >= (decimal)int.MaxValue - (decimal)Increment)
 						{
-							objValue = 1;
+							StoredValue = 1;
 						}
 
 						if (Mod11)
 						{
-							int iTmp = Convert.ToInt32(objValue);
-							iRet = CheckDigitMod11Next(ref iTmp);
+							int StoredNum = Convert.ToInt32(StoredValue);
+							FirstNum = CheckDigitMod11Next(ref StoredNum);
 						}
 						else
 						{
-							iRet = checked(Convert.ToInt32(objValue) + 1);
+							FirstNum = checked(Convert.ToInt32(StoredValue) + 1);
 						}
-						// With Increment 0 or below, iRet + Increment - 1 falls below iRet, so at
+						// With Increment 0 or below, FirstNum + Increment - 1 falls below FirstNum, so at
 						// least one number is always reserved. Overflow throws through checked
 						// instead of wrapping.
-						EndOfRange = checked(iRet + Increment - 1);
-						if (EndOfRange < iRet)
-							EndOfRange = iRet;
+						EndOfRange = checked(FirstNum + Increment - 1);
+						if (EndOfRange < FirstNum)
+							EndOfRange = FirstNum;
 						// The update passes the value just read as @Original_IntegerValue. A
 						// result other than 1 sends the loop back to read the row again and
 						// reserve a block after the newer value.
-						iRow = ExecutePreparedCmd(m_SQLIncrCtl, ref m_CmdSQLIncrCtl, ref m_CmdOleIncrCtl, 60,
+						RowsAffected = ExecutePreparedCmd(m_SQLIncrCtl, ref m_CmdSQLIncrCtl, ref m_CmdOleIncrCtl, 60,
 								new object[] { EndOfRange, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, iOriginal },
 							new string[] { "@IntegerValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_IntegerValue" });
 					}
 				}
 
-				return iRet;
+				return FirstNum;
 			}
 			catch (Exception ex)
 			{
@@ -325,7 +323,7 @@ namespace IxlaLia
 			{
 				// This is set in finally so NextNum is written on every exit. Callers pass it back
 				// with EndOfRange on the next call.
-				NextNum = iRet;
+				NextNum = FirstNum;
 				if (MELRADEXBaseSource.cMELRADEX.cMELRADEXLog.LogIsActive)
 					MELRADEXBaseSource.cMELRADEX.cMELRADEXLog.InsertMsg("Returning NextNum=" + NextNum.ToString() + ", EndOfRange=" + EndOfRange.ToString(), true, true);
 				MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterTrace);
@@ -341,48 +339,46 @@ namespace IxlaLia
 		/// </summary>
 		public decimal ControlNumIncrementDec(string ItemName, decimal Increment = 1)
 		{
-			decimal decRet = 0;
-			int iRow = 0;
+			decimal FirstNum = 0;
+			int RowsAffected = 0;
 			int EnterTrace = 0;
-
-			decRet = 0;
 
 			try
 			{
 				LockAdoNet.WaitOne();
 				EnterTrace = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlNumIncrementDec");
 
-				while (iRow != 1)
+				while (RowsAffected != 1)
 				{
-					object objValue = null;
-					ExecutePreparedCmd(m_SQLGetDec, ref m_CmdSQLGetDec, ref m_CmdOleGetDec, 60, new object[] { ItemName }, new string[] { "@ItemName" }, ref objValue, true);
+					object StoredValue = null;
+					ExecutePreparedCmd(m_SQLGetDec, ref m_CmdSQLGetDec, ref m_CmdOleGetDec, 60, new object[] { ItemName }, new string[] { "@ItemName" }, ref StoredValue, true);
 
-					if (objValue == null)
+					if (StoredValue == null)
 					{   // New entry required.
-						decRet = 1;   // Start numbering at 1;
-						iRow = ExecuteCmd(m_SQLInsertCtl, System.Data.CommandType.Text, 60, new object[] { Convert.ToDecimal((decRet + Increment) - 1), MELRADEXBase.DBDateZero, (double)0,
+						FirstNum = 1;   // Start numbering at 1;
+						RowsAffected = ExecuteCmd(m_SQLInsertCtl, System.Data.CommandType.Text, 60, new object[] { (FirstNum + Increment) - 1, MELRADEXBase.DBDateZero, (double)0,
 							0, "", ItemName, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), "" }, new string[] { "@CurrencyValue", "@DateValue", "@FloatValue",
 							"@IntegerValue", "@ItemDescription", "@ItemName", "@LastAltered", "@LastUser", "@StringValue" });
-						iRow = 1;
+						RowsAffected = 1;
 					}
 					else
 					{   // Entry exists. Change the value.
-						if (Convert.IsDBNull(objValue))
-							objValue = Decimal.Zero;
+						if (Convert.IsDBNull(StoredValue))
+							StoredValue = Decimal.Zero;
 
-						decRet = Convert.ToDecimal(objValue) + 1;
-						// Numbering restarts at 1 once decRet comes within Increment of
+						FirstNum = Convert.ToDecimal(StoredValue) + 1;
+						// Numbering restarts at 1 once FirstNum comes within Increment of
 						// 99999999999999.
-						if (decRet >= (decimal)99999999999999M - Increment)
-							decRet = 1;
+						if (FirstNum >= 99999999999999M - Increment)
+							FirstNum = 1;
 
-						iRow = ExecutePreparedCmd(m_SQLIncrDecCtl, ref m_CmdSQLIncrDecCtl, ref m_CmdOleIncrDecCtl, 60,
-								new object[] { Convert.ToDecimal((decRet + Increment) - 1), DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToDecimal(objValue) },
+						RowsAffected = ExecutePreparedCmd(m_SQLIncrDecCtl, ref m_CmdSQLIncrDecCtl, ref m_CmdOleIncrDecCtl, 60,
+								new object[] { (FirstNum + Increment) - 1, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToDecimal(StoredValue) },
 							new string[] { "@CurrencyValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_CurrencyValue" });
 					}
 				}
 
-				return decRet;
+				return FirstNum;
 			}
 			catch (Exception ex)
 			{
@@ -392,7 +388,7 @@ namespace IxlaLia
 			finally
 			{
 				if (MELRADEXBaseSource.cMELRADEX.cMELRADEXLog.LogIsActive)
-					MELRADEXBaseSource.cMELRADEX.cMELRADEXLog.InsertMsg("Returning value=" + decRet.ToString(), true, true);
+					MELRADEXBaseSource.cMELRADEX.cMELRADEXLog.InsertMsg("Returning value=" + FirstNum.ToString(), true, true);
 				MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterTrace);
 				LockAdoNet.ReleaseMutex();
 			}
