@@ -17,15 +17,15 @@ public partial class MELRADEXAdoNet : IDisposable {
   /// Issue a fill statement and combine with table data.
   /// </summary>
   public void FillDataTable(string SQL, bool NeedLock, ref DataTable DT, CommandType CommandType, int CommandTimeout, object[] Params, string[] ParamNames, bool Append, DataTable Table, ref int RecordsLoaded, ref SqlCommand SQLCommand, ref OleDbCommand OleCommand, bool UsePrepare) {
-    int tstamp = 0;
-    bool cmddisp = false;
+    int EnterId = 0;
+    bool DisposeCommand = false;
     bool doLoop = true;
     bool DBOpen = false;
     // Retry deadline, 12 minutes from the first attempt. It is passed to HandleDataException on
     // every failure, so later retries keep the same cut-off.
     DateTime firstStartPoint = DateTime.UtcNow.AddMinutes(12); // How long a deadlock process should continue.
     try {
-      tstamp = cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.FillDataTable", LandaRia.MELRADEXBase.EnterExitTraceLevels.ExtendedDetail);
+      EnterId = cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.FillDataTable", LandaRia.MELRADEXBase.EnterExitTraceLevels.ExtendedDetail);
       // The lock is taken before the database is opened. The outer finally releases it last, after
       // CloseDB, so the open, fill and close happen as one guarded unit.
       if (NeedLock)
@@ -77,7 +77,7 @@ public partial class MELRADEXAdoNet : IDisposable {
               SQLCommand = new SqlCommand();
               // True whenever UsePrepare is false, which is always the case here because of the
               // reset above.
-              cmddisp = !UsePrepare;
+              DisposeCommand = !UsePrepare;
               SQLCommand.CommandText = SQL;
               SQLCommand.CommandTimeout = CommandTimeout;
               SQLCommand.CommandType = CommandType;
@@ -182,17 +182,17 @@ public partial class MELRADEXAdoNet : IDisposable {
               exceptMsg.Append(SQL);
               if (DT != null) {
                 int rowix = 0;
-                DataRow[] Errows = null;
+                DataRow[] ErrorRows = null;
                 if (DT.HasErrors == true) {
-                  Errows = DT.GetErrors();
+                  ErrorRows = DT.GetErrors();
                   // At most four row errors are added (indexes 0 to 3), which keeps the message
                   // bounded for large tables.
-                  for (rowix = 0; rowix <= Errows.GetLength(0) - 1; rowix++) {
+                  for (rowix = 0; rowix <= ErrorRows.GetLength(0) - 1; rowix++) {
                     if (rowix > 3) {
                       break;
                     }
                     exceptMsg.Append(Environment.NewLine);
-                    exceptMsg.Append(Errows[rowix].RowError);
+                    exceptMsg.Append(ErrorRows[rowix].RowError);
                   }
                 }
               }
@@ -208,7 +208,7 @@ public partial class MELRADEXAdoNet : IDisposable {
         finally {
           // Runs after every pass, including retries, so a retry builds a fresh command from SQL
           // again.
-          if (cmddisp) {
+          if (DisposeCommand) {
             if (m_SQLServer) {
               SQLCommand.Dispose();
               SQLCommand = null;
@@ -231,7 +231,7 @@ public partial class MELRADEXAdoNet : IDisposable {
       if (DBOpen) {
         CloseDB(false);
       }
-      cMELRADEX.MELRADEXExit(tstamp);
+      cMELRADEX.MELRADEXExit(EnterId);
       if (NeedLock)
         LockAdoNet.ReleaseMutex();
     }
@@ -311,13 +311,13 @@ public partial class MELRADEXAdoNet : IDisposable {
   public int ExecuteCmd(string SQL, bool NeedLock, CommandType CommandType, int CommandTimeout, object[] Params, string[] ParamNames, ref object ScalarValue, bool ReturnScalar) {
     // For prepared versions, see ExecutePreparedCmd().
     int RecordsAffected = 0;
-    int tstamp = 0;
+    int EnterId = 0;
     bool DBOpen = false;
     bool doLoop = true;
     DateTime firstStartPoint = DateTime.UtcNow.AddMinutes(12); // How long a deadlock process should continue.
     bool doStackRemove = false;
     try {
-      tstamp = cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ExecuteCmd", LandaRia.MELRADEXBase.EnterExitTraceLevels.ExtendedDetail);
+      EnterId = cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ExecuteCmd", LandaRia.MELRADEXBase.EnterExitTraceLevels.ExtendedDetail);
       if (NeedLock) {
         LockAdoNet.WaitOne();
       }
@@ -446,7 +446,7 @@ public partial class MELRADEXAdoNet : IDisposable {
       throw;
     }
     finally {
-      cMELRADEX.MELRADEXExit(tstamp);
+      cMELRADEX.MELRADEXExit(EnterId);
       if (NeedLock) {
         LockAdoNet.ReleaseMutex();
       }
@@ -497,7 +497,7 @@ public partial class MELRADEXAdoNet : IDisposable {
 
   public int ExecutePreparedCmd(string SQL, ref SqlCommand SQLCommand, ref OleDbCommand OleCommand, int CommandTimeout, object[] Params, string[] ParamNames, ref object ScalarValue, bool ReturnScalar) {
     int RecordsAffected = 0;
-    int tstamp = 0;
+    int EnterId = 0;
     bool DBOpen = false;
     bool doLoop = true;
     DateTime firstStartPoint = DateTime.UtcNow.AddMinutes(12); // How long a deadlock process should continue.
@@ -505,7 +505,7 @@ public partial class MELRADEXAdoNet : IDisposable {
     try {
       // This method always takes the lock; unlike ExecuteCmd, it has no NeedLock switch.
       LockAdoNet.WaitOne();
-      tstamp = cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ExecutePreparedCmd", LandaRia.MELRADEXBase.EnterExitTraceLevels.ExtendedDetail);
+      EnterId = cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ExecutePreparedCmd", LandaRia.MELRADEXBase.EnterExitTraceLevels.ExtendedDetail);
       // Both refs are reset at entry, so the first pass always goes through the branch that
       // creates a command from SQL. The caller's ref receives that command.
       SQLCommand = null;
@@ -667,7 +667,7 @@ public partial class MELRADEXAdoNet : IDisposable {
       // Here the lock is released before the exit trace, in the reverse of the order used in
       // FillDataTable.
       LockAdoNet.ReleaseMutex();
-      cMELRADEX.MELRADEXExit(tstamp);
+      cMELRADEX.MELRADEXExit(EnterId);
     }
     return RecordsAffected;
   }
@@ -756,10 +756,10 @@ public partial class MELRADEXAdoNet : IDisposable {
             // The source text is "Column Version", split at the first space. For example, "Qty
             // Original" binds column Qty to the Original row version. A version word that is not
             // listed leaves SourceVersion unchanged.
-            var priorPos = ParamSrcColumn[ix].IndexOf(" ");
-            if (priorPos > 0) {
-              string Column = ParamSrcColumn[ix].Substring(0, priorPos);
-              string Version = ParamSrcColumn[ix].Substring(priorPos + 1);
+            var SpacePos = ParamSrcColumn[ix].IndexOf(" ");
+            if (SpacePos > 0) {
+              string Column = ParamSrcColumn[ix].Substring(0, SpacePos);
+              string Version = ParamSrcColumn[ix].Substring(SpacePos + 1);
               SQLConnParameter.SourceColumn = Column;
               switch (Version) {
                 case "Original":
