@@ -111,7 +111,7 @@ namespace IxlaLia
                 {
                   string NumberStr = "";
                   int SQLExceptionNumber = 0;
-                  string MsgStackTrace = DisplayDataException((Exception)DataException, ref NumberStr, ref SQLExceptionNumber);
+                  string MsgStackTrace = DisplayDataException(DataException, ref NumberStr, ref SQLExceptionNumber);
                   if (MELRADEXBaseSource.cMELRADEX.cMELRADEXLog.LogIsActive)
                   {
                     MELRADEXBaseSource.cMELRADEX.cMELRADEXLog.InsertMsg(MsgStackTrace);
@@ -142,9 +142,9 @@ namespace IxlaLia
                     if (DataException.Class >= 20)
                     {
                       MsgStackTrace = LongMsg + string.Format(MELRADEXBaseSource.MELRADEX_Msg(7038), DatabasePath) + Environment.NewLine + MsgStackTrace;
-                      using (var WLibEvents2 = new MELRADEXBaseW(MELRADEXBaseSource.cMELRADEX))
+                      using (var WLibEvents = new MELRADEXBaseW(MELRADEXBaseSource.cMELRADEX))
                       {
-                        WLibEvents2.MELRADEX_LogEvent(MsgStackTrace, EventLogEntryType.Error, 0);
+                        WLibEvents.MELRADEX_LogEvent(MsgStackTrace, EventLogEntryType.Error, 0);
                       }
 
                       if (SevereDBErrorCallback != null)
@@ -196,7 +196,7 @@ namespace IxlaLia
 
                   string NumberStr = "";
                   int SQLExceptionNumber = 0;
-                  string MsgStackTrace = DisplayDataException((Exception)ae1, ref NumberStr, ref SQLExceptionNumber);
+                  string MsgStackTrace = DisplayDataException(ae1, ref NumberStr, ref SQLExceptionNumber);
                   if (MELRADEXBaseSource.cMELRADEX.cMELRADEXLog.LogIsActive)
                   {
                     MELRADEXBaseSource.cMELRADEX.cMELRADEXLog.InsertMsg(MsgStackTrace);
@@ -222,9 +222,9 @@ namespace IxlaLia
                     else
                     {
                       MsgStackTrace = string.Format(MELRADEXBaseSource.MELRADEX_Msg(7038), DatabasePath) + Environment.NewLine + MsgStackTrace;
-                      using (var WLibEvents2 = new MELRADEXBaseW(MELRADEXBaseSource.cMELRADEX))
+                      using (var WLibEvents = new MELRADEXBaseW(MELRADEXBaseSource.cMELRADEX))
                       {
-                        WLibEvents2.MELRADEX_LogEvent(MsgStackTrace, EventLogEntryType.Error, 0);
+                        WLibEvents.MELRADEX_LogEvent(MsgStackTrace, EventLogEntryType.Error, 0);
                       }
 
                       if (SevereDBErrorCallback != null)
@@ -303,9 +303,9 @@ namespace IxlaLia
           {
             retCode = iae1.ErrNumber;
           }
-          using (var WLibEvents2 = new MELRADEXBaseW(MELRADEXBaseSource.cMELRADEX))
+          using (var WLibEvents = new MELRADEXBaseW(MELRADEXBaseSource.cMELRADEX))
           {
-            WLibEvents2.MELRADEX_LogEvent(iae1.Message, EventLogEntryType.Warning, 0);
+            WLibEvents.MELRADEX_LogEvent(iae1.Message, EventLogEntryType.Warning, 0);
           }
 
           if (RaiseError == true)
@@ -319,7 +319,7 @@ namespace IxlaLia
 
           string NumberStr = "";
           int SQLExceptionNumber = 0;
-          string MsgStackTrace = DisplayDataException((Exception)sqle1, ref NumberStr, ref SQLExceptionNumber);
+          string MsgStackTrace = DisplayDataException(sqle1, ref NumberStr, ref SQLExceptionNumber);
           MELRADEXBaseSource.cMELRADEX.MELRADEX_ErrAttach(1010, MsgStackTrace, false, -1, false,
               MELRADEXBase.EventSeverity.ExternalError, MELRADEXBase.EventCategory.General, sqle1, "");
 
@@ -341,9 +341,9 @@ namespace IxlaLia
             retCode = MELRADEXBaseSource.cMELRADEX.MELRADEXErr_Number;
           }
 
-          using (var WLibEvents2 = new MELRADEXBaseW(MELRADEXBaseSource.cMELRADEX))
+          using (var WLibEvents = new MELRADEXBaseW(MELRADEXBaseSource.cMELRADEX))
           {
-            WLibEvents2.MELRADEX_LogEvent(MELRADEXBaseSource.MELRADEX_Msg(4129) + MsgStackTrace, EventLogEntryType.Warning, 0);
+            WLibEvents.MELRADEX_LogEvent(MELRADEXBaseSource.MELRADEX_Msg(4129) + MsgStackTrace, EventLogEntryType.Warning, 0);
           }
 
           if (RaiseError == true)
@@ -358,7 +358,7 @@ namespace IxlaLia
           MELRADEXBaseSource.MELRADEX_AssertErrAttach(jee1);
           string NumberStr = "";
           int SQLExceptionNumber = 0;
-          string MsgStackTrace = DisplayDataException((Exception)jee1, ref NumberStr, ref SQLExceptionNumber);
+          string MsgStackTrace = DisplayDataException(jee1, ref NumberStr, ref SQLExceptionNumber);
           MELRADEXBaseSource.cMELRADEX.MELRADEX_ErrAttach(1010, MsgStackTrace, false, -1, false,
               MELRADEXBase.EventSeverity.ExternalError, MELRADEXBase.EventCategory.General, jee1, "");
 
@@ -380,9 +380,9 @@ namespace IxlaLia
             retCode = MELRADEXBaseSource.cMELRADEX.MELRADEXErr_Number;
           }
 
-          using (var WLibEvents2 = new MELRADEXBaseW(MELRADEXBaseSource.cMELRADEX))
+          using (var WLibEvents = new MELRADEXBaseW(MELRADEXBaseSource.cMELRADEX))
           {
-            WLibEvents2.MELRADEX_LogEvent(MELRADEXBaseSource.MELRADEX_Msg(4129) + MsgStackTrace, EventLogEntryType.Warning, 0);
+            WLibEvents.MELRADEX_LogEvent(MELRADEXBaseSource.MELRADEX_Msg(4129) + MsgStackTrace, EventLogEntryType.Warning, 0);
           }
 
           if (RaiseError == true)
@@ -471,7 +471,7 @@ namespace IxlaLia
       if (Params != null)
       {
         i = 0;
-        for (var loopTo = Params.GetUpperBound(0); i <= loopTo; i++)
+        for (var LastIndex = Params.GetUpperBound(0); i <= LastIndex; i++)
         {
           StrParam = Params[i];
           Cnt = checked(Cnt + 1);
@@ -492,7 +492,7 @@ namespace IxlaLia
       else if (ObjParams != null)
       {
         i = 0;
-        for (var loopTo1 = ObjParams.GetUpperBound(0); i <= loopTo1; i++)
+        for (var LastIndex = ObjParams.GetUpperBound(0); i <= LastIndex; i++)
         {
           StrParam = MELRADEXBaseSource.cMELRADEX.MELRADEX_StringFromObj(ObjParams[i]);
           Cnt = checked(Cnt + 1);
@@ -856,22 +856,22 @@ namespace IxlaLia
           ConnectInfo.AcceptChanges();
           ForceAllUTCTimes(ConnectInfo);
 
-          DateTime Tmr2MinTimer = DateTime.UtcNow.AddSeconds(30);
-          bool Tmr2MinContinue = false;
+          DateTime WriteRetryStop = DateTime.UtcNow.AddSeconds(30);
+          bool WriteRetryNow = false;
           do
           {
             try
             {
-              Tmr2MinContinue = false;
+              WriteRetryNow = false;
               ConnectInfo.WriteXml(DbFilePath, XmlWriteMode.WriteSchema);
             }
             catch (Exception Ex)
             {
               MELRADEXBaseSource.cMELRADEX.MELRADEX_ErrAttach(0, "", false, -1, false,
                   MELRADEXBase.EventSeverity.Unknown, MELRADEXBase.EventCategory.General, Ex, "");
-              if (DateTime.UtcNow < Tmr2MinTimer)
+              if (DateTime.UtcNow < WriteRetryStop)
               {
-                Tmr2MinContinue = true;
+                WriteRetryNow = true;
                 Thread.Sleep(1000);
               }
               else
@@ -880,7 +880,7 @@ namespace IxlaLia
               }
             }
           }
-          while (Tmr2MinContinue == true);
+          while (WriteRetryNow == true);
         }
 
         ConnectInfo.Dispose();
