@@ -661,8 +661,8 @@ namespace IxlaLia
 				OleCommand.Connection = OleDBConnection;
 				OleCommand.CommandTimeout = SQLCommand.CommandTimeout;
 
-				int I1;
-				int I2;
+				int FoundPos;
+				int ScanPos;
 				char[] ParamDelims = { ' ', ',', '.', ':', '(', ')', '[', ']', '=', '<', '>', '!', '+', '-', '*', '/', '%', '&', '|', '^', ';', '\t', '\r', '\n' };
 				StringBuilder SrcSQLString = new System.Text.StringBuilder();
 				string ParStr;
@@ -674,43 +674,43 @@ namespace IxlaLia
 				ParStr = Strings.Replace(SQLCommand.CommandText, "\r\n", " ");
 
 				// Loop for each parameter found - // Replace named parameters with '?'
-				I2 = 0;
+				ScanPos = 0;
 				// The SQL Server @name markers become positional "?" markers, and the parameters
 				// are added in order of appearance, because OLE DB binds by position. For example,
 				// "WHERE a=@x AND b=@x" becomes "WHERE a=? AND b=?" with two copies of @x.
-				while (I2 < (ParStr ?? "").Length)
+				while (ScanPos < (ParStr ?? "").Length)
 				{
 					// Find next field parameter reference
-					I1 = ParStr.IndexOf('@', I2);
-					if (I1 < 0)
+					FoundPos = ParStr.IndexOf('@', ScanPos);
+					if (FoundPos < 0)
 					{
-						SrcSQLString.Append(ParStr.Substring(I2, ParStr.Length - I2));
+						SrcSQLString.Append(ParStr.Substring(ScanPos, ParStr.Length - ScanPos));
 						break;
 					}
 
 					// Copy the text up to the parameter
-					if (I1 > I2)
+					if (FoundPos > ScanPos)
 					{
-						SrcSQLString.Append(ParStr.Substring(I2, I1 - I2));
-						// I2 ends up one past the '@' either way, because when the '@' is at I2
-						// the index is already at that '@' position. Substring(I2 - 1, ...) then
+						SrcSQLString.Append(ParStr.Substring(ScanPos, FoundPos - ScanPos));
+						// ScanPos ends up one past the '@' either way, because when the '@' is at ScanPos
+						// the index is already at that '@' position. Substring(ScanPos - 1, ...) then
 						// takes the name including the '@'.
-						I2 = I1 + 1;
+						ScanPos = FoundPos + 1;
 					}
 
 					// Replace parameter with '?'
 					SrcSQLString.Append('?');
 
 					// Find ending position of the parameter field name
-					I1 = ParStr.IndexOfAny(ParamDelims, I2);
-					if (I1 < 0)
+					FoundPos = ParStr.IndexOfAny(ParamDelims, ScanPos);
+					if (FoundPos < 0)
 					{
-						I1 = ParStr.Length;
+						FoundPos = ParStr.Length;
 					}
 
 					// Add the parameter to the command parameter list
-					AddOleParameter(ParStr.Substring(I2 - 1, I1 - I2 + 1), SQLCommand.Parameters, OleCommand.Parameters);
-					I2 = I1;
+					AddOleParameter(ParStr.Substring(ScanPos - 1, FoundPos - ScanPos + 1), SQLCommand.Parameters, OleCommand.Parameters);
+					ScanPos = FoundPos;
 				}
 
 				OleCommand.CommandText = SrcSQLString.ToString();
@@ -1180,7 +1180,7 @@ namespace IxlaLia
 			{
 				StringBuilder OutputString = new System.Text.StringBuilder(512);
 				DataTable Table = null;
-				int I1 = 0;
+				int RowsShown = 0;
 
 				// Check if there are any changes to display
 				if (Dataset.HasChanges())
@@ -1196,17 +1196,17 @@ namespace IxlaLia
 
 							foreach (DataRow ModDataRow in Table.Rows)
 							{
-								// Without AllChanges, the counter I1 is shared across all tables
+								// Without AllChanges, the counter RowsShown is shared across all tables
 								// and the check runs before each row. Once four rows are printed
 								// the limit is reached, so each later table shows only its header
 								// line.
-								if (I1 > 3 && !AllChanges)
+								if (RowsShown > 3 && !AllChanges)
 								{
 									break;
 								}
 								OutputString.Append(DisplayRow(DatasetTable, ModDataRow));
 								OutputString.Append(Environment.NewLine);
-								I1 = checked(I1 + 1);
+								RowsShown = checked(RowsShown + 1);
 							}
 						}
 					}
@@ -1235,7 +1235,7 @@ namespace IxlaLia
 			{
 				StringBuilder OutputString = new System.Text.StringBuilder(512);
 				DataTable Changes = null;
-				int I1 = 0;
+				int RowsShown = 0;
 
 				Changes = Table.GetChanges();
 
@@ -1250,13 +1250,13 @@ namespace IxlaLia
 					{
 						// Without AllChanges, at most four changed rows are shown; the header
 						// still gives the full count.
-						if (I1 > 3 && !AllChanges)
+						if (RowsShown > 3 && !AllChanges)
 						{
 							break;
 						}
 						OutputString.Append(DisplayRow(Table, ModDataRow));
 						OutputString.Append(Environment.NewLine);
-						I1 = checked(I1 + 1);
+						RowsShown = checked(RowsShown + 1);
 					}
 				}
 				else
@@ -1312,7 +1312,7 @@ namespace IxlaLia
 		{
 			try
 			{
-				int I1 = 0;
+				int RowsShown = 0;
 
 				// The header shows the full row count, including rows left out when AllRows is
 				// false.
@@ -1322,14 +1322,14 @@ namespace IxlaLia
 				foreach (DataRow ModDataRow in Table.Rows)
 				{
 					// Without AllRows, at most four rows are shown per table.
-					if (I1 > 3 && !AllRows)
+					if (RowsShown > 3 && !AllRows)
 					{
 						break;
 					}
 
 					OutputString.Append(DisplayRow(Table, ModDataRow));
 					OutputString.Append(Environment.NewLine);
-					I1 = checked(I1 + 1);
+					RowsShown = checked(RowsShown + 1);
 				}
 			}
 			catch (Exception ex)
