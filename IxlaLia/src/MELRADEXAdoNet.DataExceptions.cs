@@ -100,11 +100,11 @@ namespace IxlaLia
     public bool HandleDataException( Exception ex, DataTable Tbl, ref bool RetryNeeded, DateTime RetryEndTime, bool IgnorePrimaryKeyErrors, ref string SQLState, ref int NativeError, ref bool PreparedRetry, ref bool TransactionStarted )
       {
       var DisplayError = false;
-      int LeafE11096 = 0;
+      int EnterId = 0;
       var Severe = false;
       string RetMessage = "";
 
-      LeafE11096 = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.HandleDataException", MELRADEXBase.EnterExitTraceLevels.Full);
+      EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.HandleDataException", MELRADEXBase.EnterExitTraceLevels.Full);
 
       // Outputs are cleared first, so an exception of any other type returns false with no retry
       // and empty SQLState.
@@ -328,7 +328,7 @@ namespace IxlaLia
         if (SevereDBErrorCallback is object) SevereDBErrorCallback(RetMessage);
         }
 
-      MELRADEXBaseSource.cMELRADEX.MELRADEXExit(LeafE11096);
+      MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterId);
 
       // True means the exception was one of the handled data exception types and should be shown
       // to the user.
@@ -341,13 +341,13 @@ namespace IxlaLia
     /// </summary>
     public void EnlistTransaction()
       {
-      int LeafE12445 = 0;
+      int EnterId = 0;
 
       try
         {
         LockAdoNet.WaitOne();
 
-        LeafE12445 = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.EnlistTransaction", MELRADEXBase.EnterExitTraceLevels.Full);
+        EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.EnlistTransaction", MELRADEXBase.EnterExitTraceLevels.Full);
 
         if (IsSqlServer)
           {
@@ -367,7 +367,7 @@ namespace IxlaLia
         }
       finally
         {
-        MELRADEXBaseSource.cMELRADEX.MELRADEXExit(LeafE12445);
+        MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterId);
         // Released in finally so the mutex is freed even when enlisting throws.
         LockAdoNet.ReleaseMutex();
         }
