@@ -790,7 +790,6 @@ public partial class MELRADEXAdoNet : IDisposable {
       if ((SQLCommand.Parameters.Count > 0) && (cMELRADEX.cMELRADEXLog.LogIsActive == true)) { // Don't assemble if no log being created.
         var SQLTrace = new System.Text.StringBuilder(512);
         foreach (SqlParameter SQLParameter in SQLCommand.Parameters) {
-          SQLConnParameter = SQLParameter;
           SQLTrace.AppendFormat("{0}=\"{1}\", ", SQLParameter.ParameterName, cMELRADEX.MELRADEX_StringFromObj(SQLParameter.Value));
         }
         SQLTrace.Remove(SQLTrace.Length - 2, 2); // Remove trailing ", "

@@ -238,11 +238,10 @@ namespace IxlaLia
                 {
                     /// <summary>Display active parameters in log.</summary>
                     StringBuilder sb = new StringBuilder(512);
-                    foreach (OleDbParameter oParam1 in OleCommand.Parameters)
+                    foreach (OleDbParameter OleParameter in OleCommand.Parameters)
                     {
-                        oParam = oParam1;
                         sb.AppendFormat("{0}=\"{1}\", ",
-                            oParam1.ParameterName, cSPI.SPI_StringFromObj(oParam1.Value));
+                            OleParameter.ParameterName, cSPI.SPI_StringFromObj(OleParameter.Value));
                     }
                     sb.Remove(checked(sb.Length - 2), 2);
                     cSPI.cSPILog.InsertMsg(sb.ToString(), false);
