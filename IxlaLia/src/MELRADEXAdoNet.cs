@@ -152,16 +152,16 @@ namespace IxlaLia
         public string ControlValueGet(string ItemName, string DefaultValue)
         {
             string ControlValueGet = "";
-            int CreateHelpDesk = 0;
+            int EnterId = 0;
             bool doLogging = true;
             try {
                 // Every public get and set waits on LockAdoNet, so only one thread at a time uses
                 // the connection and the cached commands. The release in finally runs on the same
                 // thread, which ReleaseMutex requires.
                 this.LockAdoNet.WaitOne();
-                CreateHelpDesk = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
+                EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 string Cmd = m_SQLGetString;
-                string[] ParamName1 = { "@ItemName" };
+                string[] ParamNames = { "@ItemName" };
                 object[] ParamValue = { ItemName };
                 // The cached prepared commands are copied to locals, passed by ref, and written
                 // back. This way a command created on first use is reused by later calls for the
@@ -169,7 +169,7 @@ namespace IxlaLia
                 SqlCommand CmdSQL = m_CmdSQLGetString;
                 OleDbCommand CmdOLE = m_CmdOleGetString;
                 object Results = null;
-                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamName1, ref Results, doLogging);
+                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamNames, ref Results, doLogging);
                 m_CmdSQLGetString = CmdSQL;
                 m_CmdOleGetString = CmdOLE;
                 // No row and a NULL column both produce DefaultValue. The caller cannot tell these
@@ -189,7 +189,7 @@ namespace IxlaLia
                 MELRADEXBaseSource.MELRADEX_AssertErrAttach(exc);
                 throw;
             } finally {
-                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(CreateHelpDesk);
+                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterId);
                 this.LockAdoNet.ReleaseMutex();
             }
             return ControlValueGet;
@@ -201,18 +201,18 @@ namespace IxlaLia
         public int ControlValueGet(string ItemName, int DefaultValue)
         {
             int ControlValueGet = 0;
-            int CreateHelpDesk = 0;
+            int EnterId = 0;
             bool doLogging = true;
             try {
                 this.LockAdoNet.WaitOne();
-                CreateHelpDesk = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
+                EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 string Cmd = m_SQLGetInt;
-                string[] ParamName1 = { "@ItemName" };
+                string[] ParamNames = { "@ItemName" };
                 object[] ParamValue = { ItemName };
                 object Results = null;
                 SqlCommand CmdSQL = m_CmdSQLGetInt;
                 OleDbCommand CmdOLE = m_CmdOleGetInt;
-                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamName1, ref Results, doLogging);
+                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamNames, ref Results, doLogging);
                 m_CmdSQLGetInt = CmdSQL;
                 m_CmdOleGetInt = CmdOLE;
                 if (Results == null || Results is DBNull) {
@@ -230,7 +230,7 @@ namespace IxlaLia
                 MELRADEXBaseSource.MELRADEX_AssertErrAttach(exc);
                 throw;
             } finally {
-                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(CreateHelpDesk);
+                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterId);
                 this.LockAdoNet.ReleaseMutex();
             }
             return ControlValueGet;
@@ -242,18 +242,18 @@ namespace IxlaLia
         public bool ControlValueGet(string ItemName, bool DefaultValue)
         {
             bool ControlValueGet = false;
-            int CreateHelpDesk = 0;
+            int EnterId = 0;
             bool doLogging = true;
             try {
                 this.LockAdoNet.WaitOne();
-                CreateHelpDesk = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
+                EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 string Cmd = m_SQLGetInt;
-                string[] ParamName1 = { "@ItemName" };
+                string[] ParamNames = { "@ItemName" };
                 object[] ParamValue = { ItemName };
                 object Results = null;
                 SqlCommand CmdSQL = m_CmdSQLGetInt;
                 OleDbCommand CmdOLE = m_CmdOleGetInt;
-                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamName1, ref Results, doLogging);
+                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamNames, ref Results, doLogging);
                 m_CmdSQLGetInt = CmdSQL;
                 m_CmdOleGetInt = CmdOLE;
                 if (Results == null || Results is DBNull) {
@@ -271,7 +271,7 @@ namespace IxlaLia
                 MELRADEXBaseSource.MELRADEX_AssertErrAttach(exc);
                 throw;
             } finally {
-                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(CreateHelpDesk);
+                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterId);
                 this.LockAdoNet.ReleaseMutex();
             }
             return ControlValueGet;
@@ -283,18 +283,18 @@ namespace IxlaLia
         public DateTime ControlValueGet(string ItemName, DateTime DefaultValue)
         {
             DateTime ControlValueGet = new DateTime(1, 1, 1);
-            int CreateHelpDesk = 0;
+            int EnterId = 0;
             bool doLogging = true;
             try {
                 this.LockAdoNet.WaitOne();
-                CreateHelpDesk = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
+                EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 string Cmd = m_SQLGetDate;
-                string[] ParamName1 = { "@ItemName" };
+                string[] ParamNames = { "@ItemName" };
                 object[] ParamValue = { ItemName };
                 object Results = null;
                 SqlCommand CmdSQL = m_CmdSQLGetDate;
                 OleDbCommand CmdOLE = m_CmdOleGetDate;
-                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamName1, ref Results, doLogging);
+                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamNames, ref Results, doLogging);
                 m_CmdSQLGetDate = CmdSQL;
                 m_CmdOleGetDate = CmdOLE;
                 if (Results == null || Results is DBNull) {
@@ -312,7 +312,7 @@ namespace IxlaLia
                 MELRADEXBaseSource.MELRADEX_AssertErrAttach(exc);
                 throw;
             } finally {
-                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(CreateHelpDesk);
+                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterId);
                 this.LockAdoNet.ReleaseMutex();
             }
             return ControlValueGet;
@@ -325,18 +325,16 @@ namespace IxlaLia
         public double ControlValueGet(string ItemName, double DefaultValue)
         {
             double ControlValueGet = 0;
-            int CreateHelpDesk = 0;
+            int EnterId = 0;
             bool doLogging = true;
             try {
                 this.LockAdoNet.WaitOne();
-                CreateHelpDesk = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
+                EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 string Cmd = m_SQLGetFloat;
-                CommandType CmdType = CommandType.Text;
-                int ExecTimeout = 60;
-                string[] ParamName1 = { "@ItemName" };
+                string[] ParamNames = { "@ItemName" };
                 object[] ParamValue = { ItemName };
                 object Results = null;
-                ExecuteCmd(Cmd, CmdType, ExecTimeout, ParamValue, ParamName1, ref Results, doLogging);
+                ExecuteCmd(Cmd, CommandType.Text, 60, ParamValue, ParamNames, ref Results, doLogging);
                 if (Results == null || Results is DBNull) {
                     ControlValueGet = DefaultValue;
                 }
@@ -352,7 +350,7 @@ namespace IxlaLia
                 MELRADEXBaseSource.MELRADEX_AssertErrAttach(exc);
                 throw;
             } finally {
-                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(CreateHelpDesk);
+                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterId);
                 this.LockAdoNet.ReleaseMutex();
             }
             return ControlValueGet;
@@ -364,18 +362,18 @@ namespace IxlaLia
         public decimal ControlValueGet(string ItemName, decimal DefaultValue)
         {
             decimal ControlValueGet = 0.0m;
-            int CreateHelpDesk = 0;
+            int EnterId = 0;
             bool doLogging = true;
             try {
                 this.LockAdoNet.WaitOne();
-                CreateHelpDesk = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
+                EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
                 string Cmd = m_SQLGetDec;
-                string[] ParamName1 = { "@ItemName" };
+                string[] ParamNames = { "@ItemName" };
                 object[] ParamValue = { ItemName };
                 object Results = null;
                 SqlCommand CmdSQL = m_CmdSQLGetDec;
                 OleDbCommand CmdOLE = m_CmdOleGetDec;
-                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamName1, ref Results, doLogging);
+                ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamNames, ref Results, doLogging);
                 m_CmdSQLGetDec = CmdSQL;
                 m_CmdOleGetDec = CmdOLE;
                 if (Results == null || Results is DBNull) {
@@ -393,7 +391,7 @@ namespace IxlaLia
                 MELRADEXBaseSource.MELRADEX_AssertErrAttach(exc);
                 throw;
             } finally {
-                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(CreateHelpDesk);
+                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterId);
                 this.LockAdoNet.ReleaseMutex();
             }
             return ControlValueGet;
@@ -415,21 +413,19 @@ namespace IxlaLia
         {
             long ControlValueGet = 0;
             System.Data.DataTable dt = new System.Data.DataTable();
-            string Data_Renamed = "";
+            string SQL = "";
 
-            int CreateHelpDesk = 0;
+            int EnterId = 0;
             // A null LastAltered is replaced before any work, so callers never receive null back.
             if (LastAltered == null)  LastAltered = MELRADEXBase.DBDateZero;
             try {
                 LockAdoNet.WaitOne();
-                CreateHelpDesk = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
-                Data_Renamed = "SELECT CurrencyValue, IntegerValue, LastAltered FROM MELRADEX_Control WHERE ItemName=@ItemName";
-                CommandType CmdType = CommandType.Text;
-                int ExecTimeout = 60;
-                string[] ParamName1 = { "@ItemName" };
+                EnterId = MELRADEXBaseSource.cMELRADEX.MELRADEXEnter("MELRADEXAdoNet.ControlValueGet", MELRADEXBase.EnterExitTraceLevels.Normal);
+                SQL = "SELECT CurrencyValue, IntegerValue, LastAltered FROM MELRADEX_Control WHERE ItemName=@ItemName";
+                string[] ParamNames = { "@ItemName" };
                 object[] ParamValue = { ItemName };
                 DataTable results = null;
-                FillDataTable(Data_Renamed, ref results, CmdType, ExecTimeout, ParamValue, ParamName1, false, dt);
+                FillDataTable(SQL, ref results, CommandType.Text, 60, ParamValue, ParamNames, false, dt);
                 if (dt.Rows.Count > 0) {
                     // Convert.ToInt32 on the decimal CurrencyValue rounds to the nearest whole
                     // number, so that column must hold a whole value to round-trip.
@@ -448,7 +444,7 @@ namespace IxlaLia
             catch (Exception exc) {
                 // The SQL text is attached to the error so the failing statement can be
                 // identified. The exception is still rethrown.
-                MELRADEXBaseSource.cMELRADEX.MELRADEX_ErrAttach(0, "SQL=" + Data_Renamed, false, -1, false, default(MELRADEXBase.EventSeverity), default(MELRADEXBase.EventCategory), exc, "");
+                MELRADEXBaseSource.cMELRADEX.MELRADEX_ErrAttach(0, "SQL=" + SQL, false, -1, false, default(MELRADEXBase.EventSeverity), default(MELRADEXBase.EventCategory), exc, "");
 
                 throw;
             } finally {
@@ -456,7 +452,7 @@ namespace IxlaLia
                 // FillDataTable.
                 if(dt != null) { dt.Dispose(); dt = null; }
 
-                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(CreateHelpDesk);
+                MELRADEXBaseSource.cMELRADEX.MELRADEXExit(EnterId);
                 this.LockAdoNet.ReleaseMutex();
             }
 
@@ -482,7 +478,7 @@ namespace IxlaLia
         public bool ControlValueSet(string ItemName, string NewValue, ref string OriginalValue, string NetUserId)
         {
             bool ControlValueSet = false;
-            int CreateHelpDesk = 0;
+            int RowsAffected = 0;
             int EnterId = 0;
 
             try {
@@ -502,12 +498,12 @@ namespace IxlaLia
 
                 while (true) {
                     string Cmd = m_SQLGetString;
-                    string[] ParamName1 = { "@ItemName" };
+                    string[] ParamNames = { "@ItemName" };
                     object[] ParamValue = { ItemName };
                     SqlCommand CmdSQL = m_CmdSQLGetString;
                     OleDbCommand CmdOLE = m_CmdOleGetString;
                     object Results = null;
-                    ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamName1, ref Results, true);
+                    ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamNames, ref Results, true);
                     m_CmdSQLGetString = CmdSQL;
                     m_CmdOleGetString = CmdOLE;
 
@@ -516,11 +512,11 @@ namespace IxlaLia
                     if (Results == null) {
                         // The new row keeps NewValue in StringValue and default values elsewhere.
                         // LastAltered is recorded in UTC.
-                        CreateHelpDesk = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, MELRADEXBase.DBDateZero, 0d, 0, "", ItemName,
+                        RowsAffected = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, MELRADEXBase.DBDateZero, 0d, 0, "", ItemName,
                             DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), NewValue }, new string[] { "@CurrencyValue", "@DateValue", "@FloatValue", "@IntegerValue", "@ItemDescription", "@ItemName", "@LastAltered", "@LastUser", "@StringValue" });
                         // The loop is forced to end after a single insert attempt whatever the
                         // insert returned, so a missing item is created at most once per call.
-                        CreateHelpDesk = 1;
+                        RowsAffected = 1;
                     }
                     else {
                         // A NULL StringValue is compared as "". That means an OriginalValue of ""
@@ -541,13 +537,13 @@ namespace IxlaLia
                         // another writer since the read is not overwritten. The loop then reads
                         // again and retries until this call returns 1.
                         Cmd = "UPDATE MELRADEX_Control SET StringValue = @StringValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and (StringValue = @Original_StringValue or StringValue IS NULL and @Original_StringValue = '')";
-                        ParamName1 = new string[] { "@StringValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_StringValue" };
+                        ParamNames = new string[] { "@StringValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_StringValue" };
 
                         ParamValue = new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, MELRADEXBaseSource.cMELRADEX.MELRADEX_StringFromObj(Results) };
-                        CreateHelpDesk = ExecuteCmd(Cmd, CommandType.Text, 60, ParamValue, ParamName1);
+                        RowsAffected = ExecuteCmd(Cmd, CommandType.Text, 60, ParamValue, ParamNames);
                     }
 
-                    if (CreateHelpDesk == 1) {
+                    if (RowsAffected == 1) {
                         break;
                     }
                 }
@@ -587,7 +583,7 @@ namespace IxlaLia
         public bool ControlValueSet(string ItemName, int NewValue, ref int OriginalValue, string NetUserId)
         {
             bool ControlValueSet = false;
-            int CreateHelpDesk = 0;
+            int RowsAffected = 0;
             int EnterId = 0;
 
             try {
@@ -598,21 +594,21 @@ namespace IxlaLia
 
                 while (true) {
                     string Cmd = m_SQLGetInt;
-                    string[] ParamName1 = { "@ItemName" };
+                    string[] ParamNames = { "@ItemName" };
                     object[] ParamValue = { ItemName };
                     SqlCommand CmdSQL = m_CmdSQLGetInt;
                     OleDbCommand CmdOLE = m_CmdOleGetInt;
                     object Results = null;
-                    ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamName1, ref Results, true);
+                    ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamNames, ref Results, true);
                     m_CmdSQLGetInt = CmdSQL;
                     m_CmdOleGetInt = CmdOLE;
 
                     if (Results == null) {
                         // A new row holds NewValue in IntegerValue, with zero, empty or DBDateZero
                         // in every other value column. It records the current logon and UTC time.
-                        CreateHelpDesk = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, MELRADEXBase.DBDateZero, 0d, NewValue, "", ItemName,
+                        RowsAffected = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, MELRADEXBase.DBDateZero, 0d, NewValue, "", ItemName,
                             DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), "" }, new string[] { "@CurrencyValue", "@DateValue", "@FloatValue", "@IntegerValue", "@ItemDescription", "@ItemName", "@LastAltered", "@LastUser", "@StringValue" });
-                        CreateHelpDesk = 1;
+                        RowsAffected = 1;
                     }
                     else {
                         // A NULL IntegerValue is treated as 0 for both the comparison and the
@@ -632,16 +628,16 @@ namespace IxlaLia
                         // without touching the database.
                         if (Convert.ToInt32(Results) == NewValue) {
                             MELRADEXBaseSource.cMELRADEX.cMELRADEXLog.InsertMsg("No change in value. NewValue=" + NewValue, true, true);
-                            CreateHelpDesk = 1;
+                            RowsAffected = 1;
                         }
                         else {
                             // The UPDATE only applies while IntegerValue still equals the value
                             // just read. If another writer got in first, this returns something
                             // other than 1 and the loop re-reads and tries again.
-                            CreateHelpDesk = ExecutePreparedCmd(m_SQLIncrCtl, ref m_CmdSQLIncrCtl, ref m_CmdOleIncrCtl, 60, new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToInt32(Results) }, new string[] { "@IntegerValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_IntegerValue" });
+                            RowsAffected = ExecutePreparedCmd(m_SQLIncrCtl, ref m_CmdSQLIncrCtl, ref m_CmdOleIncrCtl, 60, new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToInt32(Results) }, new string[] { "@IntegerValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_IntegerValue" });
                         }
                     }
-                    if (CreateHelpDesk == 1) {
+                    if (RowsAffected == 1) {
                         break;
                     }
                 }
@@ -680,7 +676,7 @@ namespace IxlaLia
         public bool ControlValueSet(string ItemName, bool NewValue, ref bool OriginalValue, string NetUserId, bool TestOrigValue)
         {
             bool ControlValueSet = false;
-            int CreateHelpDesk = 0;
+            int RowsAffected = 0;
             int EnterId = 0;
 
             try {
@@ -691,12 +687,12 @@ namespace IxlaLia
 
                 while (true) {
                     string Cmd = m_SQLGetInt;
-                    string[] ParamName1 = { "@ItemName" };
+                    string[] ParamNames = { "@ItemName" };
                     object[] ParamValue = { ItemName };
                     SqlCommand CmdSQL = m_CmdSQLGetInt;
                     OleDbCommand CmdOLE = m_CmdOleGetInt;
                     object Results = null;
-                    ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamName1, ref Results, true);
+                    ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamNames, ref Results, true);
                     m_CmdSQLGetInt = CmdSQL;
                     m_CmdOleGetInt = CmdOLE;
 
@@ -704,9 +700,9 @@ namespace IxlaLia
                         // A flag is stored in IntegerValue as 1 for true and 0 for false. Math.Abs
                         // turns the -1 for true into 1. On reading, Convert.ToBoolean treats any
                         // non-zero integer as true.
-                        CreateHelpDesk = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, MELRADEXBase.DBDateZero, 0d, Math.Abs(NewValue ? -1 : 0), "", ItemName,
+                        RowsAffected = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, MELRADEXBase.DBDateZero, 0d, Math.Abs(NewValue ? -1 : 0), "", ItemName,
                             DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), "" }, new string[] { "@CurrencyValue", "@DateValue", "@FloatValue", "@IntegerValue", "@ItemDescription", "@ItemName", "@LastAltered", "@LastUser", "@StringValue" });
-                        CreateHelpDesk = 1;
+                        RowsAffected = 1;
                     }
                     else {
                         if (System.Convert.IsDBNull(Results)) {
@@ -720,15 +716,15 @@ namespace IxlaLia
 
                         if (Convert.ToBoolean(Results) == NewValue) {
                             MELRADEXBaseSource.cMELRADEX.cMELRADEXLog.InsertMsg("No change in value. NewValue=" + NewValue, true, true);
-                            CreateHelpDesk = 1;
+                            RowsAffected = 1;
                         }
                         else {
                             // This must use the same 1/0 encoding as the insert above, or later
                             // reads and equality checks would disagree.
-                            CreateHelpDesk = ExecutePreparedCmd(m_SQLIncrCtl, ref m_CmdSQLIncrCtl, ref m_CmdOleIncrCtl, 60, new object[] { Math.Abs(NewValue ? -1 : 0), DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToInt32(Results) }, new string[] { "@IntegerValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_IntegerValue" });
+                            RowsAffected = ExecutePreparedCmd(m_SQLIncrCtl, ref m_CmdSQLIncrCtl, ref m_CmdOleIncrCtl, 60, new object[] { Math.Abs(NewValue ? -1 : 0), DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToInt32(Results) }, new string[] { "@IntegerValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_IntegerValue" });
                         }
                     }
-                    if (CreateHelpDesk == 1) {
+                    if (RowsAffected == 1) {
                         break;
                     }
                 }
@@ -765,7 +761,7 @@ namespace IxlaLia
         public bool ControlValueSet(string ItemName, DateTime NewValue, ref DateTime OriginalValue, string NetUserId)
         {
             bool ControlValueSet = false;
-            int CreateHelpDesk = 0;
+            int RowsAffected = 0;
             int EnterId = 0;
 
             try {
@@ -776,20 +772,20 @@ namespace IxlaLia
 
                 while (true) {
                     string Cmd = m_SQLGetDate;
-                    string[] ParamName1 = { "@ItemName" };
+                    string[] ParamNames = { "@ItemName" };
                     object[] ParamValue = { ItemName };
                     SqlCommand CmdSQL = m_CmdSQLGetDate;
                     OleDbCommand CmdOLE = m_CmdOleGetDate;
                     object Results = null;
-                    ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamName1, ref Results, true);
+                    ExecutePreparedCmd(Cmd, ref CmdSQL, ref CmdOLE, 60, ParamValue, ParamNames, ref Results, true);
                     m_CmdSQLGetDate = CmdSQL;
                     m_CmdOleGetDate = CmdOLE;
 
                     if (Results == null) {
                         // Only DateValue takes NewValue in the new row.
-                        CreateHelpDesk = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, NewValue, 0d, 0, "", ItemName,
+                        RowsAffected = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, NewValue, 0d, 0, "", ItemName,
                             DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), "" }, new string[] { "@CurrencyValue", "@DateValue", "@FloatValue", "@IntegerValue", "@ItemDescription", "@ItemName", "@LastAltered", "@LastUser", "@StringValue" });
-                        CreateHelpDesk = 1;
+                        RowsAffected = 1;
                     }
                     else {
                         if (System.Convert.IsDBNull(Results)) {
@@ -805,15 +801,15 @@ namespace IxlaLia
 
                         if (Convert.ToDateTime(Results) == NewValue) {
                             MELRADEXBaseSource.cMELRADEX.cMELRADEXLog.InsertMsg("No change in value. NewValue=" + NewValue, true, true);
-                            CreateHelpDesk = 1;
+                            RowsAffected = 1;
                         }
                         else {
                             // DateValue has no cached prepared command, so this statement is sent
                             // as plain text on every call.
-                            CreateHelpDesk = ExecuteCmd("UPDATE MELRADEX_Control SET DateValue = @DateValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and (DateValue = @Original_DateValue or DateValue IS NULL and @Original_DateValue = @DBDateZero)", CommandType.Text, 60, new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToDateTime(Results), LandaRia.MELRADEXBase.DBDateZero }, new string[] { "@DateValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_DateValue", "@DBDateZero" });
+                            RowsAffected = ExecuteCmd("UPDATE MELRADEX_Control SET DateValue = @DateValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and (DateValue = @Original_DateValue or DateValue IS NULL and @Original_DateValue = @DBDateZero)", CommandType.Text, 60, new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToDateTime(Results), LandaRia.MELRADEXBase.DBDateZero }, new string[] { "@DateValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_DateValue", "@DBDateZero" });
                         }
                     }
-                    if (CreateHelpDesk == 1) {
+                    if (RowsAffected == 1) {
                         break;
                     }
                 }
@@ -850,7 +846,7 @@ namespace IxlaLia
         public bool ControlValueSet(string ItemName, double NewValue, ref double OriginalValue, string NetUserId)
         {
             bool ControlValueSet = false;
-            int CreateHelpDesk = 0;
+            int RowsAffected = 0;
             int EnterId = 0;
 
             try {
@@ -861,15 +857,15 @@ namespace IxlaLia
 
                 while (true) {
                     string Cmd = m_SQLGetFloat;
-                    string[] ParamName1 = { "@ItemName" };
+                    string[] ParamNames = { "@ItemName" };
                     object[] ParamValue = { ItemName };
                     object Results = null;
-                    ExecuteCmd(Cmd, CommandType.Text, 60, ParamValue, ParamName1, ref Results, true);
+                    ExecuteCmd(Cmd, CommandType.Text, 60, ParamValue, ParamNames, ref Results, true);
 
                     if (Results == null) {
-                        CreateHelpDesk = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, MELRADEXBase.DBDateZero, NewValue, 0, "", ItemName,
+                        RowsAffected = ExecuteCmd(m_SQLInsertCtl, CommandType.Text, 60, new object[] { 0m, MELRADEXBase.DBDateZero, NewValue, 0, "", ItemName,
                             DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), "" }, new string[] { "@CurrencyValue", "@DateValue", "@FloatValue", "@IntegerValue", "@ItemDescription", "@ItemName", "@LastAltered", "@LastUser", "@StringValue" });
-                        CreateHelpDesk = 1;
+                        RowsAffected = 1;
                     }
                     else {
                         if (System.Convert.IsDBNull(Results)) {
@@ -886,13 +882,13 @@ namespace IxlaLia
                         // change.
                         if (Convert.ToDouble(Results) == NewValue) {
                             MELRADEXBaseSource.cMELRADEX.cMELRADEXLog.InsertMsg("No change in value. NewValue=" + NewValue, true, true);
-                            CreateHelpDesk = 1;
+                            RowsAffected = 1;
                         }
                         else {
-                            CreateHelpDesk = ExecuteCmd("UPDATE MELRADEX_Control SET FloatValue = @FloatValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and (FloatValue = @Original_FloatValue or FloatValue IS NULL and @Original_FloatValue = 0)", CommandType.Text, 60, new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToDouble(Results) }, new string[] { "@FloatValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_FloatValue" });
+                            RowsAffected = ExecuteCmd("UPDATE MELRADEX_Control SET FloatValue = @FloatValue, LastAltered = @LastAltered, LastUser = @LastUser WHERE ItemName = @ItemName and (FloatValue = @Original_FloatValue or FloatValue IS NULL and @Original_FloatValue = 0)", CommandType.Text, 60, new object[] { NewValue, DateTime.UtcNow, MELRADEXBaseSource.cMELRADEX.MELRADEX_GetLogonId(), ItemName, Convert.ToDouble(Results) }, new string[] { "@FloatValue", "@LastAltered", "@LastUser", "@ItemName", "@Original_FloatValue" });
                         }
                     }
-                    if (CreateHelpDesk == 1) {
+                    if (RowsAffected == 1) {
                         break;
                     }
                 }
@@ -915,11 +911,9 @@ namespace IxlaLia
         }
         public bool ControlValueSet(string ItemName, decimal NewValue)
         {
-            // This builds the most negative decimal, the same value as decimal.MinValue: all three
-            // 32-bit parts are set, the sign is negative and the scale is 0. The four-argument
-            // overload treats that value as "no original value given", so the stored value is not
-            // checked before writing.
-            decimal OriginalValue = new decimal(-1, -1, -1, true, 0);
+            // decimal.MinValue marks "no original value given", so the four-argument overload
+            // does not check the stored value before writing.
+            decimal OriginalValue = decimal.MinValue;
             return ControlValueSet(ItemName, NewValue, ref OriginalValue, "");
         }
     }
