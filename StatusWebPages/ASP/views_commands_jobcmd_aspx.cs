@@ -356,7 +356,8 @@ namespace ASP {
             
             // SPIFitIFrameTilesToContent sets each frame with class spifitcontentheight to its
             // document height. CancelAndClose looks up the Kendo window with id winCommand in the
-            // window two levels up, so the page must be loaded two frames below that window.
+            // parent's parent window; in the dashboard's dialog iframe that is the dashboard, as the
+            // top window is its own parent.
             __parser.AddParsedSubObject(new System.Web.UI.LiteralControl("\r\n        <script type=\"text/javascript\">\r\n            $(document).ready(funct" +
                         "ion () {\r\n                // Try to resize the iframe to fit the c" +
                         "ontent.\r\n                SPIFitIFrameTilesToContent();\r\n            });\r\n            // This runs on the window ready to size each iframe \r\n            // to it vertical content. Each iFrame to alter needs class=\"spifitcontentheight\".\r\n            // The iframe is expected to be styled for 100% width.\r\n            // When the main page is resized, this should be called again.\r\n            // On pages with iframe controls to resize use:\r\n            // " +
@@ -399,7 +400,7 @@ namespace ASP {
             // Culture must be set before the content templates are added and built.
             this.InitializeCulture();
             // Content IDs head and ContentPlaceHolder1 must match placeholders in Site.Master or
-            // the page fails to compile against it.
+            // the page fails when it loads.
             this.AddContentTemplate("head", new System.Web.UI.CompiledTemplateBuilder(new System.Web.UI.BuildTemplateMethod(this.__BuildControlContent1)));
             this.AddContentTemplate("ContentPlaceHolder1", new System.Web.UI.CompiledTemplateBuilder(new System.Web.UI.BuildTemplateMethod(this.__BuildControlContent2)));
             System.Web.UI.IParserAccessor __parser = ((System.Web.UI.IParserAccessor)(__ctrl));
