@@ -27,8 +27,7 @@ namespace ASP {
             // When HttpRuntime.WebObjectActivator is set, the control is obtained from that
             // service provider; otherwise it is created directly. The same pattern appears in
             // every builder here.
-            System.IServiceProvider @__serviceProvider = System.Web.HttpRuntime.WebObjectActivator;
-            if ((@__serviceProvider != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((Telerik.Web.UI.RadButton)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(Telerik.Web.UI.RadButton))));
             }
             else {
@@ -52,8 +51,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()] 
         private System.Web.UI.WebControls.Panel __BuildControlpanelButton() {
             System.Web.UI.WebControls.Panel @__ctrl;
-            System.IServiceProvider @__serviceProvider = System.Web.HttpRuntime.WebObjectActivator;
-            if ((@__serviceProvider != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((System.Web.UI.WebControls.Panel)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(System.Web.UI.WebControls.Panel))));
             }
             else {
@@ -84,8 +82,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()] 
         private System.Web.UI.WebControls.Panel __BuildControlpanelError() {
             System.Web.UI.WebControls.Panel @__ctrl;
-            System.IServiceProvider @__serviceProvider = System.Web.HttpRuntime.WebObjectActivator;
-            if ((@__serviceProvider != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((System.Web.UI.WebControls.Panel)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(System.Web.UI.WebControls.Panel))));
             }
             else {
