@@ -89,8 +89,7 @@ namespace ASP {
             // The same activator-or-new pattern is used for every control. With an activator
             // registered, it must be able to return each control type requested, or the cast
             // yields null and the property assignments that follow will throw.
-            System.IServiceProvider wao = System.Web.HttpRuntime.WebObjectActivator;
-            if ((wao != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((System.Web.UI.HtmlControls.HtmlTitle)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(System.Web.UI.HtmlControls.HtmlTitle))));
             }
             else {
@@ -104,8 +103,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()]
         private System.Web.UI.HtmlControls.HtmlMeta __BuildControl__control3() {
             System.Web.UI.HtmlControls.HtmlMeta @__ctrl;
-            System.IServiceProvider wao = System.Web.HttpRuntime.WebObjectActivator;
-            if ((wao != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((System.Web.UI.HtmlControls.HtmlMeta)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(System.Web.UI.HtmlControls.HtmlMeta))));
             }
             else {
@@ -118,8 +116,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()]
         private System.Web.UI.HtmlControls.HtmlMeta __BuildControl__control4() {
             System.Web.UI.HtmlControls.HtmlMeta @__ctrl;
-            System.IServiceProvider wao = System.Web.HttpRuntime.WebObjectActivator;
-            if ((wao != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((System.Web.UI.HtmlControls.HtmlMeta)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(System.Web.UI.HtmlControls.HtmlMeta))));
             }
             else {
@@ -133,8 +130,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()]
         private System.Web.UI.HtmlControls.HtmlMeta __BuildControlMetaDescription() {
             System.Web.UI.HtmlControls.HtmlMeta @__ctrl;
-            System.IServiceProvider wao = System.Web.HttpRuntime.WebObjectActivator;
-            if ((wao != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((System.Web.UI.HtmlControls.HtmlMeta)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(System.Web.UI.HtmlControls.HtmlMeta))));
             }
             else {
@@ -152,8 +148,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()]
         private System.Web.UI.HtmlControls.HtmlMeta __BuildControl__control5() {
             System.Web.UI.HtmlControls.HtmlMeta @__ctrl;
-            System.IServiceProvider wao = System.Web.HttpRuntime.WebObjectActivator;
-            if ((wao != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((System.Web.UI.HtmlControls.HtmlMeta)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(System.Web.UI.HtmlControls.HtmlMeta))));
             }
             else {
@@ -167,8 +162,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()]
         private System.Web.UI.HtmlControls.HtmlLink __BuildControl__control6() {
             System.Web.UI.HtmlControls.HtmlLink @__ctrl;
-            System.IServiceProvider wao = System.Web.HttpRuntime.WebObjectActivator;
-            if ((wao != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((System.Web.UI.HtmlControls.HtmlLink)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(System.Web.UI.HtmlControls.HtmlLink))));
             }
             else {
@@ -186,8 +180,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()]
         private System.Web.UI.HtmlControls.HtmlMeta __BuildControl__control7() {
             System.Web.UI.HtmlControls.HtmlMeta @__ctrl;
-            System.IServiceProvider wao = System.Web.HttpRuntime.WebObjectActivator;
-            if ((wao != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((System.Web.UI.HtmlControls.HtmlMeta)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(System.Web.UI.HtmlControls.HtmlMeta))));
             }
             else {
@@ -201,8 +194,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()]
         private System.Web.UI.HtmlControls.HtmlLink __BuildControl__control8() {
             System.Web.UI.HtmlControls.HtmlLink @__ctrl;
-            System.IServiceProvider wao = System.Web.HttpRuntime.WebObjectActivator;
-            if ((wao != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((System.Web.UI.HtmlControls.HtmlLink)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(System.Web.UI.HtmlControls.HtmlLink))));
             }
             else {
@@ -219,8 +211,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()]
         private System.Web.UI.HtmlControls.HtmlLink __BuildControl__control9() {
             System.Web.UI.HtmlControls.HtmlLink @__ctrl;
-            System.IServiceProvider wao = System.Web.HttpRuntime.WebObjectActivator;
-            if ((wao != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((System.Web.UI.HtmlControls.HtmlLink)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(System.Web.UI.HtmlControls.HtmlLink))));
             }
             else {
@@ -235,8 +226,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()]
         private System.Web.UI.WebControls.ContentPlaceHolder __BuildControlhead() {
             System.Web.UI.WebControls.ContentPlaceHolder @__ctrl;
-            System.IServiceProvider wao = System.Web.HttpRuntime.WebObjectActivator;
-            if ((wao != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((System.Web.UI.WebControls.ContentPlaceHolder)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(System.Web.UI.WebControls.ContentPlaceHolder))));
             }
             else {
@@ -349,8 +339,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()]
         private Telerik.Web.UI.RadScriptManager __BuildControlRadScriptManager1() {
             Telerik.Web.UI.RadScriptManager @__ctrl;
-            System.IServiceProvider wao = System.Web.HttpRuntime.WebObjectActivator;
-            if ((wao != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((Telerik.Web.UI.RadScriptManager)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(Telerik.Web.UI.RadScriptManager))));
             }
             else {
@@ -380,8 +369,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()]
         private Telerik.Web.UI.RadAjaxManager __BuildControlRadAjaxManager1() {
             Telerik.Web.UI.RadAjaxManager @__ctrl;
-            System.IServiceProvider wao = System.Web.HttpRuntime.WebObjectActivator;
-            if ((wao != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((Telerik.Web.UI.RadAjaxManager)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(Telerik.Web.UI.RadAjaxManager))));
             }
             else {
@@ -403,8 +391,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()]
         private Telerik.Web.UI.RadAjaxLoadingPanel __BuildControlpanelLoading() {
             Telerik.Web.UI.RadAjaxLoadingPanel @__ctrl;
-            System.IServiceProvider wao = System.Web.HttpRuntime.WebObjectActivator;
-            if ((wao != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((Telerik.Web.UI.RadAjaxLoadingPanel)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(Telerik.Web.UI.RadAjaxLoadingPanel))));
             }
             else {
@@ -421,8 +408,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()]
         private Telerik.Web.UI.RadSkinManager __BuildControlRadSkinManager1() {
             Telerik.Web.UI.RadSkinManager @__ctrl;
-            System.IServiceProvider wao = System.Web.HttpRuntime.WebObjectActivator;
-            if ((wao != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((Telerik.Web.UI.RadSkinManager)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(Telerik.Web.UI.RadSkinManager))));
             }
             else {
@@ -438,8 +424,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()]
         private System.Web.UI.WebControls.ContentPlaceHolder __BuildControlContentPlaceHolder1() {
             System.Web.UI.WebControls.ContentPlaceHolder @__ctrl;
-            System.IServiceProvider wao = System.Web.HttpRuntime.WebObjectActivator;
-            if ((wao != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((System.Web.UI.WebControls.ContentPlaceHolder)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(System.Web.UI.WebControls.ContentPlaceHolder))));
             }
             else {
@@ -466,8 +451,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()]
         private System.Web.UI.WebControls.Literal __BuildControllblOrgName() {
             System.Web.UI.WebControls.Literal @__ctrl;
-            System.IServiceProvider wao = System.Web.HttpRuntime.WebObjectActivator;
-            if ((wao != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((System.Web.UI.WebControls.Literal)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(System.Web.UI.WebControls.Literal))));
             }
             else {
@@ -481,8 +465,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()]
         private System.Web.UI.WebControls.Literal __BuildControllblCopyYears() {
             System.Web.UI.WebControls.Literal @__ctrl;
-            System.IServiceProvider wao = System.Web.HttpRuntime.WebObjectActivator;
-            if ((wao != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((System.Web.UI.WebControls.Literal)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(System.Web.UI.WebControls.Literal))));
             }
             else {
@@ -496,8 +479,7 @@ namespace ASP {
         [System.Diagnostics.DebuggerNonUserCode()]
         private System.Web.UI.HtmlControls.HtmlForm __BuildControlform1() {
             System.Web.UI.HtmlControls.HtmlForm @__ctrl;
-            System.IServiceProvider wao = System.Web.HttpRuntime.WebObjectActivator;
-            if ((wao != null)) {
+            if ((System.Web.HttpRuntime.WebObjectActivator != null)) {
                 @__ctrl = ((System.Web.UI.HtmlControls.HtmlForm)(System.Web.HttpRuntime.WebObjectActivator.GetService(typeof(System.Web.UI.HtmlControls.HtmlForm))));
             }
             else {
