@@ -31,7 +31,6 @@ namespace ASP {
     using System.Web.WebPages.Html;
     using System.Web.WebPages.Scope;
 
-    using System.Web;
     using System.Web.Mvc;
 
     public class _Page_Views_Home_Index_cshtml : System.Web.Mvc.WebViewPage<dynamic> {
@@ -112,11 +111,11 @@ WriteLiteral(">\r\n            <h4>SureSync Status Web</h4>\r\n            <p>\r
 
 WriteLiteral("                ");
 
-            
-            #line 46 "..\..\Views\Home\Index.cshtml"
            // Write HTML-encodes strings but writes the MvcHtmlString from ActionLink as is, so the
            // anchor markup reaches the browser intact; the link targets the Login action of the
            // Account controller.
+            
+            #line 46 "..\..\Views\Home\Index.cshtml"
            Write(Html.ActionLink("Login with Windows Credentials", "Login", "Account"));
 
             
