@@ -42,18 +42,18 @@
                     <telerik:RadDateTimePicker ID="timeHigh" runat="server" Width="220px" MinDate="2017-01-01" MaxDate="2100-01-01"></telerik:RadDateTimePicker>
                 </td>
                 <td style="padding:12px;">
-                    <telerik:RadButton runat="server" ButtonType="4" ID="btnRefresh" Text="Refresh" RenderMode="2" OnClick="btnRefresh_Click"></telerik:RadButton>
+                    <telerik:RadButton runat="server" ButtonType="SkinnedButton" ID="btnRefresh" Text="Refresh" RenderMode="Native" OnClick="btnRefresh_Click"></telerik:RadButton>
                 </td>
             </tr>
         </table>
     </div>
 
     <div>
-        <telerik:RadButton runat="server" ButtonType="4" ID="btnCheckAllRetry" Text="Check all items for Retry" RenderMode="2" Visible="False"></telerik:RadButton>
+        <telerik:RadButton runat="server" ButtonType="SkinnedButton" ID="btnCheckAllRetry" Text="Check all items for Retry" RenderMode="Native" Visible="False"></telerik:RadButton>
 
-        <telerik:RadButton runat="server" ButtonType="4" ID="btnCheckAllResolved" Text="Check all items as Resolved" RenderMode="2" Visible="False"></telerik:RadButton>
+        <telerik:RadButton runat="server" ButtonType="SkinnedButton" ID="btnCheckAllResolved" Text="Check all items as Resolved" RenderMode="Native" Visible="False"></telerik:RadButton>
 
-        <telerik:RadButton runat="server" ButtonType="4" ID="btnPerformActions" Text="Perform Requested Actions" RenderMode="2" OnClick="btnPerformActions_Click"></telerik:RadButton>
+        <telerik:RadButton runat="server" ButtonType="SkinnedButton" ID="btnPerformActions" Text="Perform Requested Actions" RenderMode="Native" OnClick="btnPerformActions_Click"></telerik:RadButton>
 
     </div>
     <uc1:WebErrorMessage runat="server" ID="WebErrorMessage" />
