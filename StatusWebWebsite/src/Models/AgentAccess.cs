@@ -29,11 +29,11 @@ namespace StatusWebWebsite.Models
 
         internal static void ConnectToAgents()
         {
-            int I = 0;
+            int iEnter = 0;
 
             try
             {
-                I = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".ConnectToAgents");
+                iEnter = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".ConnectToAgents");
 
                 // The monitor and its event subscriptions are created only once. Later calls only
                 // poll the schedulers again.
@@ -92,7 +92,7 @@ namespace StatusWebWebsite.Models
             }
             finally
             {
-                SPIBaseSource.cSPI.SPIExit(I);
+                SPIBaseSource.cSPI.SPIExit(iEnter);
             }
         }
 
@@ -105,10 +105,10 @@ namespace StatusWebWebsite.Models
                 return;
             }
 
-            int I = 0;
+            int iEnter = 0;
             try
             {
-                I = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".CStatusMon_StatusListChanged");
+                iEnter = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".CStatusMon_StatusListChanged");
 
                 string sListType = "JobStatusItems";
                 if (ChangedList == cStatusMon.JobGroupItems)
@@ -189,7 +189,7 @@ namespace StatusWebWebsite.Models
             }
             finally
             {
-                SPIBaseSource.cSPI.SPIExit(I);
+                SPIBaseSource.cSPI.SPIExit(iEnter);
             }
         }
 
@@ -208,10 +208,10 @@ namespace StatusWebWebsite.Models
 
         public static void Shutdown()
         {
-            int I = 0;
+            int iEnter = 0;
             try
             {
-                I = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".Shutdown");
+                iEnter = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".Shutdown");
 
                 if (cStatusMon != null)
                 {
@@ -230,7 +230,7 @@ namespace StatusWebWebsite.Models
             }
             finally
             {
-                SPIBaseSource.cSPI.SPIExit(I);
+                SPIBaseSource.cSPI.SPIExit(iEnter);
             }
         }
 
@@ -241,13 +241,13 @@ namespace StatusWebWebsite.Models
         static Mutex SchedRoutineBusy = new Mutex(false);
         static void ConnectToSchedulers()
         {
-            int I = 0;
+            int iEnter = 0;
             try
             {
                 // WaitOne sits inside the try. If it throws, the finally still calls ReleaseMutex
                 // on a mutex this thread does not own, and that raises ApplicationException.
                 SchedRoutineBusy.WaitOne();
-                I = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".ConnectToSchedulers");
+                iEnter = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".ConnectToSchedulers");
 
                 cStatusMon.AskSchedulersForJobsStatus();
             }
@@ -257,7 +257,7 @@ namespace StatusWebWebsite.Models
             }
             finally
             {
-                SPIBaseSource.cSPI.SPIExit(I);
+                SPIBaseSource.cSPI.SPIExit(iEnter);
                 SchedRoutineBusy.ReleaseMutex();
             }
         }
@@ -271,10 +271,10 @@ namespace StatusWebWebsite.Models
                                                         string StartComment,
                                                         string UserId)
         {
-            int I = 0;
+            int iEnter = 0;
             try
             {
-                I = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".StartJob");
+                iEnter = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".StartJob");
 
                 ComServiceItem StatusServer;
                 // Only the first name of a multi-line scheduler list is used as the target.
@@ -344,7 +344,7 @@ namespace StatusWebWebsite.Models
             }
             finally
             {
-                SPIBaseSource.cSPI.SPIExit(I);
+                SPIBaseSource.cSPI.SPIExit(iEnter);
             }
         }
 
@@ -356,10 +356,10 @@ namespace StatusWebWebsite.Models
                                                 SignalRContext Client,
                                                 string StopComment)
         {
-            int I = 0;
+            int iEnter = 0;
             try
             {
-                I = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".StopJob");
+                iEnter = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".StopJob");
 
                 ComServiceItem StatusServer;
                 if (SchedulerName.Contains(Environment.NewLine))
@@ -411,16 +411,16 @@ namespace StatusWebWebsite.Models
             }
             finally
             {
-                SPIBaseSource.cSPI.SPIExit(I);
+                SPIBaseSource.cSPI.SPIExit(iEnter);
             }
         }
 
         static void SendAsyncCommand(SPIComServiceSetLib.ComServiceItem StatusServer, SPIFileIOShared.CommandRequest Command)
         {
-            int I = 0;
+            int iEnter = 0;
             try
             {
-                I = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".SendAsyncCommand");
+                iEnter = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".SendAsyncCommand");
 
                 StatusServer.StatusSendCommand(Command);
             }
@@ -430,16 +430,16 @@ namespace StatusWebWebsite.Models
             }
             finally
             {
-                SPIBaseSource.cSPI.SPIExit(I);
+                SPIBaseSource.cSPI.SPIExit(iEnter);
             }
         }
 
         static void MFTConnSet_HubStatuses(MFTFileStatusPkg FileStatusPkg)
         {
-            int I = 0;
+            int iEnter = 0;
             try
             {
-                I = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".MFTConnSet_HubStatuses");
+                iEnter = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".MFTConnSet_HubStatuses");
 
                 //bulk updates such as file state, can stress the GUI.
                 //it will accumulate the updates until the browser can handle the processing
@@ -591,16 +591,16 @@ namespace StatusWebWebsite.Models
             }
             finally
             {
-                SPIBaseSource.cSPI.SPIExit(I);
+                SPIBaseSource.cSPI.SPIExit(iEnter);
             }
         }
 
         static void ProcessHubResponse(StatusRequestResponse CurStatusReqResponse, bool ForSubscription)
         {
-            int I = 0;
+            int iEnter = 0;
             try
             {
-                I = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".ProcessHubResponse");
+                iEnter = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".ProcessHubResponse");
                 int ItemsToUpdate = 0;
 
                 if (CurStatusReqResponse.FileItems != null)
@@ -688,7 +688,7 @@ namespace StatusWebWebsite.Models
             }
             finally
             {
-                SPIBaseSource.cSPI.SPIExit(I);
+                SPIBaseSource.cSPI.SPIExit(iEnter);
             }
         }
 
@@ -699,10 +699,10 @@ namespace StatusWebWebsite.Models
         static public StatusRequestResponse RequestStatus(MFTFileStatusRequest StatusReq, MFTConnectorLib.MFTConnector Connector)
         {
             StatusRequestResponse CurStatusReqResponse = new StatusRequestResponse();
-            int I = 0;
+            int iEnter = 0;
             try
             {
-                I = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".RequestStatus");
+                iEnter = SPIBaseSource.cSPI.SPIEnter(ModuleName + ".RequestStatus");
 
 
                 CurStatusReqResponse.MFTConnector = Connector;
@@ -774,7 +774,7 @@ namespace StatusWebWebsite.Models
                     CurStatusReqResponse.WaitEvent.Dispose();
                     CurStatusReqResponse.WaitEvent = null;
                 }
-                SPIBaseSource.cSPI.SPIExit(I);
+                SPIBaseSource.cSPI.SPIExit(iEnter);
             }
             return CurStatusReqResponse;
         }
