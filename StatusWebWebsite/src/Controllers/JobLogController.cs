@@ -85,7 +85,7 @@ namespace StatusWebWebsite.Controllers
                     ExecId = (long)Session["ExecId"],
                     FolderId = 0,
                     ScheduleId = (int)Session["ScheduleId"],
-                    PermissionsGranted= (SPIStdEnumLib.SPIEnums.PermissionGrantedFlags)0,
+                    PermissionsGranted= SPIStdEnumLib.SPIEnums.PermissionGrantedFlags.None,
                     RelationId = (int)Session["RelationId"],
                     Flags = CommandRequest.CommandFlags.Command_Input_LogRecords
                 };
