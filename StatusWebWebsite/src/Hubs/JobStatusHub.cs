@@ -133,7 +133,7 @@ namespace StatusWebWebsite.Hubs
       foreach (JobStatusItemModel.ModelWrapper MW in ListOfModelsToSend)
       {
         if (cSPI.cSPILog.LogIsActive)
-          cSPI.cSPILog.InsertMsg(String.Format(String.Format("Sending CanStart={0}, CanStop={1}, Destinations={2:n0} ", MW.ModelToSend.CanStart, MW.ModelToSend.CanStop, MW.ConnectionIdList.Count)), true, true);
+          cSPI.cSPILog.InsertMsg(String.Format("Sending CanStart={0}, CanStop={1}, Destinations={2:n0} ", MW.ModelToSend.CanStart, MW.ModelToSend.CanStop, MW.ConnectionIdList.Count), true, true);
 
         // Groups and jobs go to different client callbacks, updateGroup and updateJob. The client
         // decides which list to update by which callback fires.
@@ -574,7 +574,7 @@ namespace StatusWebWebsite.Hubs
           if (SignalRCtx == null)
           {
             if (cSPI.cSPILog.LogIsActive)
-              cSPI.cSPILog.InsertMsg(String.Format($"SignalR context not found for ConnectionId={ConnectionId}"), true, true);
+              cSPI.cSPILog.InsertMsg($"SignalR context not found for ConnectionId={ConnectionId}", true, true);
             return;
           }
           if (cSPI.cSPILog.LogIsActive)

@@ -146,7 +146,7 @@ namespace StatusWebWebsite.Models
                         }
                         // The count is taken after the change, so it shows the list size once the
                         // removal is done.
-                        sb.AppendFormat(string.Format("{0}.count={1:n0}", sListType, ChangedList.Count));
+                        sb.AppendFormat("{0}.count={1:n0}", sListType, ChangedList.Count);
                         sb.Append(Environment.NewLine);
                     }
 
@@ -175,7 +175,7 @@ namespace StatusWebWebsite.Models
                             }
                         }
 
-                        sb.AppendFormat(string.Format("{0}.count={1:n0}", sListType, ChangedList.Count));
+                        sb.AppendFormat("{0}.count={1:n0}", sListType, ChangedList.Count);
                     }
                 }
                 if (SPIBaseSource.cSPI.cSPILog.LogIsActive)

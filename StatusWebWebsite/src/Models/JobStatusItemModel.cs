@@ -145,30 +145,30 @@ namespace StatusWebWebsite.Models
 				{
 					if (IsGroup)
 					{
-						path = string.Format(String.Format("JobCmd/{0}/{1}/{2}?O=1",
+						path = String.Format("JobCmd/{0}/{1}/{2}?O=1",
 							 item.DBGuid,
-							 item.DesktopFolderIdGuid, CommandButtonName));
+							 item.DesktopFolderIdGuid, CommandButtonName);
 					}
 					else
 					{
-						path = string.Format(String.Format("JobCmd/{0}/{1}/{2}",
+						path = String.Format("JobCmd/{0}/{1}/{2}",
 							 item.DBGuid, 
-							 item.RuleSetId, CommandButtonName));
+							 item.RuleSetId, CommandButtonName);
 					}
 				}
 				else
 				{
 					if (IsGroup)
 					{
-						path = string.Format(String.Format("JobCmd/{0}/{1}/{2}?O=1",
+						path = String.Format("JobCmd/{0}/{1}/{2}?O=1",
 							 item.DBGuid,
-							 item.DesktopFolderId, CommandButtonName));
+							 item.DesktopFolderId, CommandButtonName);
 					}
 					else
 					{
-						path = string.Format(String.Format("JobCmd/{0}/{1}/{2}",
+						path = String.Format("JobCmd/{0}/{1}/{2}",
 							 item.DBGuid,
-							 item.ScheduleId, CommandButtonName));
+							 item.ScheduleId, CommandButtonName);
 					}
 				}
 
