@@ -579,8 +579,7 @@ namespace StatusWebWebsite.Hubs
           }
           if (cSPI.cSPILog.LogIsActive)
           {
-            string UserName = "";
-            UserName = SignalRCtx.SPISession.IdentityName;
+            string UserName = SignalRCtx.SPISession.IdentityName;
             cSPI.cSPILog.InsertMsg(String.Format("GroupList.Count={0:n0}, IdentityName={1}, ConnectionId={2}", GroupList.Count, UserName, ConnectionId), true, true);
           }
 

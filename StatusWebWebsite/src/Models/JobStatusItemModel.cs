@@ -795,7 +795,7 @@ namespace StatusWebWebsite.Models
 
 			// TotalJournalEventsFormatted adds processed and skipped journal events, e.g. 100 + 5
 			// gives "105".
-			JobDetailModel mdl = new JobDetailModel
+			return new JobDetailModel
             {
                 Id = this.Id,
                 SchedulerName = this.SchedulerName,
@@ -863,8 +863,6 @@ namespace StatusWebWebsite.Models
 				NumComparesHeader = this.NumComparesHeader,
 				JobPackageLine = item.JobPackageLine,
 			};
-
-            return mdl;
         }
 
 		/// <summary>
