@@ -36,9 +36,9 @@ namespace StatusWebWebsite.Controllers
                     {
                         // Create a new session
                         SPISessionId =  Guid.NewGuid();
-                        HttpCookie SPISessionrCookie = new HttpCookie("SPISessionId");
-                        SPISessionrCookie.Value = SPISessionId.ToString();
-                        Response.Cookies.Add(SPISessionrCookie);
+                        HttpCookie SPISessionCookie = new HttpCookie("SPISessionId");
+                        SPISessionCookie.Value = SPISessionId.ToString();
+                        Response.Cookies.Add(SPISessionCookie);
                     }
                 }
    
@@ -72,11 +72,11 @@ namespace StatusWebWebsite.Controllers
                 string LogonUserName;
                 string DomainName;
 
-                int LastBackslashPos = model.LoginName.IndexOf(@"\");
-                if (LastBackslashPos < 0)
+                int SeparatorPos = model.LoginName.IndexOf(@"\");
+                if (SeparatorPos < 0)
                 {
-                    LastBackslashPos = model.LoginName.IndexOf(@"@");
-                    if (LastBackslashPos == 0)
+                    SeparatorPos = model.LoginName.IndexOf(@"@");
+                    if (SeparatorPos == 0)
                     {
                         // Only a name starting with @ is permitted to be local.
                         LogonUserName = model.LoginName.Substring(1); DomainName = ".";
@@ -89,8 +89,8 @@ namespace StatusWebWebsite.Controllers
                 }
                 else
                 {
-                    LogonUserName = model.LoginName.Substring(LastBackslashPos + 1);
-                    DomainName = model.LoginName.Substring(0, LastBackslashPos);
+                    LogonUserName = model.LoginName.Substring(SeparatorPos + 1);
+                    DomainName = model.LoginName.Substring(0, SeparatorPos);
                 }
 
                 // Attempt Login, step 1
