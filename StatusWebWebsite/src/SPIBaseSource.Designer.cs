@@ -242,7 +242,7 @@ public static class SPIBaseSource
     /// <returns></returns>
     public static string SPI_Msg(int MsgNumber, params string[] Inserts)
     {
-        string CSPILog = "";
+        string EnglishMsg = "";
         string s = null;
 
         try
@@ -262,7 +262,7 @@ public static class SPIBaseSource
                 // Get the SPI equivalent in English
                 if (_cSPI != null && _cSPI.cSPILog.LogIsActive)
                 {
-                    CSPILog = mgr.GetString(MsgNumber.ToString(), m_EnglishCultureInfo);
+                    EnglishMsg = mgr.GetString(MsgNumber.ToString(), m_EnglishCultureInfo);
                 }
             }
             if (Inserts.Length > 0)
@@ -270,17 +270,17 @@ public static class SPIBaseSource
                 if (s.IndexOf('{') >= 0)
                 {
                     s = string.Format(s, Inserts);
-                    if (!string.IsNullOrWhiteSpace(CSPILog))
+                    if (!string.IsNullOrWhiteSpace(EnglishMsg))
                     {
-                        CSPILog = string.Format(CSPILog, Inserts);
+                        EnglishMsg = string.Format(EnglishMsg, Inserts);
                     }
                 }
                 else
                 {
                     s = s + " " + string.Join(" ", Inserts);
-                    if (!string.IsNullOrWhiteSpace(CSPILog))
+                    if (!string.IsNullOrWhiteSpace(EnglishMsg))
                     {
-                        CSPILog = CSPILog + " " + string.Join(" ", Inserts);
+                        EnglishMsg = EnglishMsg + " " + string.Join(" ", Inserts);
                     }
                 }
             }
@@ -288,40 +288,40 @@ public static class SPIBaseSource
         catch (FormatException)
         {
             int j = 0;
-            string s2 = "";
-            string s3 = "";
-            string s4 = null;
+            string UnplacedInserts = "";
+            string UnplacedLogInserts = "";
+            string Replaced = null;
             foreach (string Insert in Inserts)
             {
                 // Probably an extra parameter was passed that did not have a {0} place holder.  Don't litter this with log calls since SPIComCmn.SPI_Msg() will get called recursively!
-                s4 = s.Replace("{" + j.ToString() + "}", Insert);
-                if (s4 == s)
+                Replaced = s.Replace("{" + j.ToString() + "}", Insert);
+                if (Replaced == s)
                 {
-                    s2 = s2 + " " + Insert;
+                    UnplacedInserts = UnplacedInserts + " " + Insert;
                 }
                 else
                 {
-                    s = s4;
+                    s = Replaced;
                 }
 
-                if (!string.IsNullOrWhiteSpace(CSPILog))
+                if (!string.IsNullOrWhiteSpace(EnglishMsg))
                 {
-                    s4 = CSPILog.Replace("{" + j.ToString() + "}", Insert);
-                    if (s4 == CSPILog)
+                    Replaced = EnglishMsg.Replace("{" + j.ToString() + "}", Insert);
+                    if (Replaced == EnglishMsg)
                     {
-                        s3 = s3 + " " + Insert;
+                        UnplacedLogInserts = UnplacedLogInserts + " " + Insert;
                     }
                     else
                     {
-                        CSPILog = s4;
+                        EnglishMsg = Replaced;
                     }
                 }
                 j = j + 1;
             }
-            s = s + s2;
-            if (!string.IsNullOrWhiteSpace(CSPILog))
+            s = s + UnplacedInserts;
+            if (!string.IsNullOrWhiteSpace(EnglishMsg))
             {
-                CSPILog = CSPILog + s3;
+                EnglishMsg = EnglishMsg + UnplacedLogInserts;
             }
         }
         catch (MissingManifestResourceException ex)
@@ -343,9 +343,9 @@ public static class SPIBaseSource
         }
         finally
         {
-            if (!string.IsNullOrWhiteSpace(CSPILog) && _cSPI != null && _cSPI.cSPILog.LogIsActive)
+            if (!string.IsNullOrWhiteSpace(EnglishMsg) && _cSPI != null && _cSPI.cSPILog.LogIsActive)
             {
-                _cSPI.cSPILog.InsertMsg(CSPILog, true, true);
+                _cSPI.cSPILog.InsertMsg(EnglishMsg, true, true);
             }
         }
         return s;
