@@ -451,7 +451,7 @@ namespace StatusWebWebsite.Hubs
             else
             {
               //
-              // Notify and connections that have reported this group that the group is gone
+              // Notify any connections that have reported this group that one of its jobs is gone
               //
               List<SignalRContext> SignalRContextList;
               lock (SignalRContext.SignalRContexts)
@@ -1180,7 +1180,7 @@ namespace StatusWebWebsite.Hubs
           PermissionGrantedFlags JobPermission = SignalRCtx.SPISession.EffectivePermissions(JobModel.BoundItem);
 
           //
-          // Remember the last time we had access to this job, since the DoSend method does not
+          // Remember this connection's access to this job
           //
           lock (JobModel.PermissionsForConnections)  //Lock in case user opens a page with the same name
           {
@@ -1194,7 +1194,7 @@ namespace StatusWebWebsite.Hubs
           }
 
           //
-          // Ignore groups the user does not have access to
+          // Ignore jobs the user does not have access to
           //
           if (0 == (JobPermission & PermissionGrantedFlags.LimitedViewingRights))
             continue;
