@@ -133,7 +133,7 @@ namespace StatusWebWebsite.Hubs
       foreach (JobStatusItemModel.ModelWrapper MW in ListOfModelsToSend)
       {
         if (cSPI.cSPILog.LogIsActive)
-          cSPI.cSPILog.InsertMsg(String.Format(String.Format("Sending CanStart={0}, CanStop={1}, Destinations={2:n0} ", MW.ModelToSend.CanStart, MW.ModelToSend.CanStop, MW.ConnectionIdList.Count)), true, true);
+          cSPI.cSPILog.InsertMsg(String.Format("Sending CanStart={0}, CanStop={1}, Destinations={2:n0} ", MW.ModelToSend.CanStart, MW.ModelToSend.CanStop, MW.ConnectionIdList.Count), true, true);
 
         // Groups and jobs go to different client callbacks, updateGroup and updateJob. The client
         // decides which list to update by which callback fires.
@@ -451,7 +451,7 @@ namespace StatusWebWebsite.Hubs
             else
             {
               //
-              // Notify and connections that have reported this group that the group is gone
+              // Notify any connections that have reported this group that one of its jobs is gone
               //
               List<SignalRContext> SignalRContextList;
               lock (SignalRContext.SignalRContexts)
@@ -574,13 +574,12 @@ namespace StatusWebWebsite.Hubs
           if (SignalRCtx == null)
           {
             if (cSPI.cSPILog.LogIsActive)
-              cSPI.cSPILog.InsertMsg(String.Format($"SignalR context not found for ConnectionId={ConnectionId}"), true, true);
+              cSPI.cSPILog.InsertMsg($"SignalR context not found for ConnectionId={ConnectionId}", true, true);
             return;
           }
           if (cSPI.cSPILog.LogIsActive)
           {
-            string UserName = "";
-            UserName = SignalRCtx.SPISession.IdentityName;
+            string UserName = SignalRCtx.SPISession.IdentityName;
             cSPI.cSPILog.InsertMsg(String.Format("GroupList.Count={0:n0}, IdentityName={1}, ConnectionId={2}", GroupList.Count, UserName, ConnectionId), true, true);
           }
 
@@ -1181,7 +1180,7 @@ namespace StatusWebWebsite.Hubs
           PermissionGrantedFlags JobPermission = SignalRCtx.SPISession.EffectivePermissions(JobModel.BoundItem);
 
           //
-          // Remember the last time we had access to this job, since the DoSend method does not
+          // Remember this connection's access to this job
           //
           lock (JobModel.PermissionsForConnections)  //Lock in case user opens a page with the same name
           {
@@ -1195,7 +1194,7 @@ namespace StatusWebWebsite.Hubs
           }
 
           //
-          // Ignore groups the user does not have access to
+          // Ignore jobs the user does not have access to
           //
           if (0 == (JobPermission & PermissionGrantedFlags.LimitedViewingRights))
             continue;

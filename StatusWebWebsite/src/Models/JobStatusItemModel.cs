@@ -145,30 +145,30 @@ namespace StatusWebWebsite.Models
 				{
 					if (IsGroup)
 					{
-						path = string.Format(String.Format("JobCmd/{0}/{1}/{2}?O=1",
+						path = String.Format("JobCmd/{0}/{1}/{2}?O=1",
 							 item.DBGuid,
-							 item.DesktopFolderIdGuid, CommandButtonName));
+							 item.DesktopFolderIdGuid, CommandButtonName);
 					}
 					else
 					{
-						path = string.Format(String.Format("JobCmd/{0}/{1}/{2}",
+						path = String.Format("JobCmd/{0}/{1}/{2}",
 							 item.DBGuid, 
-							 item.RuleSetId, CommandButtonName));
+							 item.RuleSetId, CommandButtonName);
 					}
 				}
 				else
 				{
 					if (IsGroup)
 					{
-						path = string.Format(String.Format("JobCmd/{0}/{1}/{2}?O=1",
+						path = String.Format("JobCmd/{0}/{1}/{2}?O=1",
 							 item.DBGuid,
-							 item.DesktopFolderId, CommandButtonName));
+							 item.DesktopFolderId, CommandButtonName);
 					}
 					else
 					{
-						path = string.Format(String.Format("JobCmd/{0}/{1}/{2}",
+						path = String.Format("JobCmd/{0}/{1}/{2}",
 							 item.DBGuid,
-							 item.ScheduleId, CommandButtonName));
+							 item.ScheduleId, CommandButtonName);
 					}
 				}
 
@@ -795,7 +795,7 @@ namespace StatusWebWebsite.Models
 
 			// TotalJournalEventsFormatted adds processed and skipped journal events, e.g. 100 + 5
 			// gives "105".
-			JobDetailModel mdl = new JobDetailModel
+			return new JobDetailModel
             {
                 Id = this.Id,
                 SchedulerName = this.SchedulerName,
@@ -863,8 +863,6 @@ namespace StatusWebWebsite.Models
 				NumComparesHeader = this.NumComparesHeader,
 				JobPackageLine = item.JobPackageLine,
 			};
-
-            return mdl;
         }
 
 		/// <summary>
