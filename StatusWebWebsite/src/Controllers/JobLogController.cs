@@ -92,7 +92,7 @@ namespace StatusWebWebsite.Controllers
 
                 // Find us a status agent; connect to it, and then we'll read the response
                 ComServiceItem StatusServer = AgentAccess.SureSyncServiceSet.FindServiceByComputerName((string)Session["Scheduler"]);
-                if (StatusServer == null) { throw new ApplicationException(String.Format("Scheduler={0} was not found. ", (string)Session["Scheduler"])); }
+                if (StatusServer == null) { throw new ApplicationException(String.Format("Scheduler={0} was not found. ", Session["Scheduler"])); }
                 StatusServer.StatusSendCommand(Command);
                 if (Command.LogRecords != null)
                 {
